@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using DalnoRo.Framework.Gallelia;
+using System.Windows.Forms;
+using System.Security.Cryptography;
+
+
+namespace PackedKeys
+{
+    internal partial class PackedKeyIndex
+    {
+        internal static PackedKeyIndex Current;
+
+        private Dictionary<int, HashSet<long>> idsByDocument = new Dictionary<int, HashSet<long>>();
+        private Dictionary<long, int> documentByElement = new Dictionary<long, int>();
+
+        protected PackedKeyIndex()
+        {
+            
+        }
+
+        private static PackedKeyIndex singleton;
+
+        internal static PackedKeyIndex GetInstance()
+        {
+            if (singleton == null)
+            {
+                singleton = new PackedKeyIndex();
+            }
+            return singleton;
+        }
+
+        internal bool IsSupportedKind(long elementId)
+        {
+            int kind = (int)((elementId >> 27) & 31);
+            return kind == 4 || kind == 11;
+        }
+
+        internal bool IsKindSix(long elementId)
+        {
+            return (int)((elementId >> 27) & 31) == 6;
+        }
+
+        internal bool IsKindFour(long elementId)
+        {
+            return (int)((elementId >> 27) & 31) == 4;
+        }
+
+        internal void Register(int docId, long elementId)
+        {
+            HashSet<long> set;
+            if (!idsByDocument.TryGetValue(docId, out set))
+            {
+                set = new HashSet<long>();
+                idsByDocument.Add(docId, set);
+            }
+            set.Add(elementId);
+            if (!documentByElement.ContainsKey(elementId))
+            {
+                documentByElement.Add(elementId, docId);
+            }
+        }
+
+        internal HashSet<long> GetValuesFor(int docId)
+        {
+            HashSet<long> result;
+            if (!idsByDocument.TryGetValue(docId, out result))
+            {
+                result = new HashSet<long>();
+            }
+            return result;
+        }
+
+        internal int GetIndexOf(long elementId)
+        {
+            int result;
+            if (documentByElement.TryGetValue(elementId, out result))
+            {
+                return result;
+            }
+            return 0;
+        }
+
+        internal long Pack(EntityKind type, int docId, int sourceObjectId)
+        {
+            return (((((long)docId) & 0xFFFFFFFF) << 5 | (int)type & 31) << 11 | ((long)sourceObjectId) & 0x7FF) << 16;
+        }
+
+        private static long HashText(string txt)
+        {
+            long hashValue = 0;
+            if (!IsEmptyString(txt))
+            {
+                byte[] data = System.Text.Encoding.Unicode.GetBytes(txt);
+                using (SHA256 sha = new SHA256CryptoServiceProvider())
+                {
+                    byte[] dataHashed = sha.ComputeHash(data);
+                    long index1 = BitConverter.ToInt64(dataHashed, 0);
+                    long index2 = BitConverter.ToInt64(dataHashed, 8);
+                    long index4 = BitConverter.ToInt64(dataHashed, 24);
+                    hashValue = index1 ^ index2 ^ index4;
+                }
+            }
+            return hashValue;
+        }
+
+        internal List<long> ToPackedKeys(List<int> docId)
+        {
+            List<long> l = new List<long>(docId.Count);
+            foreach (int document in docId)
+            {
+                l.Add(Pack(EntityKind.DOCUMENT, document, 0));
+            }
+            return l;
+        }
+
+        internal long PackId(int docId)
+        {
+            return Pack(EntityKind.DOCUMENT, docId, 0);
+        }
+
+        internal long PackWithFlags(EntityKind type, long fatherId, long elementId, int elementIndex)
+        {
+            return ((((fatherId >> 32) & 0xFFFFFFFF) << 5 | (int)type & 31) << 27 | (elementId & 0x7FF0000)) | (((long)elementIndex) & 0xFFFF);
+        }
+
+        internal static bool IsCurrentNull()
+        {
+            return Current == null;
+        }
+
+        internal static PackedKeyIndex GetCurrent()
+        {
+            return Current;
+        }
+
+        internal static bool IsEmptyString(object value)
+        {
+            return string.IsNullOrEmpty((string)value);
+        }
+    }
+}

@@ -1,0 +1,324 @@
+using System;
+using System.Globalization;
+using Microsoft.Win32;
+using JalreBex.BelneTo.Revit;
+namespace RevitExportSettings
+{
+    class ExportSettingsRegistry
+    {
+        private static readonly string RegistryPath = @"Software\Telriro\RevitExporterv2";
+
+        private static ExportSettings activeSettings;
+
+        private static ExportSettings defaultSettings;
+
+        internal static ExportSettingsRegistry SharedInstance;
+
+        static internal ExportSettings GetActiveSettings()
+        {
+            return activeSettings;
+        }
+
+        static internal ExportSettings GetDefaultSettings()
+        {
+            return defaultSettings;
+        }
+
+        static internal void LoadSettings()
+        {
+            ReadDefaultSettings();
+            LoadActiveSettingsFromRegistry();
+        }
+
+        static internal void ResetActiveSettings()
+        {
+            activeSettings.ExportTextures = ExportSettings.TextureExportMode.None;
+            activeSettings.ExportContent = ExportSettings.ExportContentMode.Both;
+            activeSettings.smU3kjFTk9(true);
+            activeSettings.CollapseMode = ExportSettings.CollapseModeOption.Smallest;
+            activeSettings.boM36fMEt2(0.05f);
+            activeSettings.UseFullUV = false;
+            activeSettings.ExcludeSmallObjects = false;
+            activeSettings.lj938TM4k6(true);
+            activeSettings.U3t3HsMrS2(true);
+            activeSettings.QU83v88ldC(true);
+            activeSettings.zVi3x3DZui(false);
+            activeSettings.bX53Y12hJU(true);
+            activeSettings.but3CvLqlY(-1);
+            activeSettings.ExportDetail = ExportSettings.DetailLevel.Coarse;
+        }
+
+        static private bool ReadActiveSettings()
+        {
+            activeSettings = new ExportSettings();
+            ResetActiveSettings();
+            RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(RegistryPath);
+            try
+            {
+                activeSettings.ExportDetail = ((int)registryKey.GetValue("SynchDetail", (object)ExportSettings.DetailLevel.Medium) == 0) ? ExportSettings.DetailLevel.Coarse : ExportSettings.DetailLevel.Fine;
+                activeSettings.ExcludeSmallObjects = ((int)registryKey.GetValue("ExcludeSmallObjects", (object)0) == 1);
+                activeSettings.U3t3HsMrS2((int)registryKey.GetValue("SynchTMMaterial", (object)1) == 1);
+                activeSettings.QU83v88ldC((int)registryKey.GetValue("SynchTMObject", (object)1) == 1);
+                activeSettings.zVi3x3DZui((int)registryKey.GetValue("SynchBimInfo", (object)0) == 1);
+                activeSettings.UseFullUV = ((int)registryKey.GetValue("UseFullUV", (object)0) == 1);
+                activeSettings.CollapseMode = (ExportSettings.CollapseModeOption)registryKey.GetValue("SynchCollapseMode", (object)ExportSettings.CollapseModeOption.Full);
+                activeSettings.bX53Y12hJU((int)registryKey.GetValue("SynchExcludeMEP", (object)1) == 1);
+                int port = -1;
+                int.TryParse(registryKey.GetValue("SynchPort", (object)"").ToString(), out port);
+                if (port > 0)
+                {
+                    activeSettings.but3CvLqlY(port);
+                }
+                else
+                {
+                    activeSettings.but3CvLqlY(-1);
+                }
+                object value = registryKey.GetValue("MinimalSize");
+                if (value != null)
+                {
+                    activeSettings.boM36fMEt2(Convert.ToSingle(value.ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+                }
+            }
+            catch (Exception e2)
+            {
+                mVKjoTn2ixwT6XSQHV.Logger.v8TgE7LYVo("LoadSettings", e2);
+                return true;
+            }
+            finally
+            {
+                registryKey.Close();
+            }
+            return true;
+        }
+
+        static internal bool WriteSettingsToRegistry()
+        {
+            RegistryKey registryKey = ((RegistryKey)Registry.CurrentUser.OpenSubKey(RegistryPath, writable: true));
+            if (registryKey != null)
+            {
+                registryKey.SetValue("SynchDetail", (int)activeSettings.ExportDetail);
+                registryKey.SetValue("SynchPort", activeSettings.o6U3ulSZrI());
+                registryKey.SetValue("MinimalSize", activeSettings.NpV3F9dlPe());
+                registryKey.SetValue("ExcludeSmallObjects", Convert.ToInt32(activeSettings.ExcludeSmallObjects));
+                registryKey.SetValue("UseFullUV", Convert.ToInt32(activeSettings.UseFullUV));
+                registryKey.SetValue("SynchCollapseMode", (int)activeSettings.CollapseMode);
+                registryKey.SetValue("SynchTMMaterial", Convert.ToInt32(activeSettings.ep431QXNFI()));
+                registryKey.SetValue("SynchTMObject", Convert.ToInt32(activeSettings.z0Q3EAiZi4()));
+                registryKey.SetValue("SynchBimInfo", Convert.ToInt32(activeSettings.FOv3wXE0vg()));
+                registryKey.SetValue("SynchExcludeMEP", Convert.ToInt32(activeSettings.QLu3fJ4OrC()));
+                registryKey.Close();
+            }
+            return true;
+        }
+
+        static internal void InitializeDefaultSettings()
+        {
+            defaultSettings.ExportTextures = ExportSettings.TextureExportMode.Simplified;
+            defaultSettings.ExportContent = ExportSettings.ExportContentMode.Both;
+            defaultSettings.smU3kjFTk9(true);
+            defaultSettings.CollapseMode = ExportSettings.CollapseModeOption.Standard;
+            defaultSettings.boM36fMEt2(0.2f);
+            defaultSettings.UseFullUV = false;
+            defaultSettings.ExcludeSmallObjects = true;
+            defaultSettings.lj938TM4k6(true);
+            defaultSettings.U3t3HsMrS2(true);
+            defaultSettings.QU83v88ldC(true);
+            defaultSettings.zVi3x3DZui(false);
+            defaultSettings.bX53Y12hJU(true);
+            defaultSettings.but3CvLqlY(-1);
+            defaultSettings.ExportDetail = ExportSettings.DetailLevel.Medium;
+        }
+
+        static private bool ReadDefaultSettings()
+        {
+            defaultSettings = new ExportSettings();
+            InitializeDefaultSettings();
+            RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(RegistryPath);
+            defaultSettings.ExportContent = (ExportSettings.ExportContentMode)registryKey.GetValue("ExportContent", (object)ExportSettings.ExportContentMode.Both);
+            defaultSettings.ExportTextures = (ExportSettings.TextureExportMode)registryKey.GetValue("ExportTextures", (object)ExportSettings.TextureExportMode.Simplified);
+            object value = registryKey.GetValue("exportVegetation");
+            if (value != null)
+            {
+                defaultSettings.smU3kjFTk9(Convert.ToBoolean(value));
+            }
+            int num = (int)registryKey.GetValue("CollapseMode", (object)ExportSettings.CollapseModeOption.Smallest) - 1;
+            if (num < 0)
+            {
+                num = 0;
+            }
+            defaultSettings.CollapseMode = (ExportSettings.CollapseModeOption)num;
+            try
+            {
+                value = registryKey.GetValue("MinimalSize");
+                if (value != null)
+                {
+                    defaultSettings.boM36fMEt2(Convert.ToSingle(value.ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+                }
+            }
+            catch (Exception)
+            {
+            }
+            defaultSettings.bX53Y12hJU((int)registryKey.GetValue("ExportExcludeMEP", (object)1) == 1);
+            value = registryKey.GetValue("IncludeLinkedFiles");
+            if (value != null)
+            {
+                defaultSettings.lj938TM4k6(Convert.ToBoolean(value));
+            }
+            defaultSettings.ExportDetail = (ExportSettings.DetailLevel)registryKey.GetValue("ExportDetail", (object)ExportSettings.DetailLevel.Medium);
+            registryKey.Close();
+            return true;
+        }
+
+        static internal bool SaveDefaultSettingsToRegistry()
+        {
+            RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(RegistryPath, writable: true);
+            if (registryKey == null)
+            {
+                return true;
+            }
+            registryKey.SetValue("ExportContent", (int)defaultSettings.ExportContent);
+            registryKey.SetValue("ExportTextures", (int)defaultSettings.ExportTextures);
+            registryKey.SetValue("exportVegetation", defaultSettings.fwg34Js5t6());
+            registryKey.SetValue("CollapseMode", (int)defaultSettings.CollapseMode);
+            registryKey.SetValue("MinimalSize", defaultSettings.NpV3F9dlPe());
+            registryKey.SetValue("ExportExcludeMEP", Convert.ToInt32(defaultSettings.QLu3fJ4OrC()));
+            registryKey.SetValue("IncludeLinkedFiles", defaultSettings.fm83PtIdU2());
+            registryKey.SetValue("ExportDetail", (int)defaultSettings.ExportDetail);
+            registryKey.Close();
+            return true;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static bool LoadActiveSettingsFromRegistry()
+        {
+            return ReadActiveSettings();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static bool IsInstanceNull()
+        {
+            return SharedInstance == null;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static ExportSettingsRegistry GetInstance()
+        {
+            return SharedInstance;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetExportDetail(object settings, ExportSettings.DetailLevel value)
+        {
+            ((ExportSettings)settings).ExportDetail = value;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetExcludeSmallObjects(object settings, bool value)
+        {
+            ((ExportSettings)settings).ExcludeSmallObjects = value;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static object GetRegistryValue(object key, object name, object defaultValue)
+        {
+            return ((RegistryKey)key).GetValue((string)name, defaultValue);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetTmMaterialExport(object settings, bool value)
+        {
+            ((ExportSettings)settings).U3t3HsMrS2(value);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetBimInfoExport(object settings, bool value)
+        {
+            ((ExportSettings)settings).zVi3x3DZui(value);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetExcludeMep(object settings, bool value)
+        {
+            ((ExportSettings)settings).bX53Y12hJU(value);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetCollapseLevel(object settings, int value)
+        {
+            ((ExportSettings)settings).but3CvLqlY(value);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static object ReplaceString(object text, object oldValue, object newValue)
+        {
+            return ((string)text).Replace((string)oldValue, (string)newValue);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetMinimalSize(object settings, float value)
+        {
+            ((ExportSettings)settings).boM36fMEt2(value);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static object OpenRegistrySubKey(object key, object name, bool writable)
+        {
+            return ((RegistryKey)key).OpenSubKey((string)name, writable);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static int BoolToInt(bool value)
+        {
+            return Convert.ToInt32(value);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetRegistryValue(object key, object name, object value)
+        {
+            ((RegistryKey)key).SetValue((string)name, value);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static bool GetUseFullUV(object settings)
+        {
+            return ((ExportSettings)settings).UseFullUV;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static ExportSettings.CollapseModeOption GetCollapseMode(object settings)
+        {
+            return ((ExportSettings)settings).CollapseMode;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetExportContent(object settings, ExportSettings.ExportContentMode value)
+        {
+            ((ExportSettings)settings).ExportContent = value;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void ApplyDefaultExportSettings()
+        {
+            InitializeDefaultSettings();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void SetExportTextures(object settings, ExportSettings.TextureExportMode value)
+        {
+            ((ExportSettings)settings).ExportTextures = value;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static object GetInvariantCulture()
+        {
+            return CultureInfo.InvariantCulture;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static bool GetIncludeLinkedFiles(object settings)
+        {
+            return ((ExportSettings)settings).fm83PtIdU2();
+        }
+    }
+
+}

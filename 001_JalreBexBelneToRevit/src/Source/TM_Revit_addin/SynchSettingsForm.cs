@@ -1,0 +1,256 @@
+using System;
+using System.Globalization;
+using System.Windows.Forms;
+using TelriRo.RevitExport;
+
+namespace JalreBex.BelneTo.Revit
+{
+    public partial class SynchSettingsForm : Form
+    {
+        public SynchSettingsForm(Autodesk.Revit.DB.Document doc)
+        {
+            this.doc = doc;
+            this.exportSettings = ExportSettingsStore.GetRevitSettings().CloneSettings() as ExportSettings;
+            InitializeComponent();
+
+            this.versionLabel.Text = ExporterApp.GetVersionString();
+            this.LocalizeUI();
+
+            if (!this.DesignMode)
+            {
+                // Localize the combobox
+                this.CollapseMode.Items.AddRange(new object[] { Resources2.LocalizationManager.GetMessageFromPhrase("DLG_EXPORT_COLLAPSEMODE_BYFAMILY"), Resources2.LocalizationManager.GetMessageFromPhrase("DLG_EXPORT_COLLAPSEMODE_BYMATERIAL"), Resources2.LocalizationManager.GetMessageFromPhrase("DLG_EXPORT_COLLAPSEMODE_NONE") });
+
+                UpdateUI();
+            }
+
+            this.bIsInitializing = false;
+        }
+
+
+        private void See_More_button_Click(object sender, EventArgs e)
+        {
+            DetailedHistoryForm detailedHistoryForm = new DetailedHistoryForm(this.doc);
+            detailedHistoryForm.ShowDialog(this);
+        }
+
+        private void ResetHistory()
+        {
+            EventManager.FlushDocumentHistory(doc, true);
+            RevitDocumentCache.DocumentCache.GetInstance().RemoveDocument(doc);
+            historylabel.Text = "-";
+        }
+
+        private void Reset_button_Click(object sender, EventArgs e)
+        {
+            ExportSettingsStore.ApplyRevitDefaults();
+            UpdateUI();
+        }
+
+        #region GUI Methods
+
+        void porttextBox_TextChanged(object sender, EventArgs e)
+        {
+            if (this.bIsInitializing)
+                return;
+
+            DalnoRo.Framework.Gallelia.ResourceCleaner.CleanUp();
+        }
+
+        void UpdateUI()
+        {
+            // Set the property of the UI
+            ExportSettings exportSettings = ExportSettingsStore.GetRevitSettings();
+
+            this.OptimisecheckBox.Checked = exportSettings.ExportDetail == ExportSettings.ExportDetailLevel.DETAIL1;
+            this.UseFullUV.Checked = exportSettings.UseFullUV;
+            this.UseTMMaterialcheckBox.Checked = exportSettings.GetIncludeLights();
+            this.UseTMObjectcheckBox.Checked = exportSettings.GetUseObjects();
+            this.ExportBimcheckBox.Checked = exportSettings.GetFlattenHierarchy();
+            this.ExcludeSmallObjects.Checked = exportSettings.ExcludeSmallObjects;
+
+            this.MinimalSizeMeter.Enabled = ExcludeSmallObjects.Checked;
+            this.MinimalSizeInch.Enabled = ExcludeSmallObjects.Checked;
+            this.ExcludeMEPcheckBox.Checked = exportSettings.GetIncludeMetadata();
+
+            int iCollapseIndex = (int)exportSettings.CollapseMode - 1;
+            if (iCollapseIndex < 0)
+                iCollapseIndex = 0;
+            CollapseMode.SelectedIndex = iCollapseIndex;
+
+            this.ExportBimcheckBox.Enabled = CollapseMode.SelectedIndex == 2;
+            this.porttextBox.Text = exportSettings.GetMeshPrecision().ToString();
+
+            try
+            {
+                float fMinimalSize = System.Convert.ToSingle(exportSettings.GetSmallObjectThreshold().ToString().Replace(",", "."), CultureInfo.InvariantCulture);
+                this.MinimalSizeMeter.Text = fMinimalSize.ToString("0.0000");
+                this.MinimalSizeInch.Text = (3.93700787 * fMinimalSize * 10).ToString("0.0000");
+            }
+            catch (Exception ex)
+            {
+                Diagnostics2.ErrorLogger.Error("UpdateUI", ex);
+            }
+        }
+
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData == Keys.Escape)
+            {
+                Close();
+                return true;
+            }
+
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        private void UpdateForm(Control control)
+        {
+            // For all the children of the current control, localize them and their own children
+            foreach (Control child in control.Controls)
+            {
+                // If tag, localize
+                if (child.Tag != null && !string.IsNullOrEmpty(child.Tag.ToString()))
+                    child.Text = Resources2.LocalizationManager.GetMessageFromPhrase(child.Tag.ToString());
+
+                UpdateForm(child);
+            }
+        }
+
+        #endregion
+
+        private void LocalizeUI()
+        {
+            UpdateForm(this);
+            this.Text = Resources2.LocalizationManager.GetMessageFromPhrase(this.Tag.ToString());
+
+            // Update change history
+            int iAdded = EventManager.GetAddedElements(doc).Count;
+            int iModified = EventManager.GetModifiedElements(doc).Count;
+            int iDeleted = EventManager.GetDeletedElements(doc).Count;
+            this.historylabel.Text = Resources2.LocalizationManager.GetMessageFromPhrase("DLG_SETTINGS_ADDED") + ": " + iAdded + "     " + Resources2.LocalizationManager.GetMessageFromPhrase("DLG_SETTINGS_MODIFIED") + ": " + iModified + "     " + Resources2.LocalizationManager.GetMessageFromPhrase("DLG_SETTINGS_REMOVED") + ": " + iDeleted;
+        }
+
+        void MinimalSizeMeter_TextChanged(object sender, EventArgs e)
+        {
+            // Prevent infinte recursive calls
+            if (!bIsChangingText)
+                return;
+            if (bIsInitializing)
+                return;
+
+            bIsChangingText = false;
+
+            try
+            {
+                float fText = System.Convert.ToSingle(this.MinimalSizeMeter.Text.Replace(",", "."), CultureInfo.InvariantCulture);
+                this.MinimalSizeInch.Text = (3.93700787 * fText * 10).ToString("0.0000");
+            }
+            catch (Exception ex)
+            {
+                Diagnostics2.ErrorLogger.Error("MinimalSizeMeter_TextChanged", ex);
+            }
+            bIsChangingText = true;
+        }
+
+
+        void MinimalSizeInch_TextChanged(object sender, EventArgs e)
+        {
+            // Prevent infinte recursive calls
+            if (!bIsChangingText)
+                return;
+            if (bIsInitializing)
+                return;
+
+            bIsChangingText = false;
+
+            try
+            {
+                float fText = System.Convert.ToSingle(this.MinimalSizeInch.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
+                this.MinimalSizeMeter.Text = (0.25400000025908 * fText / 10).ToString("0.0000");
+            }
+            catch (Exception ex)
+            {
+                Diagnostics2.ErrorLogger.Error("MinimalSizeInch_TextChanged", ex);
+            }
+            bIsChangingText = true;
+        }
+
+        void ExcludeSmallObjects_CheckedChanged(object sender, EventArgs e)
+        {
+            this.MinimalSizeMeter.Enabled = this.ExcludeSmallObjects.Checked;
+            this.MinimalSizeInch.Enabled = this.ExcludeSmallObjects.Checked;
+        }
+
+        private void exportmodecomboBox_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            // Prevent the update of the UI when values are modified programmatically
+            if (this.bIsInitializing)
+                return;
+
+            this.ExportBimcheckBox.Enabled = CollapseMode.SelectedIndex == 2;
+        }
+
+        void Settings_form_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            SaveSettings(false);
+        }
+
+
+        private void SaveSettingsbutton_Click(object sender, EventArgs e)
+        {
+            this.SaveSettings(true);
+        }
+
+        void SaveSettings(bool change)
+        {
+            ExportSettings exportSettings = ExportSettingsStore.GetRevitSettings();
+
+            bool bIsOptimized = OptimisecheckBox.Checked;
+            ExportSettings.ExportDetailLevel enExportDetails;
+            if (bIsOptimized)
+            {
+                enExportDetails = ExportSettings.ExportDetailLevel.DETAIL1;
+            }
+            else
+            {
+                enExportDetails = ExportSettings.ExportDetailLevel.DETAIL2;
+            }
+            exportSettings.ExportDetail = enExportDetails;
+
+            exportSettings.UseFullUV = this.UseFullUV.Checked;
+            exportSettings.SetIncludeLights(this.UseTMMaterialcheckBox.Checked);
+            exportSettings.SetUseObjects(this.UseTMObjectcheckBox.Checked);
+            exportSettings.SetFlattenHierarchy(ExportBimcheckBox.Checked);
+            exportSettings.ExcludeSmallObjects = this.ExcludeSmallObjects.Checked;
+            exportSettings.CollapseMode = (ExportSettings.CollapseModeKind)(CollapseMode.SelectedIndex + 1);
+            exportSettings.SetIncludeMetadata(ExcludeMEPcheckBox.Checked);
+
+            int iPort = -1;
+            if (int.TryParse(this.porttextBox.Text, out iPort))
+            {
+                if (iPort <= 0)
+                {
+                    iPort = -1;
+                }
+                exportSettings.SetMeshPrecision(iPort);
+            }
+
+            float MinVar = 0.2f;
+            if (float.TryParse(MinimalSizeMeter.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out MinVar)
+                || float.TryParse(MinimalSizeMeter.Text, out MinVar))
+            {
+                exportSettings.SetSmallObjectThreshold(MinVar);
+            }
+
+            if (change)
+            {
+                ExportSettingsStore.SaveRevitSettings();
+            }
+            else if (!exportSettings.IsEquivalentTo(this.exportSettings, true))
+            {
+                ResetHistory();
+            }
+        }
+    }
+}

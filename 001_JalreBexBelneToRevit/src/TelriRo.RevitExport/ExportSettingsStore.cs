@@ -1,0 +1,339 @@
+using System;
+using System.Globalization;
+
+namespace TelriRo.RevitExport
+{
+    internal class ExportSettingsStore
+    {
+        private static JalreBex.BelneTo.Revit.ExportSettings revitSettings;
+        private static JalreBex.BelneTo.Revit.ExportSettings exportSettings;
+        internal static ExportSettingsStore Instance;
+
+        public ExportSettingsStore()
+        {
+        }
+
+        private static readonly string RegistryKeyPath = "Software\\Telriro\\RevitExporterv2";
+
+        internal static bool IsInstanceNull()
+        {
+            return Instance == null;
+        }
+
+        internal static ExportSettingsStore GetInstance()
+        {
+            return Instance;
+        }
+
+        internal static JalreBex.BelneTo.Revit.ExportSettings GetRevitSettings()
+        {
+            return revitSettings;
+        }
+
+        internal static JalreBex.BelneTo.Revit.ExportSettings GetExportSettings()
+        {
+            return exportSettings;
+        }
+
+        internal static void SetExcludeSmallObjects(object settings, bool value)
+        {
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).ExcludeSmallObjects = value;
+        }
+
+        internal static object GetRegistryValue(object key, object name, object defaultValue)
+        {
+            return ((Microsoft.Win32.RegistryKey) key).GetValue((string) name, defaultValue);
+        }
+
+        internal static void SetMaterialSync(object settings, bool value)
+        {
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetIncludeLights(value);
+        }
+
+        internal static void SetObjectSync(object settings, bool value)
+        {
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).GjREG6Lyx7(value);
+        }
+
+        internal static object GetInvariantCulture()
+        {
+            return System.Globalization.CultureInfo.InvariantCulture;
+        }
+
+        internal static void SetTolerance(object settings, float value)
+        {
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetSmallObjectThreshold(value);
+        }
+
+        internal static bool GetObjectSyncFlag(object settings)
+        {
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).g4uEPIP8AD();
+        }
+
+        internal static bool GetBimInfoFlag(object settings)
+        {
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetFlattenHierarchy();
+        }
+
+        internal static void SetRegistryValue(object key, object name, object value)
+        {
+            ((Microsoft.Win32.RegistryKey) key).SetValue((string) name, value);
+        }
+
+        internal static bool GetExcludeSmallObjects(object settings)
+        {
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).ExcludeSmallObjects;
+        }
+
+        internal static JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind GetCollapseMode(object settings)
+        {
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).CollapseMode;
+        }
+
+        internal static int BoolToInt(bool value)
+        {
+            return System.Convert.ToInt32(value);
+        }
+
+        internal static void SetExportTextures(object settings, JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode value)
+        {
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).ExportTextures = value;
+        }
+
+        internal static void SetIncludeHiddenObjects(object settings, bool value)
+        {
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetIncludeLinks(value);
+        }
+
+        internal static void SetCollapseMode(object settings, JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind value)
+        {
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).CollapseMode = value;
+        }
+
+        internal static void SetExportContent(object settings, JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind value)
+        {
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).ExportContent = value;
+        }
+
+        internal static void SetExportOption(object settings, bool value)
+        {
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetIncludeMaterials(value);
+        }
+
+        internal static object GetRegistryValueOrNull(object key, object name)
+        {
+            return ((Microsoft.Win32.RegistryKey) key).GetValue((string) name);
+        }
+
+        internal static JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel GetExportDetail(object settings)
+        {
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).ExportDetail;
+        }
+
+        internal static bool GetIncludeLinkedFiles(object settings)
+        {
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetIncludeMaterials();
+        }
+
+        internal static float GetMinimalSize(object settings)
+        {
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetSmallObjectThreshold();
+        }
+
+        internal static void CloseRegistryKey(object key)
+        {
+            ((Microsoft.Win32.RegistryKey) key).Close();
+        }
+
+        internal static void LoadSettings()
+        {
+            LoadExportSettings();
+            LoadRevitSettings();
+        }
+
+        internal static void ApplyRevitDefaults()
+        {
+            revitSettings.ExportContent = JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Model;
+            revitSettings.ExportTextures = JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode.Full;
+            revitSettings.SetIncludeLinks(true);
+            revitSettings.SetSmallObjectThreshold(0.05f);
+            revitSettings.SetIncludeMaterials(true);
+            revitSettings.ExportDetail = JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Low;
+            revitSettings.ExcludeSmallObjects = false;
+            revitSettings.SetIncludeLights(true);
+            revitSettings.GjREG6Lyx7(true);
+            revitSettings.SetFlattenHierarchy(false);
+            revitSettings.UseFullUV = false;
+            revitSettings.CollapseMode = JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByObject;
+            revitSettings.SetIncludeMetadata(true);
+            revitSettings.SetMeshPrecision(-1);
+        }
+
+        internal static void ApplyExportDefaults()
+        {
+            exportSettings.ExportContent = JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Model;
+            exportSettings.ExportTextures = JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode.Standard;
+            exportSettings.SetIncludeLinks(true);
+            exportSettings.SetSmallObjectThreshold(0.2f);
+            exportSettings.ExcludeSmallObjects = true;
+            exportSettings.SetIncludeMaterials(true);
+            exportSettings.ExportDetail = JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Medium;
+            exportSettings.SetIncludeLights(true);
+            exportSettings.GjREG6Lyx7(true);
+            exportSettings.SetFlattenHierarchy(false);
+            exportSettings.UseFullUV = false;
+            exportSettings.CollapseMode = JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByMaterial;
+            exportSettings.SetIncludeMetadata(true);
+            exportSettings.SetMeshPrecision(-1);
+        }
+
+        private static bool LoadExportSettings()
+        {
+            exportSettings = new JalreBex.BelneTo.Revit.ExportSettings();
+            ApplyExportDefaults();
+
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryKeyPath);
+
+            int exportContent = (int) key.GetValue("ExportContent", 0);
+            exportSettings.ExportContent = (JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind) exportContent;
+            exportSettings.ExportTextures = (JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode) key.GetValue("ExportTextures",
+                JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode.Standard);
+
+            int collapseMode = (int) key.GetValue("CollapseMode",
+                JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByObject) - 1;
+            if (collapseMode < 0)
+            {
+                collapseMode = 0;
+            }
+
+            exportSettings.CollapseMode = (JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind) collapseMode;
+            exportSettings.ExportDetail = (JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel) key.GetValue("ExportDetail",
+                JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Medium);
+            exportSettings.SetIncludeMetadata((int) key.GetValue("ExportExcludeMEP", 1) == 1);
+
+            object value = key.GetValue("IncludeLinkedFiles");
+            if (value != null)
+            {
+                exportSettings.SetIncludeMaterials(System.Convert.ToBoolean(value));
+            }
+
+            value = key.GetValue("exportVegetation");
+            if (value != null)
+            {
+                exportSettings.SetIncludeLinks(System.Convert.ToBoolean(value));
+            }
+
+            try
+            {
+                value = key.GetValue("MinimalSize");
+                if (value != null)
+                {
+                    exportSettings.SetSmallObjectThreshold(System.Convert.ToSingle(value.ToString().Replace(",", "."),
+                        System.Globalization.CultureInfo.InvariantCulture));
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            key.Close();
+            return true;
+        }
+
+        private static bool LoadRevitSettings()
+        {
+            revitSettings = new JalreBex.BelneTo.Revit.ExportSettings();
+            ApplyRevitDefaults();
+
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryKeyPath);
+            try
+            {
+                if ((int) key.GetValue("SynchDetail", JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Medium) != 0)
+                {
+                    revitSettings.ExportDetail = JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.High;
+                }
+                else
+                {
+                    revitSettings.ExportDetail = JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Low;
+                }
+
+                revitSettings.ExcludeSmallObjects = (int) key.GetValue("ExcludeSmallObjects", 0) == 1;
+                revitSettings.SetIncludeLights((int) key.GetValue("SynchTMMaterial", 1) == 1);
+                revitSettings.GjREG6Lyx7((int) key.GetValue("SynchTMObject", 1) == 1);
+                revitSettings.SetFlattenHierarchy((int) key.GetValue("SynchBimInfo", 0) == 1);
+                revitSettings.UseFullUV = (int) key.GetValue("UseFullUV", 0) == 1;
+                revitSettings.CollapseMode =
+                    (JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind) key.GetValue("SynchCollapseMode",
+                        JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.NoCollapse);
+                revitSettings.SetIncludeMetadata((int) key.GetValue("SynchExcludeMEP", 1) == 1);
+
+                int port;
+                int.TryParse(key.GetValue("SynchPort", "").ToString(), out port);
+                if (port > 0)
+                {
+                    revitSettings.SetMeshPrecision(port);
+                }
+                else
+                {
+                    revitSettings.SetMeshPrecision(-1);
+                }
+
+                object minimalSize = key.GetValue("MinimalSize");
+                if (minimalSize != null)
+                {
+                    revitSettings.SetSmallObjectThreshold(System.Convert.ToSingle(minimalSize.ToString().Replace(",", "."),
+                        System.Globalization.CultureInfo.InvariantCulture));
+                }
+            }
+            catch (Exception ex)
+            {
+                Diagnostics2.ErrorLogger.JPomPvO6MX("LoadSettings", ex);
+            }
+
+            key.Close();
+            return true;
+        }
+
+        internal static bool SaveRevitSettings()
+        {
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegistryKeyPath, true);
+            if (key == null)
+            {
+                return true;
+            }
+
+            key.SetValue("SynchDetail", (int) revitSettings.ExportDetail);
+            key.SetValue("SynchTMMaterial", System.Convert.ToInt32(revitSettings.GetIncludeLights()));
+            key.SetValue("SynchTMObject", System.Convert.ToInt32(revitSettings.g4uEPIP8AD()));
+            key.SetValue("SynchBimInfo", System.Convert.ToInt32(revitSettings.GetFlattenHierarchy()));
+            key.SetValue("UseFullUV", System.Convert.ToInt32(revitSettings.UseFullUV));
+            key.SetValue("ExcludeSmallObjects", System.Convert.ToInt32(revitSettings.ExcludeSmallObjects));
+            key.SetValue("SynchCollapseMode", (int) revitSettings.CollapseMode);
+            key.SetValue("SynchExcludeMEP", BoolToInt(revitSettings.GetIncludeMetadata()));
+            key.SetValue("SynchPort", revitSettings.GetMeshPrecision());
+            key.SetValue("MinimalSize", revitSettings.GetSmallObjectThreshold());
+            key.Close();
+            return true;
+        }
+
+        internal static bool SaveExportSettings()
+        {
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegistryKeyPath, true);
+            if (key == null)
+            {
+                return true;
+            }
+
+            key.SetValue("ExportContent", (int) exportSettings.ExportContent);
+            key.SetValue("ExportTextures", (int) exportSettings.ExportTextures);
+            key.SetValue("ExportDetail", (int) exportSettings.ExportDetail);
+            key.SetValue("exportVegetation", exportSettings.GetIncludeLinks());
+            key.SetValue("CollapseMode", (int) exportSettings.CollapseMode);
+            key.SetValue("IncludeLinkedFiles", exportSettings.GetIncludeMaterials());
+            key.SetValue("MinimalSize", exportSettings.GetSmallObjectThreshold());
+            key.SetValue("ExportExcludeMEP", BoolToInt(exportSettings.GetIncludeMetadata()));
+            key.Close();
+            return true;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Diagnostics2;
+using Resources2;
+using System;
+using System.Diagnostics;
+
+namespace JalreBex.BelneTo.Revit
+{
+    [Transaction(TransactionMode.Manual)]
+    [Regeneration(RegenerationOption.Manual)]
+    public class TelriroFeedbackAction : IExternalCommand
+    {
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            Result result = Result.Succeeded;
+
+            try
+            {
+                string helpLink = LocalizationManager.GetString("HELPLINK");
+
+                if (!string.IsNullOrEmpty(helpLink))
+                {
+                    Process.Start(helpLink);
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.LogException("NotifyUpdateForm linkLabel", ex);
+            }
+
+            return result;
+        }
+    }
+}

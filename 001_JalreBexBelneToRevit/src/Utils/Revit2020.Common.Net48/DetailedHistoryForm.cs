@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+
+namespace JalreBex.BelneTo.Revit
+{
+    public partial class DetailedHistoryForm : Form
+    {
+        public DetailedHistoryForm(Document Document)
+        {
+            InitializeComponent();
+            FillElementList(Document, AddedtextBox, EventManager.GetAddedElements(Document));
+            FillElementList(Document, ModifiedtextBox, EventManager.GetModifiedElements(Document));
+            FillElementList(Document, DeletedtextBox, EventManager.GetDeletedElements(Document));
+        }
+
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData == Keys.Escape)
+            {
+                Close();
+                return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        private void FillElementList(Document document, TextBox textBox, List<int> elementIds)
+        {
+            var stringBuilder = new StringBuilder();
+            foreach (int id in elementIds)
+            {
+                var elementId = new ElementId(id);
+                long num = ElementGuidRegistry.GuidFactory.v81mMbk0Sd().EkemrwrQWt(id);
+                Element element = document.GetElement(elementId);
+                if (element != null)
+                {
+                    String value = element.Name;
+                    if (String.IsNullOrEmpty(value))
+                    {
+                        value = "   #no name";
+                    }
+
+                    if (element.Category != null)
+                    {
+                        stringBuilder.AppendLine(value + " [ElmtID=" + elementId + "  /  GUID=" +
+                                                 num + "] : " + element.Category.Name);
+                    }
+                    else
+                    {
+                        stringBuilder.AppendLine(value + " [ElmtID=" + elementId + "  /  GUID=" +
+                                                 num + "]");
+                    }
+                }
+                else
+                {
+                    stringBuilder.AppendLine("#missing?? [ElmtID=" + elementId +
+                                             "  /  GUID=" + num + "]");
+                }
+            }
+            textBox.Text = stringBuilder.ToString();
+        }
+
+        private void DetailedHistoryForm_Load(object sender, EventArgs e)
+        {
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                if (components != null)
+                {
+                    components.Dispose();
+                }
+            }
+            base.Dispose(disposing);
+        }
+    }
+}
+
+namespace SceneObjects
+{
+    internal class DummySceneObject : SceneExport2.SceneElement
+    {
+        internal DummySceneObject(SceneExport.SceneExporter exporter, long guid, string name, string type)
+            : base(exporter, guid, name, type)
+        {
+        }
+
+        protected override DalnoRo.Framework.Gallelia.C3DBaseObject CreateBaseObject(DalnoRo.Framework.Gallelia.C3DSceneNode node)
+        {
+            return node.Create3DDummyObject();
+        }
+    }
+}

@@ -1,0 +1,212 @@
+using System;
+
+using System.Runtime.InteropServices;
+
+using System.Runtime.ExceptionServices;
+
+
+
+namespace DalnoRo.Framework.Gallelia{
+
+//###########################################################
+
+// C3DGeomObject
+
+//###########################################################
+
+public class C3DGeomObject : C3DBaseObject
+
+{
+
+    internal Int32 _channeldID;
+
+
+
+    private void ReleaseNativeObject()
+
+    {
+
+
+
+    }
+
+    public unsafe C3DFaceList GetFaceList()
+
+    {
+
+        return new C3DFaceList(Module1.gib((gallelia.C3DGeomObject*)m_native), false);
+
+    }
+
+    public unsafe C3DPointList GetPointList()
+
+    {
+
+        return new C3DPointList(Module1.gic((gallelia.C3DGeomObject*)m_native), false);
+
+    }
+
+    public unsafe CPointNormalChannel GetPointNormalChannel()
+
+    {
+
+        gallelia.CPointNormalChannel* m_native_call = Module1.glx((gallelia.C3DGeomObject*)m_native);
+
+        return (m_native_call == null) ? null : new CPointNormalChannel(m_native_call, false);
+
+    }
+
+    public unsafe CDependentChannels GetChannels()
+
+    {
+
+        gallelia.CDependentChannels* m_native_call = Module1.glw((gallelia.C3DGeomObject*)m_native);
+
+        return (m_native_call == null) ? null : new CDependentChannels(m_native_call, false);
+
+    }
+
+    public unsafe int GetGlobalUVWChannel()
+
+    {
+
+        return (int)Module1.glz((gallelia.C3DGeomObject*)m_native);
+
+    }
+
+    public unsafe int GlobalizeChannels(C3DScene p_scene, [MarshalAs(UnmanagedType.U1)] bool p_removeOthers)
+
+    {
+
+        return (int)Module1.gma((gallelia.C3DGeomObject*)m_native, p_scene.getNative(), p_removeOthers);
+
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+
+    public unsafe bool UnifyNormals()
+
+    {
+
+        return Module1.gmb((gallelia.C3DGeomObject*)m_native);
+
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+
+    public unsafe bool FlipNormals()
+
+    {
+
+        return Module1.gmc((gallelia.C3DGeomObject*)m_native, 0, true);
+
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+
+    public unsafe bool Triangulate()
+
+    {
+
+        return Module1.gmd((gallelia.C3DGeomObject*)m_native, ushort.MaxValue, 0, true);
+
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+
+    public unsafe bool Weld3DPoints(float p_distance)
+
+    {
+
+        return (Module1.gid((gallelia.C3DGeomObject*)m_native, p_distance, 1, ushort.MaxValue, 0) == 0) ? false : true;
+
+    }
+
+    public unsafe CUVWChannel CreateUVWChannel(int channelID)
+
+    {
+
+        gallelia.CUVWChannel* m_native_call = (gallelia.CUVWChannel*)Module1.glv(gallelia._Channel3DType.CHANNEL3D_UVW, (uint)channelID);
+
+        Module1.gly((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)m_native_call);
+
+        return new CUVWChannel(m_native_call, false);
+
+    }
+
+    public unsafe CSpecNormalChannel CreateNormalChannel()
+
+    {
+
+        gallelia.CSpecNormalChannel* m_native_call = (gallelia.CSpecNormalChannel*)Module1.glv(gallelia._Channel3DType.CHANNEL3D_SPECIFIC_NORMALS, uint.MaxValue);
+
+        Module1.gly((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)m_native_call);
+
+        return new CSpecNormalChannel(m_native_call, false);
+
+    }
+
+    // ctor
+
+
+    //-----------------------------------------------------------------------
+
+    // C3DGeomObject::C3DGeomObject()
+
+    //-----------------------------------------------------------------------
+
+    internal unsafe C3DGeomObject(gallelia.C3DGeomObject* p_object, [MarshalAs(UnmanagedType.U1)] bool p_ownsNativeObject)
+
+        : base((gallelia.C3DBaseObject*)p_object, p_ownsNativeObject)
+
+    {
+
+
+
+    }
+
+
+
+    internal unsafe gallelia.C3DGeomObject* getNative()
+
+    {
+
+        return (gallelia.C3DGeomObject*)m_native;
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+
+    protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+
+    {
+
+        if (disposing)
+
+        {
+
+            try
+
+            {
+
+            }
+
+            finally
+
+            {
+
+                base.Dispose(true);
+
+            }
+
+        }
+
+        else
+
+        {
+
+            base.Dispose(false);
+        }
+
+    }
+}
+}
