@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using DalnoRo.Framework.Tools;
 
 using MTVector2  = DalnoRo.Framework.MathLib.Vector2;
 using MTVector3  = DalnoRo.Framework.MathLib.Vector3;
