@@ -122,6 +122,18 @@ public class C3DGeomObject : C3DBaseObject
 
     }
 
+    // Drops the degenerate faces and the unused points.
+
+    [return: MarshalAs(UnmanagedType.U1)]
+
+    public unsafe bool Clean()
+
+    {
+
+        return Module1.gte((gallelia.C3DGeomObject*)m_native);
+
+    }
+
     public unsafe CUVWChannel CreateUVWChannel(int channelID)
 
     {

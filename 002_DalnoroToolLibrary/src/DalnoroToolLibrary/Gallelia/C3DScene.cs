@@ -1,0 +1,87 @@
+using System.Runtime.InteropServices;
+
+namespace DalnoRo.Framework.Gallelia
+{
+    // The scene: a node tree with objects on the nodes, and the materials. It owns every native object made in it.
+    public class C3DScene
+    {
+        private unsafe gallelia.C3DScene* m_native;
+
+        public unsafe C3DScene()
+        {
+            m_native = Module1.gsa();
+        }
+
+        public unsafe C3DSceneNode GetRoot()
+        {
+            return new C3DSceneNode(Module1.gsc(m_native));
+        }
+
+        public unsafe C3DSceneNode CreateChildNode(C3DSceneNode p_parent)
+        {
+            return new C3DSceneNode(Module1.gse(m_native, p_parent.getNative()));
+        }
+
+        // Gives p_node an object that shares the geometry of p_object (in place of the node's own geometry).
+        public unsafe C3DGeomObject CreateObjectInstance(C3DGeomObject p_object, C3DSceneNode p_node)
+        {
+            return new C3DGeomObject(Module1.gsf(m_native, p_object.getNative(), p_node.getNative()), false);
+        }
+
+        public unsafe C3DMaterial CreateMaterial()
+        {
+            return new C3DMaterial(Module1.gsg(m_native));
+        }
+
+        public unsafe void SetScaleFactor(float p_scale)
+        {
+            Module1.gsh(m_native, p_scale);
+        }
+
+        public unsafe int DoOptimisation()
+        {
+            return Module1.gsi(m_native);
+        }
+
+        public unsafe void CollapseSceneByFilter(uint p_key, int[] p_ids, string[] p_names)
+        {
+            Module1.gsj(m_native, p_key, p_ids, p_names, p_ids.Length);
+        }
+
+        public unsafe void CollapseByMaterial()
+        {
+            Module1.gsk(m_native);
+        }
+
+        public unsafe C3DSceneNode CollapseNode(C3DSceneNode p_node, [MarshalAs(UnmanagedType.U1)] bool p_keepLocalTM, uint p_key)
+        {
+            gallelia.C3DSceneNode* m_native_call = Module1.gsl(m_native, p_node.getNative(), p_keepLocalTM, p_key);
+            return (m_native_call == null) ? null : new C3DSceneNode(m_native_call);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool ShiftLocalTMToParent(C3DSceneNode p_node)
+        {
+            return Module1.gsm(m_native, p_node.getNative());
+        }
+
+        public unsafe void ShowHiddenNodes([MarshalAs(UnmanagedType.U1)] bool p_show)
+        {
+            Module1.gsn(m_native, p_show);
+        }
+
+        public unsafe void Delete()
+        {
+            if (m_native != null)
+            {
+                Module1.gsb(m_native);
+                m_native = null;
+            }
+        }
+
+        internal unsafe gallelia.C3DScene* getNative()
+        {
+            return m_native;
+        }
+    }
+}
