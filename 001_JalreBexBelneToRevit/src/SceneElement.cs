@@ -3,7 +3,7 @@ using DalnoRo.Framework.MathLib;
 using DalnoRo.Framework.Gallelia;
 using SceneExport;
 using SceneExport2;
-using ElementGuidRegistry;
+using PackedKeys;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using SceneGeometry;
@@ -12,6 +12,8 @@ namespace SceneExport2
 {
 	internal abstract class SceneElement
 	{
+		internal enum ItemKind { Element, Instance, Proxy, Light, Camera, Dummy }
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal SceneElement(SceneExporter exporter, long guid, string name, string jsonData)
 		{
@@ -285,7 +287,7 @@ namespace SceneExport2
 			{
 				if (this.GetInstanceEntries().Count > 0)
 				{
-					C3DSceneNode hiddenNode = exporter.GetNodeFactory().CreateGroupNode(1f, 1f, 1f, (int)(this.GetSequenceId() & 4294967295L), this.GUID, this.GetJsonData());
+					C3DSceneNode hiddenNode = exporter.GetImporter().CreateCubeNode(1f, 1f, 1f, (int)(this.GetSequenceId() & 4294967295L), this.GUID, this.GetJsonData());
 					hiddenNode.MarkAsHidden(true);
 					if (this.GetChildren().Count == 0)
 					{
@@ -302,7 +304,7 @@ namespace SceneExport2
 			C3DSceneNode targetParent = parentNode;
 			if (resolveParent && parentNode != null)
 			{
-				targetParent = exporter.GetNodeFactory().ResolveParentNode(parentNode, this.GetNodeGuid(), this.GetSourceGuid());
+				targetParent = exporter.GetImporter().SyncNode(parentNode, this.GetNodeGuid(), this.GetSourceGuid());
 				num++;
 				resolveParent = false;
 			}
@@ -311,7 +313,7 @@ namespace SceneExport2
 				targetParent = scene.GetRoot();
 			}
 			C3DSceneNode node = targetParent;
-			if (!((GuidFactory)SceneElement.GetServices()).IsKnown(targetParent.GetObjectGUID()))
+			if (!((PackedKeyIndex)SceneElement.GetServices()).IsSupportedKind(targetParent.GetObjectGUID()))
 			{
 				node = scene.CreateChildNode(targetParent);
 				node.MarkAsSelected(true);
@@ -320,7 +322,7 @@ namespace SceneExport2
 				num++;
 				C3DBaseObject baseObject = this.CreateBaseObject(node);
 				num++;
-				SceneElement.SetObjectGuid(node, targetParent.GetObjectGUID(), this.GUID, GuidFactory.GetInstance().IsKnown(this.GUID));
+				SceneElement.SetObjectGuid(node, targetParent.GetObjectGUID(), this.GUID, PackedKeyIndex.GetInstance().IsSupportedKind(this.GUID));
 				if (SceneElement.IsNameDifferent(this.GetJsonData(), string.Empty))
 				{
 					node.SetJsonData(this.GetJsonData());
@@ -334,9 +336,9 @@ namespace SceneExport2
 					node.SetSubstitutionKey(this.GetSubstitutionKey());
 				}
 				SceneElement.SetIntCustomData2(baseObject, SceneExporter.RootGuid, (int)(this.GetCustomData() & 4294967295L));
-				if (GuidFactory.GetInstance().IsTracked(this.GUID))
+				if (PackedKeyIndex.GetInstance().IsKindFour(this.GUID))
 				{
-					exporter.GetNodeFactory().ExportedNodes.Add(this, node);
+					exporter.GetImporter().NodesByElement.Add(this, node);
 				}
 			}
 			if (SceneElement.CountChildren(this.GetChildren()) != 0 || SceneElement.CountInstanceEntries(this.GetInstanceEntries()) != 0)
@@ -358,7 +360,7 @@ namespace SceneExport2
 				if (geomObject != null)
 				{
 					C3DGeomObject instance = scene.CreateObjectInstance(geomObject, entryNode);
-					long instanceGuid = GuidFactory.GetInstance().CreateGuid(GuidFactory.IdKind.Instance, node.GetObjectGUID(), meshBuilder.GUID, meshBuilder.GetIndex());
+					long instanceGuid = PackedKeyIndex.GetInstance().PackWithFlags(PackedKeyIndex.EntityKind.Instance, node.GetObjectGUID(), meshBuilder.GUID, meshBuilder.GetIndex());
 					meshBuilder.SetIndex(meshBuilder.GetIndex() + 1);
 					SceneElement.SetNodeName(entryNode, SceneElement.GetEntryName(meshBuilder) + "_" + (instanceGuid & 65535L));
 					entryNode.SetObjectGUID(node.GetObjectGUID(), instanceGuid, false);
@@ -368,7 +370,7 @@ namespace SceneExport2
 				else
 				{
 					geomObject = entryNode.Create3DGeomObject();
-					if (meshBuilder.StreamIn(exporter, scene, geomObject))
+					if (meshBuilder.BuildGeometry(exporter, scene, geomObject))
 					{
 						SceneElement.SetGeometry(meshBuilder, geomObject);
 						SceneElement.AttachNode(meshBuilder, entryNode);
@@ -463,7 +465,7 @@ namespace SceneExport2
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object GetServices()
 		{
-			return GuidFactory.GetInstance();
+			return PackedKeyIndex.GetInstance();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

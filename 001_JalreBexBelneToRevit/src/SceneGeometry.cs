@@ -41,6 +41,15 @@ internal class MeshBuilder {
 
     private LinkedList<uint> faceIndices;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal MeshBuilder(SceneExporter exporter, long guid, string label) {
+        SetExporter(exporter);
+        GUID = guid;
+        SetLabel(label);
+        SetVertices(new LinkedList<MeshVertex>());
+        SetFaceIndices(new LinkedList<uint>());
+    }
+
     internal long GUID {
         [MethodImpl(MethodImplOptions.NoInlining)]
         get {

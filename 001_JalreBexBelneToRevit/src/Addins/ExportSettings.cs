@@ -20,6 +20,12 @@ namespace JalreBex.BelneTo.Revit
         private int meshPrecision;
         private bool includeMetadata;
 
+        internal enum ExportContentKind { Model, SelectedOnly }
+        internal enum TextureExportMode { Export, Standard, None }
+        internal enum CollapseModeKind { ByElement, ByFamily, ByMaterial, None, ByGroup, ByGroupHierarchy }
+        internal enum ExportDetailLevel { Low, Medium, High }
+        internal enum ExportOptionKind { }
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal object CloneSettings()
         {

@@ -138,7 +138,7 @@ namespace JalreBex.BelneTo.Revit
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLogger.LogException("ExportSettingsDialog", ex);
+				Logging.Logger.LogException("ExportSettingsDialog", ex);
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace JalreBex.BelneTo.Revit
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLogger.LogException("onlineHelplinkLabel", ex);
+				Logging.Logger.LogException("onlineHelplinkLabel", ex);
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace JalreBex.BelneTo.Revit
 			}
 			catch (Exception ex)
 			{
-				Diagnostics2.ErrorLogger.LogException("ExportButton", ex);
+				Logging.Logger.LogException("ExportButton", ex);
 			}
 			ExportSettingsStore.SaveExportSettings();
 			ExportFilePath = string.Empty;

@@ -63,12 +63,12 @@ namespace RevitExport
       System.Int64 Id;
       if (document.SiteLocation != null)
       {
-        Id = ElementGuidRegistry.GuidFactory.GetInstance().GenerateId(ElementGuidRegistry.GuidFactory.IdKind.Project, document.SiteLocation.Id.IntegerValue, instanceIndex);
+        Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Project, document.SiteLocation.Id.IntegerValue, instanceIndex);
       }
       else
       {
         Autodesk.Revit.DB.View3D View = Bridge.RevitMaterialExporter.FindDefault3DView(document);
-        Id = (View != null) ? ElementGuidRegistry.GuidFactory.GetInstance().GenerateId(ElementGuidRegistry.GuidFactory.IdKind.Project, View.Id.IntegerValue, instanceIndex) : ElementGuidRegistry.GuidFactory.GetInstance().GenerateId(ElementGuidRegistry.GuidFactory.IdKind.Project, document.PathName.GetHashCode(), instanceIndex);
+        Id = (View != null) ? PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Project, View.Id.IntegerValue, instanceIndex) : PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Project, document.PathName.GetHashCode(), instanceIndex);
       }
 
       if (!names.ContainsKey(Id))
@@ -97,7 +97,7 @@ namespace RevitExport
       collector.WhereElementIsNotElementType();
       try
       {
-        if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Selection)
+        if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.SelectedOnly)
         {
           System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId> selectedElements = null;
 
@@ -107,7 +107,7 @@ namespace RevitExport
       }
       catch (Exception e)
       {
-        Diagnostics2.ErrorLogger.LogError("MooPrePassExportContext:Start", e);
+        Logging.Logger.LogException("MooPrePassExportContext:Start", e);
       }
 
       return true;
@@ -168,7 +168,7 @@ namespace RevitExport
           if (Elem.IsTemplate)
             continue;
           System.Boolean Found = false;
-          if (exporter.GetState() == SceneExport.SceneExporter.ExportState.Selective)
+          if (exporter.GetState() == SceneExport.SceneExporter.ExportState.Update)
           {
             Autodesk.Revit.DB.Element TempElem = null;
 
@@ -198,7 +198,7 @@ namespace RevitExport
 
           if (!Found)
             continue;
-          System.Int64 cameraHash = ElementGuidRegistry.GuidFactory.GetInstance().GenerateId(ElementGuidRegistry.GuidFactory.IdKind.Camera, Elem.Id.IntegerValue, instanceIndex);
+          System.Int64 cameraHash = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Camera, Elem.Id.IntegerValue, instanceIndex);
           if (!names.ContainsKey(cameraHash))
           {
             names.Add(cameraHash, Elem.Name);
@@ -207,7 +207,7 @@ namespace RevitExport
       }
       catch (System.Exception ex)
       {
-        Diagnostics2.ErrorLogger.LogError("MooPrePassExportContext:OnViewEnd", ex);
+        Logging.Logger.LogException("MooPrePassExportContext:OnViewEnd", ex);
       }
 
       return;
@@ -220,11 +220,11 @@ namespace RevitExport
         instanceIndex = instanceBase;
         elementStack.Push(elementId);
         Autodesk.Revit.DB.Element elem = documentStack.Peek().GetElement(elementId);
-        ElementGuidRegistry.GuidFactory.IdKind CategoryHolder = ElementGuidRegistry.GuidFactory.IdKind.Element;
-        System.Int64 Id = ElementGuidRegistry.GuidFactory.GetInstance().GenerateId(CategoryHolder, elementId.IntegerValue, instanceIndex);
+        PackedKeys.PackedKeyIndex.EntityKind CategoryHolder = PackedKeys.PackedKeyIndex.EntityKind.Element;
+        System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(CategoryHolder, elementId.IntegerValue, instanceIndex);
         System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId> selectedElements = null;
 
-        if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Selection)
+        if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.SelectedOnly)
         {
           selectedElements = selectionStack.Peek();
         }
@@ -241,7 +241,7 @@ namespace RevitExport
           }
         }
 
-        if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Selection && activeSelectionId == Autodesk.Revit.DB.ElementId.InvalidElementId)
+        if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.SelectedOnly && activeSelectionId == Autodesk.Revit.DB.ElementId.InvalidElementId)
         {
           System.Boolean selected = selectedElements.Contains(elem.Id);
 
@@ -291,7 +291,7 @@ namespace RevitExport
       }
       catch (System.Exception e)
       {
-        Diagnostics2.ErrorLogger.LogError("MooPrePassExportContext:OnElementBegin", e);
+        Logging.Logger.LogException("MooPrePassExportContext:OnElementBegin", e);
         return Autodesk.Revit.DB.RenderNodeAction.Proceed;
       }
     }
@@ -376,7 +376,7 @@ namespace RevitExport
             }
           }
 
-          System.Int64 Id = ElementGuidRegistry.GuidFactory.GetInstance().GenerateId(ElementGuidRegistry.GuidFactory.IdKind.Link, groupElemId.IntegerValue, instanceBase);
+          System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Link, groupElemId.IntegerValue, instanceBase);
 
           if (!names.ContainsKey(Id))
           {
@@ -396,7 +396,7 @@ namespace RevitExport
 
           InView.WhereElementIsNotElementType();
 
-          if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Selection)
+          if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.SelectedOnly)
           {
             System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId> selectedElements = selectionStack.Peek();
 
@@ -418,7 +418,7 @@ namespace RevitExport
         }
         catch (System.Exception e)
         {
-          Diagnostics2.ErrorLogger.LogError("MooPrePassExportContext:OnLinkBegin", e);
+          Logging.Logger.LogException("MooPrePassExportContext:OnLinkBegin", e);
         }
       }
 
@@ -443,7 +443,7 @@ namespace RevitExport
       {
         if (node.GetDocument() != null)
         {
-          if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Selection)
+          if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.SelectedOnly)
           {
             selectionStack.Pop();
           }
@@ -453,7 +453,7 @@ namespace RevitExport
       }
       catch (System.Exception e)
       {
-        Diagnostics2.ErrorLogger.LogError("MooPrePassExportContext:OnLinkEnd", e);
+        Logging.Logger.LogException("MooPrePassExportContext:OnLinkEnd", e);
       }
 
       return;
@@ -462,7 +462,7 @@ namespace RevitExport
     public void OnLight(Autodesk.Revit.DB.LightNode node)
     {
       instanceIndex++;
-      System.Int64 Id = ElementGuidRegistry.GuidFactory.GetInstance().GenerateId(ElementGuidRegistry.GuidFactory.IdKind.Light, CurrentElementId.IntegerValue, instanceIndex);
+      System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Light, CurrentElementId.IntegerValue, instanceIndex);
 
       if (!names.ContainsKey(Id))
       {
@@ -475,7 +475,7 @@ namespace RevitExport
     public void OnRPC(Autodesk.Revit.DB.RPCNode node)
     {
       instanceIndex++;
-      System.Int64 Id = ElementGuidRegistry.GuidFactory.GetInstance().GenerateId(ElementGuidRegistry.GuidFactory.IdKind.Rpc, CurrentElementId.IntegerValue, instanceIndex);
+      System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Rpc, CurrentElementId.IntegerValue, instanceIndex);
 
       while (!names.ContainsKey(Id))
       {

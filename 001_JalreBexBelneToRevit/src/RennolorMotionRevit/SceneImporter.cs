@@ -16,6 +16,20 @@ namespace SceneImport {
         internal static SceneImporter Instance;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal SceneImporter(SceneExport.SceneExporter a, DalnoRo.Framework.Gallelia.C3DScene e) {
+            SetExporter(a);
+            SetScene(e);
+            SetItems(new System.Collections.Generic.List<SceneExport2.SceneElement>());
+            SetPendingItems(new System.Collections.Generic.List<SceneExport2.SceneElement>());
+            nodeStack = new System.Collections.Generic.Stack<DalnoRo.Framework.Gallelia.C3DSceneNode>();
+            cubeGroups = new System.Collections.Generic.Dictionary<int, SceneImporter.NodeEntry>();
+            groupNodes = new System.Collections.Generic.Dictionary<long, DalnoRo.Framework.Gallelia.C3DSceneNode>();
+            NodesByKey = new System.Collections.Generic.Dictionary<long, DalnoRo.Framework.Gallelia.C3DSceneNode>();
+            NodesByElement = new System.Collections.Generic.Dictionary<SceneExport2.SceneElement, DalnoRo.Framework.Gallelia.C3DSceneNode>();
+            itemsById = new System.Collections.Generic.Dictionary<long, SceneExport2.SceneElement>();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal string GetSourceName() {
             return sourceName;
         }
@@ -87,7 +101,7 @@ namespace SceneImport {
                 string groupName = GetExporter().GetGuidName(groupKey);
                 groupNode.SetName(groupName);
                 groupNodes.Add(groupKey, groupNode);
-                groupNode.SetObjectGUID(parent.GetObjectGUID(), ComposeGuid(ElementGuidRegistry.GuidFactory.GetInstance(), ElementGuidRegistry.GuidFactory.IdKind.Group, (int)(groupKey & 4294967295L), (int)(groupKey >> 32)), false);
+                groupNode.SetObjectGUID(parent.GetObjectGUID(), ComposeGuid(PackedKeys.PackedKeyIndex.GetInstance(), PackedKeys.PackedKeyIndex.EntityKind.Group, (int)(groupKey & 4294967295L), (int)(groupKey >> 32)), false);
                 if (collapseMode == JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByGroup
                     || collapseMode == JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByGroupHierarchy) {
                     groupNode.SetCollapseKey(groupName, groupKey);
@@ -101,7 +115,7 @@ namespace SceneImport {
             string nodeName = GetExporter().GetGuidName(nodeKey);
             node.SetName(nodeName);
             NodesByKey.Add(nodeKey, node);
-            node.SetObjectGUID(groupNode.GetObjectGUID(), ElementGuidRegistry.GuidFactory.GetInstance().CreateGuid(ElementGuidRegistry.GuidFactory.IdKind.Element, (int)(nodeKey & 4294967295L), (int)(nodeKey >> 32)), false);
+            node.SetObjectGUID(groupNode.GetObjectGUID(), PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Element, (int)(nodeKey & 4294967295L), (int)(nodeKey >> 32)), false);
             if (collapseMode == JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByGroup
                 || collapseMode == JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByGroupHierarchy) {
                 node.SetCollapseKey(GetExporter().GetGuidName(groupKey), groupKey);
@@ -120,7 +134,7 @@ namespace SceneImport {
             if (!cubeGroups.TryGetValue(k, out n)) {
                 n = new SceneImporter.NodeEntry();
                 n.Node = (DalnoRo.Framework.Gallelia.C3DSceneNode)CreateChildNode2(GetScene(), nodeStack.Peek());
-                n.Node.SetObjectGUID(nodeStack.Peek().GetObjectGUID(), ElementGuidRegistry.GuidFactory.GetInstance().CreateGuid(ElementGuidRegistry.GuidFactory.IdKind.CubeGroup, k, 0), false);
+                n.Node.SetObjectGUID(nodeStack.Peek().GetObjectGUID(), PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.CubeGroup, k, 0), false);
                 n.Node.MarkAsHidden(true);
                 n.Node.Create3DGroupObject();
                 n.Node.SetName(GetExporter().GetGuidName(k));
@@ -224,13 +238,13 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static long ComposeGuid(object a, ElementGuidRegistry.GuidFactory.IdKind e, int j, int k) {
-            return ((ElementGuidRegistry.GuidFactory)a).CreateGuid(e, j, k);
+        internal static long ComposeGuid(object a, PackedKeys.PackedKeyIndex.EntityKind e, int j, int k) {
+            return ((PackedKeys.PackedKeyIndex)a).Pack(e, j, k);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object GetGuidFactory() {
-            return ElementGuidRegistry.GuidFactory.GetInstance();
+            return PackedKeys.PackedKeyIndex.GetInstance();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -52,7 +52,7 @@ namespace TelriRo.RevitExport
 
         internal static void SetObjectSync(object settings, bool value)
         {
-            ((JalreBex.BelneTo.Revit.ExportSettings) settings).GjREG6Lyx7(value);
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetOptionFlag(value);
         }
 
         internal static object GetInvariantCulture()
@@ -67,7 +67,7 @@ namespace TelriRo.RevitExport
 
         internal static bool GetObjectSyncFlag(object settings)
         {
-            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).g4uEPIP8AD();
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetOptionFlag();
         }
 
         internal static bool GetBimInfoFlag(object settings)
@@ -154,17 +154,17 @@ namespace TelriRo.RevitExport
         internal static void ApplyRevitDefaults()
         {
             revitSettings.ExportContent = JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Model;
-            revitSettings.ExportTextures = JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode.Full;
+            revitSettings.ExportTextures = JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode.Export;
             revitSettings.SetIncludeLinks(true);
             revitSettings.SetSmallObjectThreshold(0.05f);
             revitSettings.SetIncludeMaterials(true);
             revitSettings.ExportDetail = JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Low;
             revitSettings.ExcludeSmallObjects = false;
             revitSettings.SetIncludeLights(true);
-            revitSettings.GjREG6Lyx7(true);
+            revitSettings.SetOptionFlag(true);
             revitSettings.SetFlattenHierarchy(false);
             revitSettings.UseFullUV = false;
-            revitSettings.CollapseMode = JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByObject;
+            revitSettings.CollapseMode = JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByElement;
             revitSettings.SetIncludeMetadata(true);
             revitSettings.SetMeshPrecision(-1);
         }
@@ -179,7 +179,7 @@ namespace TelriRo.RevitExport
             exportSettings.SetIncludeMaterials(true);
             exportSettings.ExportDetail = JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Medium;
             exportSettings.SetIncludeLights(true);
-            exportSettings.GjREG6Lyx7(true);
+            exportSettings.SetOptionFlag(true);
             exportSettings.SetFlattenHierarchy(false);
             exportSettings.UseFullUV = false;
             exportSettings.CollapseMode = JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByMaterial;
@@ -200,7 +200,7 @@ namespace TelriRo.RevitExport
                 JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode.Standard);
 
             int collapseMode = (int) key.GetValue("CollapseMode",
-                JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByObject) - 1;
+                JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByElement);
             if (collapseMode < 0)
             {
                 collapseMode = 0;
@@ -259,12 +259,12 @@ namespace TelriRo.RevitExport
 
                 revitSettings.ExcludeSmallObjects = (int) key.GetValue("ExcludeSmallObjects", 0) == 1;
                 revitSettings.SetIncludeLights((int) key.GetValue("SynchTMMaterial", 1) == 1);
-                revitSettings.GjREG6Lyx7((int) key.GetValue("SynchTMObject", 1) == 1);
+                revitSettings.SetOptionFlag((int) key.GetValue("SynchTMObject", 1) == 1);
                 revitSettings.SetFlattenHierarchy((int) key.GetValue("SynchBimInfo", 0) == 1);
                 revitSettings.UseFullUV = (int) key.GetValue("UseFullUV", 0) == 1;
                 revitSettings.CollapseMode =
                     (JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind) key.GetValue("SynchCollapseMode",
-                        JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.NoCollapse);
+                        JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.None);
                 revitSettings.SetIncludeMetadata((int) key.GetValue("SynchExcludeMEP", 1) == 1);
 
                 int port;
@@ -287,7 +287,7 @@ namespace TelriRo.RevitExport
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLogger.JPomPvO6MX("LoadSettings", ex);
+                Logging.Logger.LogException("LoadSettings", ex);
             }
 
             key.Close();
@@ -304,7 +304,7 @@ namespace TelriRo.RevitExport
 
             key.SetValue("SynchDetail", (int) revitSettings.ExportDetail);
             key.SetValue("SynchTMMaterial", System.Convert.ToInt32(revitSettings.GetIncludeLights()));
-            key.SetValue("SynchTMObject", System.Convert.ToInt32(revitSettings.g4uEPIP8AD()));
+            key.SetValue("SynchTMObject", System.Convert.ToInt32(revitSettings.GetOptionFlag()));
             key.SetValue("SynchBimInfo", System.Convert.ToInt32(revitSettings.GetFlattenHierarchy()));
             key.SetValue("UseFullUV", System.Convert.ToInt32(revitSettings.UseFullUV));
             key.SetValue("ExcludeSmallObjects", System.Convert.ToInt32(revitSettings.ExcludeSmallObjects));

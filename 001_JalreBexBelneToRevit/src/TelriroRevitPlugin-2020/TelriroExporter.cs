@@ -6,7 +6,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Bridge;
-using Diagnostics2;
+using Logging;
 using ExportContexts;
 using Resources2;
 using SceneExport;
@@ -103,7 +103,7 @@ namespace JalreBex.BelneTo.Revit
 
             if (destPath == string.Empty)
             {
-                ErrorLogger.LogError("ErrorReturned", "Invalid path");
+                Logger.WriteLogEntry("ErrorReturned", "Invalid path");
                 return exportResult;
             }
 
@@ -121,12 +121,12 @@ namespace JalreBex.BelneTo.Revit
 
                 var directoryName = Path.GetDirectoryName(path);
 
-                ExportFolder = directoryName + "\\" + (exportData.ExportTextures == ExportSettings.TextureExportMode.Export
+                ExportFolder = Path.Combine(directoryName, exportData.ExportTextures == ExportSettings.TextureExportMode.Export
                     ? "tmp" : "textures");
 
                 try
                 {
-                    if (exportData.ExportTextures != ExportSettings.TextureExportMode.DontExportTextures)
+                    if (exportData.ExportTextures != ExportSettings.TextureExportMode.None)
                     {
                         Directory.CreateDirectory(ExportFolder);
 
@@ -135,7 +135,7 @@ namespace JalreBex.BelneTo.Revit
                 }
                 catch (Exception ex)
                 {
-                    ErrorLogger.LogException("Texture CreateDirectory", ex);
+                    Logger.LogException("Texture CreateDirectory", ex);
                 }
 
                 RevitMaterialExporter.AddExcludedCategories(document.ActiveView, exportData.GetIncludeMetadata());
@@ -150,18 +150,18 @@ namespace JalreBex.BelneTo.Revit
 
                 if (view3d == null)
                 {
-                    ErrorLogger.LogError("ErrorReturned", "No active 3D view found");
+                    Logger.WriteLogEntry("ErrorReturned", "No active 3D view found");
                 }
                 else
                 {
-                    exported = ExportView3D(mooDoc, mooDoc.GetScene(), document, view3d, exportData);
+                    exported = ExportView3D(mooDoc, mooDoc.GetImporter(), document, view3d, exportData);
                 }
 
                 exportSettingsDialog.SetProgress(90);
 
                 if (!exported)
                 {
-                    ErrorLogger.LogError("ErrorReturned", "Export not completed");
+                    Logger.WriteLogEntry("ErrorReturned", "Export not completed");
                 }
                 else
                 {
@@ -172,18 +172,18 @@ namespace JalreBex.BelneTo.Revit
                     {
                         exportResult = ExportResult.AllDone;
                     }
-                    else if ((mooDoc.GetScene() != null && mooDoc.GetScene().HasPendingItems()) || num == 0)
+                    else if ((mooDoc.GetImporter() != null && mooDoc.GetImporter().HasPendingItems()) || num == 0)
                     {
                         exportResult = ExportResult.NothingDone;
                     }
-                    else if (mooDoc.GetScene() == null)
+                    else if (mooDoc.GetImporter() == null)
                     {
-                        ErrorLogger.LogError("ErrorReturned", "Scene is null");
+                        Logger.WriteLogEntry("ErrorReturned", "Scene is null");
                         exportResult = ExportResult.ErrorReturned;
                     }
                     else
                     {
-                        ErrorLogger.LogError("ErrorReturned",
+                        Logger.WriteLogEntry("ErrorReturned",
                             "Save returned an error code " + num);
                         exportResult = ExportResult.ErrorReturned;
                     }
@@ -213,7 +213,7 @@ namespace JalreBex.BelneTo.Revit
             }
             catch (Exception ex)
             {
-                ErrorLogger.LogException("StartExport", ex);
+                Logger.LogException("StartExport", ex);
             }
 
             transaction.Commit();
@@ -255,7 +255,7 @@ namespace JalreBex.BelneTo.Revit
             }
             catch (Exception ex)
             {
-                ErrorLogger.LogException("ExportView3D", ex);
+                Logger.LogException("ExportView3D", ex);
                 geometryCExporterContext.progressCallback -= UpdateProgress;
                 return false;
             }

@@ -1,7 +1,7 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Diagnostics2;
+using Logging;
 using Resources2;
 using System;
 using System.Diagnostics;
@@ -27,7 +27,7 @@ namespace JalreBex.BelneTo.Revit
             }
             catch (Exception ex)
             {
-                ErrorLogger.LogException("NotifyUpdateForm linkLabel", ex);
+                Logger.LogException("NotifyUpdateForm linkLabel", ex);
             }
 
             return result;

@@ -13,14 +13,14 @@ using DalnoRo.Framework.MathLib;
 
 using JalreBex.BelneTo.Revit;
 using SceneMaterials;
-using ElementGuidRegistry;
+using PackedKeys;
 using SceneExport;
 using SceneExport2;
 using SceneImport;
 using SceneGeometry;
 using Bridge;
 using RevitDocumentCache;
-using Diagnostics2;
+using Logging;
 using TelriRo.CameraNodes;
 
 namespace ExportContexts
@@ -115,6 +115,45 @@ namespace ExportContexts
 			return null;
 		}
 
+		internal ModelExportContext(Autodesk.Revit.ApplicationServices.Application hApplication, SceneExporter hSceneExporter,
+			UIDocument hUIDocument, SceneImporter hSceneImporter, Document hDocument, ExportSettings hExportSettings)
+		{
+			m_hDocument = hDocument;
+			m_hSceneExporter = hSceneExporter;
+			m_hExportSettings = hExportSettings;
+			m_hUIDocument = hUIDocument;
+			CameraElementIds = new HashSet<ElementId>();
+			CacheBBoxes = new Dictionary<int, BoundingBoxXYZ>();
+			CacheAssets = new Dictionary<string, Autodesk.Revit.DB.Visual.Asset>();
+			m_transformStack.Push(Transform.Identity);
+			CacheScenes.Add("", "DefaultScene");
+			m_documentStack.Push(hDocument);
+
+			if (!CacheScenes.TryGetValue(hDocument.PathName, out string cSceneName) && RevitMaterialExporter.TryGetFileName(hDocument.PathName, out cSceneName))
+			{
+				CacheScenes.Add(hDocument.PathName, cSceneName);
+			}
+
+			m_hSceneExporter.SetRemapTable(new Dictionary<int, int>());
+
+			long iRootGuid;
+			if (hDocument.SiteLocation != null)
+			{
+				iRootGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Project, hDocument.SiteLocation.Id.IntegerValue, m_iNodeCounter);
+			}
+			else
+			{
+				View3D hView3D = RevitMaterialExporter.FindDefault3DView(hDocument);
+				iRootGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Project, hView3D != null ? hView3D.Id.IntegerValue : hDocument.PathName.GetHashCode(), m_iNodeCounter);
+			}
+
+			SceneElement hRoot = m_hSceneExporter.GetImporter().CreateItem(iRootGuid, cSceneName, null, string.Empty, SceneElement.ItemKind.Element);
+			m_sceneElementStack.Push(hRoot);
+			hRoot.SetIsVisible(true);
+			m_meshCacheStack.Push(new Dictionary<int, MeshBuilder>());
+			m_cExportCategory = hDocument.Settings.Categories.get_Item(BuiltInCategory.OST_Planting);
+		}
+
 		public bool Start()
 		{
 			var hCurrentCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
@@ -144,7 +183,7 @@ namespace ExportContexts
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.Log("MooExportContext:Start", ex);
+				Logger.LogException("MooExportContext:Start", ex);
 				m_iNumOfComps = 1;
 			}
 
@@ -180,7 +219,7 @@ namespace ExportContexts
 
 				if (!hMeshCache.TryGetValue(m_cCurrentMaterialId.IntegerValue, out hMesh))
 				{
-					long iMeshId = GuidFactory.GetInstance().CreateId(GuidFactory.IdKind.Mesh, GetCurrentInstanceId().IntegerValue, m_iNodeCounter);
+					long iMeshId = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Mesh, GetCurrentInstanceId().IntegerValue, m_iNodeCounter);
 
 					hMesh = new MeshBuilder(m_hSceneExporter, iMeshId, "Mesh" + m_iNodeCounter);
 					hMesh.SetEntryId(m_cCurrentMaterialId.IntegerValue);
@@ -247,7 +286,7 @@ namespace ExportContexts
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.Log("MooExportContext:OnPolymesh", ex);
+				Logger.LogException("MooExportContext:OnPolymesh", ex);
 			}
 		}
 
@@ -290,8 +329,8 @@ namespace ExportContexts
 					return;
 				}
 
-				m_hCurrentMaterial = new MaterialBinding(m_hSceneExporter, GuidFactory.GetInstance().CreateId(GuidFactory.IdKind.Material, iMaterialId, 0), cMaterial.Name);
-				m_hCurrentMaterial.SetName("");
+				m_hCurrentMaterial = new MaterialBinding(m_hSceneExporter, PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Material, iMaterialId, 0), cMaterial.Name);
+				m_hCurrentMaterial.SetSubstitutionKey("");
 
 				if (cMaterial.Color.IsValid)
 				{
@@ -302,7 +341,7 @@ namespace ExportContexts
 					m_hCurrentMaterial.SetDiffuseColor(default(Color3));
 				}
 
-				m_hCurrentMaterial.SetAlpha(0.01f * (100 - cMaterial.Transparency));
+				m_hCurrentMaterial.SetTransparency(0.01f * (100 - cMaterial.Transparency));
 
 				Autodesk.Revit.DB.Visual.Asset hMaterialAsset = null;
 				var hAppearance = hMaterialDocument.GetElement(cMaterial.AppearanceAssetId) as AppearanceAssetElement;
@@ -323,7 +362,7 @@ namespace ExportContexts
 
 						if (hValueProp != null)
 						{
-							m_hCurrentMaterial.SetName(hValueProp.GetValue(hVersionProp).ToString());
+							m_hCurrentMaterial.SetSubstitutionKey(hValueProp.GetValue(hVersionProp).ToString());
 						}
 					}
 
@@ -332,7 +371,7 @@ namespace ExportContexts
 
 					if (m_hExportSettings.ExportTextures != ExportSettings.TextureExportMode.None)
 					{
-						string cExportFolder = m_hSceneExporter.GetTextureFolder();
+						string cExportFolder = m_hSceneExporter.GetTexturePath();
 
 						if (exporter != null)
 						{
@@ -350,7 +389,7 @@ namespace ExportContexts
 						{
 							string cTextureName = "img-" + cTexturePath.GetHashCode().ToString();
 
-							if (m_hExportSettings.ExportTextures != ExportSettings.TextureExportMode.SourcePath)
+							if (m_hExportSettings.ExportTextures != ExportSettings.TextureExportMode.Export)
 							{
 								var hTextureFolder = new DirectoryInfo(cExportFolder);
 								m_hSceneExporter.AddAttribute(cTextureName, hTextureFolder.Name + "\\" + Path.GetFileName(cTexturePath));
@@ -360,11 +399,11 @@ namespace ExportContexts
 								m_hSceneExporter.AddAttribute(cTextureName, cTexturePath);
 							}
 
-							m_hCurrentMaterial.SetTextureName(cTextureName);
-							m_hCurrentMaterial.SetGlossiness(fGlossiness);
+							m_hCurrentMaterial.SetMaterialKey(cTextureName);
+							m_hCurrentMaterial.SetIntensity(fGlossiness);
 							m_hCurrentMaterial.SetRoughness(fRoughness);
-							m_hCurrentMaterial.SetReflectivity(fReflectivity);
-							m_hCurrentMaterial.SetOpacity(fOpacity);
+							m_hCurrentMaterial.SetDensity(fReflectivity);
+							m_hCurrentMaterial.SetGlossiness(fOpacity);
 						}
 					}
 
@@ -375,7 +414,7 @@ namespace ExportContexts
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.Log("MooExportContext:OnMaterial", ex);
+				Logger.LogException("MooExportContext:OnMaterial", ex);
 			}
 		}
 
@@ -391,7 +430,7 @@ namespace ExportContexts
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.Log("MooExportContext:GetMaterialName", ex);
+				Logger.LogException("MooExportContext:GetMaterialName", ex);
 			}
 
 			return "";
@@ -409,7 +448,7 @@ namespace ExportContexts
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.Log("MooExportContext:IsMaterialValid", ex);
+				Logger.LogException("MooExportContext:IsMaterialValid", ex);
 			}
 
 			return false;
@@ -492,7 +531,7 @@ namespace ExportContexts
 						continue;
 					}
 
-					long iViewGuid = GuidFactory.GetInstance().CreateId(GuidFactory.IdKind.Camera, hView.Id.IntegerValue, m_iNodeCounter);
+					long iViewGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Camera, hView.Id.IntegerValue, m_iNodeCounter);
 					SceneElement hCameraNode = m_hSceneExporter.GetImporter().CreateItem(iViewGuid, hView.ViewName, null, string.Empty, SceneElement.ItemKind.Camera);
 
 					if (exporter == null && !EventManager.WasSynchronized(m_documentStack.Peek()))
@@ -510,7 +549,7 @@ namespace ExportContexts
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.Log("MooExportContext:OnViewEnd", ex);
+				Logger.LogException("MooExportContext:OnViewEnd", ex);
 			}
 		}
 
@@ -559,9 +598,9 @@ namespace ExportContexts
 
 				Element elem = m_documentStack.Peek().GetElement(id);
 
-				long iElementGuid = GuidFactory.GetInstance().CreateId(GuidFactory.IdKind.Element, id.IntegerValue, m_iNodeCounter);
-				GuidFactory.GetInstance().RegisterId(id.IntegerValue, iElementGuid);
-				GuidFactory.GetInstance().RegisterId(elem.GetTypeId().IntegerValue, iElementGuid);
+				long iElementGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Element, id.IntegerValue, m_iNodeCounter);
+				PackedKeyIndex.GetInstance().Register(id.IntegerValue, iElementGuid);
+				PackedKeyIndex.GetInstance().Register(elem.GetTypeId().IntegerValue, iElementGuid);
 
 				ICollection<ElementId> cSelectedIds = null;
 
@@ -669,7 +708,7 @@ namespace ExportContexts
 						long iSequenceId = 0L;
 						long iNodeGuid = 0L;
 
-						iElementGuid = GuidFactory.GetInstance().CreateId(GuidFactory.IdKind.Element, m_cRootElementId.IntegerValue, m_iNodeCounter);
+						iElementGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Element, m_cRootElementId.IntegerValue, m_iNodeCounter);
 
 						SceneElement hSceneElement = m_hSceneExporter.GetImporter().CreateItem(iElementGuid, GetCurrentEntityName(), GetCurrentSceneElement(), string.Empty, SceneElement.ItemKind.Element);
 
@@ -779,7 +818,7 @@ namespace ExportContexts
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.Log("MooExportContext:OnElementBegin", ex);
+				Logger.LogException("MooExportContext:OnElementBegin", ex);
 			}
 
 			m_sceneElementStack.Push(null);
@@ -823,7 +862,7 @@ namespace ExportContexts
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.Log("MooExportContext:OnElementEnd", ex);
+				Logger.LogException("MooExportContext:OnElementEnd", ex);
 			}
 
 			m_elementIdStack.Pop();
@@ -907,7 +946,7 @@ namespace ExportContexts
 			bool bIsSubstituted = hParameter != null && hParameter.HasValue;
 
 			SceneElement hParent = GetCurrentSceneElement();
-			long iInstanceGuid = GuidFactory.GetInstance().CreateId(GuidFactory.IdKind.Instance, GetCurrentInstanceId().IntegerValue, m_iNodeCounter);
+			long iInstanceGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Instance, GetCurrentInstanceId().IntegerValue, m_iNodeCounter);
 
 			SceneElement hInstance = m_hSceneExporter.GetImporter().CreateItem(iInstanceGuid, node.NodeName, hParent, string.Empty,
 				bIsSubstituted ? SceneElement.ItemKind.Proxy : SceneElement.ItemKind.Instance);
@@ -921,7 +960,7 @@ namespace ExportContexts
 			hInstance.SetDepth(iGroupKey);
 			hInstance.SetTransform(RevitMaterialExporter.ToMatrix(m_transformStack.Peek()));
 
-			if (bIsSubstituted && m_hExportSettings.GetSubstituteAssets())
+			if (bIsSubstituted && m_hExportSettings.GetOptionFlag())
 			{
 				hInstance.SetSubstitutionKey2(hParameter.AsString());
 			}
@@ -972,7 +1011,7 @@ namespace ExportContexts
 					int iGroupKey = GetCurrentSceneElement().GetDepth();
 
 					m_hSceneExporter.GetNodeGroups()[iGroupKey] = GetCurrentSceneElement().GetInstanceEntries();
-					m_hSceneExporter.GetGroupOwners()[iGroupKey] = GetCurrentElement().Id.IntegerValue;
+					m_hSceneExporter.GetRemapTable()[iGroupKey] = GetCurrentElement().Id.IntegerValue;
 				}
 			}
 
@@ -1044,7 +1083,7 @@ namespace ExportContexts
 						CacheScenes.Add(hLinkedDocument.PathName, currExportPathTmp);
 					}
 
-					long iLinkGuid = GuidFactory.GetInstance().CreateId(GuidFactory.IdKind.Link, cLinkInstanceId.IntegerValue, m_iDocumentIndex);
+					long iLinkGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Link, cLinkInstanceId.IntegerValue, m_iDocumentIndex);
 
 					m_bForceExport = m_bBoundingBoxChanged;
 
@@ -1101,7 +1140,7 @@ namespace ExportContexts
 				}
 				catch (Exception ex)
 				{
-					ErrorLogger.Log("MooExportContext:OnLinkBegin", ex);
+					Logger.LogException("MooExportContext:OnLinkBegin", ex);
 				}
 			}
 
@@ -1143,7 +1182,7 @@ namespace ExportContexts
 			}
 			catch(Exception ex)
 			{
-				ErrorLogger.Log("MooExportContext:OnLinkEnd", ex);
+				Logger.LogException("MooExportContext:OnLinkEnd", ex);
 			}
 		}
 
@@ -1151,7 +1190,7 @@ namespace ExportContexts
 		{
 			m_iNodeCounter++;
 
-			long iLightGuid = GuidFactory.GetInstance().CreateId(GuidFactory.IdKind.Light, GetCurrentInstanceId().IntegerValue, m_iNodeCounter);
+			long iLightGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Light, GetCurrentInstanceId().IntegerValue, m_iNodeCounter);
 
 			SceneElement hLight = m_hSceneExporter.GetImporter().CreateItem(iLightGuid, node.NodeName, GetCurrentSceneElement(), string.Empty, SceneElement.ItemKind.Light);
 
@@ -1165,7 +1204,7 @@ namespace ExportContexts
 		{
 			m_iNodeCounter++;
 
-			long iRpcGuid = GuidFactory.GetInstance().CreateId(GuidFactory.IdKind.Rpc, GetCurrentInstanceId().IntegerValue, m_iNodeCounter);
+			long iRpcGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Rpc, GetCurrentInstanceId().IntegerValue, m_iNodeCounter);
 
 			var inst = m_hSceneExporter.GetImporter().CreateItem(iRpcGuid, node.NodeName, GetCurrentSceneElement(), string.Empty, SceneElement.ItemKind.Proxy);
 			inst.SetIsHidden(false);
@@ -1174,7 +1213,7 @@ namespace ExportContexts
 
 			var asset = node.GetAsset();
 
-			if (m_hExportSettings.GetSubstituteAssets())
+			if (m_hExportSettings.GetOptionFlag())
 			{
 				inst.SetSubstitutionKey2(RevitMaterialExporter.DumpAsset(asset, "RPCTypeID"));
 			}

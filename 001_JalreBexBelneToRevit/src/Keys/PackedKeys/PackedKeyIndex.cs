@@ -15,6 +15,9 @@ namespace PackedKeys
     {
         internal static PackedKeyIndex Current;
 
+        // Element is kind 4 (IsKindFour), Instance kind 11 (IsSupportedKind)
+        internal enum EntityKind { DOCUMENT, Mesh, Material, Camera, Element, Link, Light, Rpc, Group, CubeGroup, Project, Instance }
+
         private Dictionary<int, HashSet<long>> idsByDocument = new Dictionary<int, HashSet<long>>();
         private Dictionary<long, int> documentByElement = new Dictionary<long, int>();
 

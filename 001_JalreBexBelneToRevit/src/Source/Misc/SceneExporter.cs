@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using JalreBex.BelneTo.Revit;
-using JalreBex.BelneTo.Revit.ExportSettings;
+using static JalreBex.BelneTo.Revit.ExportSettings;
 using DalnoRo.Framework.Gallelia;
 using SceneExport2;
 using SceneGeometry;
@@ -36,6 +36,21 @@ namespace SceneExport
 		private Dictionary<long, string> guidNames;
 
 		private ResourceCleaner sceneIo;
+
+		internal enum ExportState { FullExportRequired, Update }
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal SceneExporter(string path)
+		{
+			SetScenePath(path);
+			SetHandlers(new Dictionary<int, MaterialBinding>());
+			SetNodeGroups(new Dictionary<int, List<MeshBuilder>>());
+			SetAttributes(new Dictionary<string, string>());
+			guidNames = new Dictionary<long, string>();
+			importer = new SceneImporter(this, new C3DScene());
+			importer.SetRootName(System.IO.Path.GetFileNameWithoutExtension(path));
+			sceneIo = new ResourceCleaner(path);
+		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal ExportState GetState()
@@ -135,7 +150,7 @@ namespace SceneExport
 					{
 						GetImporter().GetScene().DoOptimisation();
 					}
-					if (collapseMode == CollapseModeKind.ByFilter)
+					if (collapseMode == CollapseModeKind.ByFamily)
 					{
 						List<int> list = new List<int>(guidNames.Count);
 						List<string> list2 = new List<string>(guidNames.Count);
@@ -170,7 +185,7 @@ namespace SceneExport
 			}
 			catch (Exception e)
 			{
-				Diagnostics2.ErrorLogger.LogException("Save", e);
+				Logging.Logger.LogException("Save", e);
 			}
 			GetImporter().GetScene().Delete();
 			GetImporter().SetScene(null);
@@ -223,7 +238,7 @@ namespace SceneExport
 			}
 			catch (Exception e)
 			{
-				Diagnostics2.ErrorLogger.LogException("Synch", e);
+				Logging.Logger.LogException("Synch", e);
 				result = 0;
 			}
 			GetImporter().GetScene().Delete();
@@ -235,7 +250,7 @@ namespace SceneExport
 		private void InstantiateGeometry()
 		{
 			Dictionary<long, C3DGeomObject> dictionary = new Dictionary<long, C3DGeomObject>();
-			foreach (KeyValuePair<SceneElement, C3DSceneNode> item in GetImporter().ElementNodes)
+			foreach (KeyValuePair<SceneElement, C3DSceneNode> item in GetImporter().NodesByElement)
 			{
 				bool shifted = GetImporter().GetScene().ShiftLocalTMToParent(item.Value);
 				C3DSceneNode node = GetImporter().GetScene().CollapseNode(item.Value, shifted, RootGuid);
@@ -248,7 +263,7 @@ namespace SceneExport
 				{
 					continue;
 				}
-				long guid = ElementGuidRegistry.GuidFactory.GetInstance().CreateId(ElementGuidRegistry.GuidFactory.IdKind.Instance, depth, 0);
+				long guid = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Instance, depth, 0);
 				C3DGeomObject geomObject;
 				if (dictionary.TryGetValue(guid, out geomObject))
 				{

@@ -19,7 +19,7 @@ namespace JalreBex.BelneTo.Revit
             if (!this.DesignMode)
             {
                 // Localize the combobox
-                this.CollapseMode.Items.AddRange(new object[] { Resources2.LocalizationManager.GetMessageFromPhrase("DLG_EXPORT_COLLAPSEMODE_BYFAMILY"), Resources2.LocalizationManager.GetMessageFromPhrase("DLG_EXPORT_COLLAPSEMODE_BYMATERIAL"), Resources2.LocalizationManager.GetMessageFromPhrase("DLG_EXPORT_COLLAPSEMODE_NONE") });
+                this.CollapseMode.Items.AddRange(new object[] { Resources2.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYFAMILY"), Resources2.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYMATERIAL"), Resources2.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_NONE") });
 
                 UpdateUI();
             }
@@ -62,10 +62,10 @@ namespace JalreBex.BelneTo.Revit
             // Set the property of the UI
             ExportSettings exportSettings = ExportSettingsStore.GetRevitSettings();
 
-            this.OptimisecheckBox.Checked = exportSettings.ExportDetail == ExportSettings.ExportDetailLevel.DETAIL1;
+            this.OptimisecheckBox.Checked = exportSettings.ExportDetail == ExportSettings.ExportDetailLevel.Low;
             this.UseFullUV.Checked = exportSettings.UseFullUV;
             this.UseTMMaterialcheckBox.Checked = exportSettings.GetIncludeLights();
-            this.UseTMObjectcheckBox.Checked = exportSettings.GetUseObjects();
+            this.UseTMObjectcheckBox.Checked = exportSettings.GetOptionFlag();
             this.ExportBimcheckBox.Checked = exportSettings.GetFlattenHierarchy();
             this.ExcludeSmallObjects.Checked = exportSettings.ExcludeSmallObjects;
 
@@ -89,7 +89,7 @@ namespace JalreBex.BelneTo.Revit
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLogger.Error("UpdateUI", ex);
+                Logging.Logger.LogException("UpdateUI", ex);
             }
         }
 
@@ -111,7 +111,7 @@ namespace JalreBex.BelneTo.Revit
             {
                 // If tag, localize
                 if (child.Tag != null && !string.IsNullOrEmpty(child.Tag.ToString()))
-                    child.Text = Resources2.LocalizationManager.GetMessageFromPhrase(child.Tag.ToString());
+                    child.Text = Resources2.LocalizationManager.GetString(child.Tag.ToString());
 
                 UpdateForm(child);
             }
@@ -122,13 +122,13 @@ namespace JalreBex.BelneTo.Revit
         private void LocalizeUI()
         {
             UpdateForm(this);
-            this.Text = Resources2.LocalizationManager.GetMessageFromPhrase(this.Tag.ToString());
+            this.Text = Resources2.LocalizationManager.GetString(this.Tag.ToString());
 
             // Update change history
             int iAdded = EventManager.GetAddedElements(doc).Count;
             int iModified = EventManager.GetModifiedElements(doc).Count;
             int iDeleted = EventManager.GetDeletedElements(doc).Count;
-            this.historylabel.Text = Resources2.LocalizationManager.GetMessageFromPhrase("DLG_SETTINGS_ADDED") + ": " + iAdded + "     " + Resources2.LocalizationManager.GetMessageFromPhrase("DLG_SETTINGS_MODIFIED") + ": " + iModified + "     " + Resources2.LocalizationManager.GetMessageFromPhrase("DLG_SETTINGS_REMOVED") + ": " + iDeleted;
+            this.historylabel.Text = Resources2.LocalizationManager.GetString("DLG_SETTINGS_ADDED") + ": " + iAdded + "     " + Resources2.LocalizationManager.GetString("DLG_SETTINGS_MODIFIED") + ": " + iModified + "     " + Resources2.LocalizationManager.GetString("DLG_SETTINGS_REMOVED") + ": " + iDeleted;
         }
 
         void MinimalSizeMeter_TextChanged(object sender, EventArgs e)
@@ -148,7 +148,7 @@ namespace JalreBex.BelneTo.Revit
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLogger.Error("MinimalSizeMeter_TextChanged", ex);
+                Logging.Logger.LogException("MinimalSizeMeter_TextChanged", ex);
             }
             bIsChangingText = true;
         }
@@ -171,7 +171,7 @@ namespace JalreBex.BelneTo.Revit
             }
             catch (Exception ex)
             {
-                Diagnostics2.ErrorLogger.Error("MinimalSizeInch_TextChanged", ex);
+                Logging.Logger.LogException("MinimalSizeInch_TextChanged", ex);
             }
             bIsChangingText = true;
         }
@@ -210,17 +210,17 @@ namespace JalreBex.BelneTo.Revit
             ExportSettings.ExportDetailLevel enExportDetails;
             if (bIsOptimized)
             {
-                enExportDetails = ExportSettings.ExportDetailLevel.DETAIL1;
+                enExportDetails = ExportSettings.ExportDetailLevel.Low;
             }
             else
             {
-                enExportDetails = ExportSettings.ExportDetailLevel.DETAIL2;
+                enExportDetails = ExportSettings.ExportDetailLevel.High;
             }
             exportSettings.ExportDetail = enExportDetails;
 
             exportSettings.UseFullUV = this.UseFullUV.Checked;
             exportSettings.SetIncludeLights(this.UseTMMaterialcheckBox.Checked);
-            exportSettings.SetUseObjects(this.UseTMObjectcheckBox.Checked);
+            exportSettings.SetOptionFlag(this.UseTMObjectcheckBox.Checked);
             exportSettings.SetFlattenHierarchy(ExportBimcheckBox.Checked);
             exportSettings.ExcludeSmallObjects = this.ExcludeSmallObjects.Checked;
             exportSettings.CollapseMode = (ExportSettings.CollapseModeKind)(CollapseMode.SelectedIndex + 1);

@@ -67,7 +67,7 @@ namespace Bridge
 
         internal static string ResolveTexturePath(string path)
         {
-            path = path.Replace("/", "\\");
+            path = path.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);
             try
             {
                 if (File.Exists(path))
@@ -406,7 +406,7 @@ namespace Bridge
                     }
                     else
                     {
-                        result = targetFolder + "\\" + Path.GetFileName(resolvedPath);
+                        result = Path.Combine(targetFolder, Path.GetFileName(resolvedPath));
                         if (File.Exists(result))
                         {
                             FileInfo fileInfo = new FileInfo(result);

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Diagnostics2;
+using Logging;
 using Resources2;
 
 #endregion
@@ -31,7 +31,7 @@ namespace JalreBex.BelneTo.Revit
             }
             catch (Exception ex)
             {
-                ErrorLogger.LogError("NotifyUpdateForm linkLabel", ex);
+                Logger.LogException("NotifyUpdateForm linkLabel", ex);
             }
 
             return Result.Succeeded;

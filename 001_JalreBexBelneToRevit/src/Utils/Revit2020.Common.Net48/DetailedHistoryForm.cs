@@ -32,7 +32,7 @@ namespace JalreBex.BelneTo.Revit
             foreach (int id in elementIds)
             {
                 var elementId = new ElementId(id);
-                long num = ElementGuidRegistry.GuidFactory.v81mMbk0Sd().EkemrwrQWt(id);
+                long num = PackedKeys.PackedKeyIndex.GetInstance().PackId(id);
                 Element element = document.GetElement(elementId);
                 if (element != null)
                 {

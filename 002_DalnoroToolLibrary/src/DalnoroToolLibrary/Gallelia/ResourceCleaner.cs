@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace DalnoRo.Framework.Gallelia
 {
@@ -86,22 +89,94 @@ namespace DalnoRo.Framework.Gallelia
             return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(m_scenePath)), "textures");
         }
 
-        // synch side: issue 6
+        // The viewer's port when the settings hold none (-1); the viewer stand-in listens there too.
+        public const int DefaultPort = 7870;
+
+        // The viewer connection, kept from one synch to the next until CleanUp.
+        private static TcpClient s_client;
+
+        private static StreamReader s_reader;
+
+        private static int s_port;
+
+        // Synch protocol over TCP on 127.0.0.1: each request is one ASCII line of blank-separated fields (a GUID list is
+        // its count followed by the GUIDs), answered by one line "<SenderError as a number> <value>".
+        //   BEGIN <sessionId> <fileGuid> <reset 0|1> <guids> <otherGuids> <collapseMode> <apiVersion> <flag 0|1>
+        //         value: the status (3 = full export required)
+        //   SYNCH <weld 0|1> <optimize 0|1> <GUIDs to delete> <length>, followed by <length> bytes: the scene as FBX 7.4 ASCII text
+        //         value: the objects received
+        //   END   value: 0
+        // p_option is the viewer's port (-1: DefaultPort).
         public SenderError BeginSynch(long sessionId, uint fileGuid, bool reset, ref long[] guids, ref long[] otherGuids, int collapseMode, uint apiVersion, ref int status, int option, bool flag)
         {
-            throw new NotImplementedException();
+            int port = option > 0 ? option : DefaultPort;
+            if (s_client != null && (s_port != port || s_client.Client.Poll(0, SelectMode.SelectRead) && s_client.Available == 0))
+                CleanUp();
+            if (s_client == null)
+            {
+                try
+                {
+                    s_client = new TcpClient();
+                    s_client.ReceiveTimeout = 120000;
+                    s_client.Connect(IPAddress.Loopback, port);
+                    s_reader = new StreamReader(s_client.GetStream(), Encoding.ASCII);
+                    s_port = port;
+                }
+                catch (SocketException)
+                {
+                    CleanUp();
+                    return SenderError.NotConnected;
+                }
+            }
+            return Request(string.Join(" ", "BEGIN", sessionId, fileGuid, reset ? 1 : 0, List(guids), List(otherGuids), collapseMode, apiVersion, flag ? 1 : 0), null, out status);
         }
 
-        // synch side: issue 6
         public SenderError EndSynch()
         {
-            throw new NotImplementedException();
+            int value;
+            return s_client == null ? SenderError.NotConnected : Request("END", null, out value);
         }
 
-        // synch side: issue 6
-        public int Synch(C3DScene scene, bool weld, bool optimize, long[] toDeleteGUIDs)
+        // 1 when the viewer took the scene, -1 when not.
+        public unsafe int Synch(C3DScene scene, bool weld, bool optimize, long[] toDeleteGUIDs)
         {
-            throw new NotImplementedException();
+            if (s_client == null)
+                return -1;
+            if (weld)
+                scene.DoOptimisation();
+            int length = 0;
+            sbyte* text = Module1.gsp(scene.getNative(), m_scenePath, false, &length);
+            byte[] fbx = new byte[length];
+            Marshal.Copy((IntPtr)text, fbx, 0, length);
+            Module1.gsq(text);
+            int received;
+            return Request(string.Join(" ", "SYNCH", weld ? 1 : 0, optimize ? 1 : 0, List(toDeleteGUIDs), length), fbx, out received) == SenderError.None ? 1 : -1;
+        }
+
+        private static string List(long[] values)
+        {
+            return values.Length + (values.Length > 0 ? " " + string.Join(" ", values) : "");
+        }
+
+        private static SenderError Request(string line, byte[] data, out int value)
+        {
+            value = 0;
+            try
+            {
+                NetworkStream stream = s_client.GetStream();
+                byte[] bytes = Encoding.ASCII.GetBytes(line + "\n");
+                stream.Write(bytes, 0, bytes.Length);
+                if (data != null)
+                    stream.Write(data, 0, data.Length);
+                string[] answer = (s_reader.ReadLine() ?? throw new IOException("The viewer closed the connection")).Split(' ');
+                value = int.Parse(answer[1]);
+                return (SenderError)int.Parse(answer[0]);
+            }
+            catch (IOException e)
+            {
+                CleanUp();
+                return (e.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut ? SenderError.Timeout : SenderError.NotConnected;
+            }
         }
 
         public void Dispose()
@@ -112,7 +187,9 @@ namespace DalnoRo.Framework.Gallelia
         // Drops the cached viewer connection so that the next synch reconnects.
         public static void CleanUp()
         {
-            // synch side: issue 6
+            s_client?.Close();
+            s_client = null;
+            s_reader = null;
         }
     }
 }

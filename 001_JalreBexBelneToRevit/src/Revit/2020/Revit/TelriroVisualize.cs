@@ -180,6 +180,11 @@ namespace JalreBex.BelneTo.Revit
 			return "scene";
 		}
 
+		public ExportResult StartExport(string destPath, ExportSettings exportData)
+		{
+			throw new NotImplementedException("The synch is written with SynchProgressForm (issue 6)");
+		}
+
 		private bool ParseError(DalnoRo.Framework.Gallelia.ResourceCleaner.SenderError err, out ExportResult result)
 		{
 			switch (err)
@@ -216,7 +221,7 @@ namespace JalreBex.BelneTo.Revit
 			}
 			catch (System.Exception ex)
 			{
-				Diagnostics2.ErrorLogger.WriteError("ExportView3D", ex);
+				Logging.Logger.LogException("ExportView3D", ex);
 				customExporterContext.progressCallback -= OnExportProgress;
 				return false;
 			}

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Diagnostics2;
+using Logging;
 using Resources2;
 
 namespace JalreBex.BelneTo.Revit
@@ -27,19 +27,19 @@ namespace JalreBex.BelneTo.Revit
                 }
                 if(!string.IsNullOrEmpty(control.Tag.ToString()))
                 {
-                    control.Text = LocalizationManager.Translate(control.Tag.ToString());
+                    control.Text = LocalizationManager.GetString(control.Tag.ToString());
                 }
             }
         }
 
         internal void SetMessage(string versionText, string moreInfosText, string moreInfosURL)
         {
-            labelText.Text = LocalizationManager.Translate(versionText);
+            labelText.Text = LocalizationManager.GetString(versionText);
             if(string.IsNullOrEmpty(moreInfosText))
                 Text = "";
             else
             {
-                this.Text = LocalizationManager.Translate(moreInfosText);
+                this.Text = LocalizationManager.GetString(moreInfosText);
             }
             mMoreInfos = moreInfosURL;
         }
@@ -55,7 +55,7 @@ namespace JalreBex.BelneTo.Revit
             }
             catch (System.Exception exception)
             {
-                ErrorLogger.Log("NotifyUpdateForm linkLabel", exception);
+                Logger.LogException("NotifyUpdateForm linkLabel", exception);
             }
         }
 

@@ -1,0 +1,15 @@
+namespace SceneLights {
+using System.Runtime.CompilerServices;
+
+internal class LightItem : SceneExport2.SceneElement {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal LightItem(SceneExport.SceneExporter exporter, long id, string name, string label)
+        : base(exporter, id, name, label) {
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override DalnoRo.Framework.Gallelia.C3DBaseObject CreateBaseObject(DalnoRo.Framework.Gallelia.C3DSceneNode a) {
+        return a.Create3DLightObject();
+    }
+}
+}

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.UI;
+using JalreBex.BelneTo.Revit;
+using Microsoft.Win32;
+using TelriRo.RevitExport;
+using Xunit;
+
+// The add-in keeps its settings in static fields and in the (Mono) registry: tests that use them share one collection.
+[Collection("ExportSettingsStore")]
+public class AddinStartupTests
+{
+    internal static string ModelPath(string name)
+    {
+        return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/models", name));
+    }
+
+    [Fact]
+    public void StartupShowsRibbonLoadsDefaultSettingsAndSubscribesDocumentEvents()
+    {
+        Registry.CurrentUser.DeleteSubKeyTree(@"Software\Telriro\RevitExporterv2", false);
+        var application = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+        var controlledApplication = new UIControlledApplication(application);
+
+        Assert.Equal(Result.Succeeded, new ExporterApp().OnStartup(controlledApplication));
+        Assert.Equal(1, ExternalEvent.ExecutePending(application));
+
+        var buttons = controlledApplication.GetRibbonPanels().Single().GetItems().Cast<PushButton>().ToList();
+        Assert.Equal(new[] { "TelriroExporter", "TelriroVisualize", "TelriroSettings", "TelriroStoreAction", "TelriroFeedbackAction" },
+            buttons.Select(button => button.Name));
+        foreach (PushButton button in buttons)
+        {
+            Type command = typeof(ExporterApp).Assembly.GetType(button.ClassName);
+            Assert.True(typeof(IExternalCommand).IsAssignableFrom(command), button.ClassName);
+            Assert.Equal(typeof(ExporterApp).Assembly.Location, button.AssemblyName);
+            Assert.False(string.IsNullOrEmpty(button.ItemText));
+        }
+        Assert.All(buttons.Take(3), button => Assert.Equal(typeof(ExporterAvailability).FullName, button.AvailabilityClassName));
+        Assert.All(buttons.Skip(3), button => Assert.Null(button.AvailabilityClassName));
+
+        ExportSettings export = ExportSettingsStore.GetExportSettings();
+        Assert.Equal(ExportSettings.TextureExportMode.Standard, export.ExportTextures);
+        Assert.Equal(ExportSettings.ExportDetailLevel.Medium, export.ExportDetail);
+        Assert.Equal(0.2f, export.GetSmallObjectThreshold());
+        Assert.Equal(ExportSettings.CollapseModeKind.None, ExportSettingsStore.GetRevitSettings().CollapseMode);
+        Assert.Equal(-1, ExportSettingsStore.GetRevitSettings().GetMeshPrecision());
+
+        // DocumentOpened reached the EventManager: the document's SynchID is cached already.
+        var document = application.OpenAndActivateDocument(ModelPath("sample.txt")).Document;
+        Assert.False(EventManager.TryCacheSynchId(document));
+    }
+
+    [Fact]
+    public void SettingsComeBackFromTheRegistryAsSaved()
+    {
+        ExportSettingsStore.LoadSettings();
+        ExportSettings export = ExportSettingsStore.GetExportSettings();
+        ExportSettings revit = ExportSettingsStore.GetRevitSettings();
+        export.CollapseMode = (ExportSettings.CollapseModeKind)(1 + 1); // the dialogs store the list index + 1
+        export.ExportTextures = ExportSettings.TextureExportMode.None;
+        export.ExportContent = ExportSettings.ExportContentKind.SelectedOnly;
+        export.SetIncludeLinks(false);
+        revit.CollapseMode = ExportSettings.CollapseModeKind.ByFamily;
+        revit.SetMeshPrecision(5123);
+        revit.SetOptionFlag(false);
+        revit.SetSmallObjectThreshold(export.GetSmallObjectThreshold()); // both are stored under "MinimalSize"
+        var savedExport = (ExportSettings)export.CloneSettings();
+        var savedRevit = (ExportSettings)revit.CloneSettings();
+
+        ExportSettingsStore.SaveExportSettings();
+        ExportSettingsStore.SaveRevitSettings();
+        ExportSettingsStore.LoadSettings();
+
+        Assert.Equal(ExportSettings.CollapseModeKind.ByMaterial, ExportSettingsStore.GetExportSettings().CollapseMode);
+        Assert.True(savedExport.IsEquivalentTo(ExportSettingsStore.GetExportSettings()));
+        Assert.True(savedRevit.IsEquivalentTo(ExportSettingsStore.GetRevitSettings()));
+    }
+}

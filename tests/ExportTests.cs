@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Autodesk.Revit.UI;
+using JalreBex.BelneTo.Revit;
+using Microsoft.Win32;
+using TelriRo.RevitExport;
+using Xunit;
+
+[Collection("ExportSettingsStore")]
+public class ExportTests
+{
+    const string RegistryKeyPath = @"Software\Telriro\RevitExporterv2";
+
+    // Runs the Export command as the host does (sample model, default settings). While its dialog is open, runs
+    // `whileOpen` on it, or else exports as the dialog's Export button does after the save dialog (StartExport).
+    static string Export(string model, Action<ExportSettings> change = null, Action<ExportSettingsDialog> whileOpen = null)
+    {
+        var application = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+        application.OpenAndActivateDocument(model.Contains("/") ? model : AddinStartupTests.ModelPath(model));
+        Registry.CurrentUser.DeleteSubKeyTree(RegistryKeyPath, false);
+        ExportSettingsStore.LoadSettings();
+        var settings = (ExportSettings)ExportSettingsStore.GetExportSettings().CloneSettings();
+        change?.Invoke(settings);
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "scene.fbx");
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        var exporter = new TelriroExporter();
+        var timer = new Timer { Interval = 1 };
+        timer.Tick += (sender, e) =>
+        {
+            timer.Stop();
+            var dialog = Application.OpenForms.OfType<ExportSettingsDialog>().Single();
+            if (whileOpen != null)
+                whileOpen(dialog);
+            else
+                Assert.Equal(ExportResult.AllDone, exporter.StartExport(path, settings));
+            dialog.Close();
+        };
+        timer.Start();
+        string message = null;
+        Assert.Equal(Result.Cancelled, exporter.Execute(new ExternalCommandData { Application = application }, ref message, null));
+        return path;
+    }
+
+    static string[] Models(string path, string type)
+    {
+        return Regex.Matches(File.ReadAllText(path), "Model: \\d+, \"Model::(.*)\", \"" + type + "\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+    }
+
+    static int Count(string path, string text)
+    {
+        return Regex.Matches(File.ReadAllText(path), Regex.Escape(text)).Count;
+    }
+
+    [Fact]
+    public void ExportWritesTheViewsElementsWithMaterialsTextureAndCameras()
+    {
+        string path = Export("sample.txt", settings =>
+        {
+            settings.CollapseMode = ExportSettings.CollapseModeKind.None;
+            settings.SetIncludeMetadata(false); // keep the lighting fixture (an MEP category)
+        });
+
+        Assert.Equal(new[] { "Walls", "Floors", "Windows", "Roofs", "Furniture", "Desk", "Lighting Fixtures", "Pendant Light", "{3D}", "Interior" },
+            Models(path, "Null").Skip(2).ToArray());
+        Assert.Equal(9, Models(path, "Mesh").Length); // 2 walls, floor, window frame and glass, roof, 2 desks, lamp
+        string fbx = File.ReadAllText(path);
+        foreach (string material in new[] { "Brick", "Concrete", "Oak", "Glass", "Light Bulb" })
+            Assert.Contains("\"Material::" + material + "\"", fbx);
+        Assert.Contains("\"DiffuseColor\", \"Color\", \"\", \"A\",0.588235319,0.274509817,0.196078435", fbx); // brick
+        Assert.Contains("\"TransparencyFactor\", \"Number\", \"\", \"A\",0.700000048", fbx); // glass
+        Assert.Contains("RelativeFilename: \"textures\\brick.png\"", fbx);
+        Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(path), "textures", "brick.png")));
+    }
+
+    [Fact]
+    public void CollapseModesMergeByFamilyOrMaterialOrKeepTheHierarchy()
+    {
+        Assert.Equal(new[] { "Exterior - Brick", "Interior Wall", "Floor 300mm", "Window 1200", "Roof", "Desk 1500x750", "Desk 1500x750" },
+            Models(Export("sample.txt", settings => settings.CollapseMode = ExportSettings.CollapseModeKind.ByFamily), "Mesh"));
+        Assert.Equal(new[] { "Brick", "Concrete", "Oak", "Glass" },
+            Models(Export("sample.txt", settings => settings.CollapseMode = ExportSettings.CollapseModeKind.ByMaterial), "Mesh"));
+        Assert.Contains("Furniture", Models(Export("sample.txt", settings => settings.CollapseMode = ExportSettings.CollapseModeKind.None), "Null"));
+    }
+
+    [Fact]
+    public void InstancesOfOneFamilyTypeShareOneGeometry()
+    {
+        string model = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+        File.WriteAllLines(model, new[]
+        {
+            "material 103 \"Oak\" color 140 100 60", "family 200 \"Desk\"", "symbol 201 \"Desk\" family 200 category OST_Furniture",
+            "  mesh 103", "  box 0 0 2.3 5 2.5 2.5", "instance 2001 \"Desk\" symbol 201 at 3 3 0", "instance 2002 \"Desk\" symbol 201 at 20 3 0",
+            "view 900 \"{3D}\" eye -30 -30 40 forward 1 1 -0.8 up 0.4 0.4 0.82"
+        });
+
+        string path = Export(model, settings => settings.CollapseMode = ExportSettings.CollapseModeKind.ByFamily);
+
+        Assert.Equal(2, Models(path, "Mesh").Length);
+        Assert.Equal(1, Count(path, "Geometry: "));
+    }
+
+    [Fact]
+    public void TexturesAreEmbeddedReferencedOrLeftOut()
+    {
+        string embedded = Export("sample.txt", settings => settings.ExportTextures = ExportSettings.TextureExportMode.Export);
+        Assert.Equal(1, Count(embedded, "Content: "));
+        Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(embedded), "tmp")));
+
+        string referenced = Export("sample.txt");
+        Assert.Equal(0, Count(referenced, "Content: "));
+        Assert.Equal(1, Count(referenced, "Texture: "));
+
+        Assert.Equal(0, Count(Export("sample.txt", settings => settings.ExportTextures = ExportSettings.TextureExportMode.None), "Texture: "));
+    }
+
+    [Fact]
+    public void SmallObjectsAndUnselectedElementsAreLeftOut()
+    {
+        string[] large = Models(Export("sample.txt", settings => settings.SetSmallObjectThreshold(2f)), "Mesh");
+        Assert.Equal(new[] { "Walls", "Floors", "Roofs" }, large);
+
+        string[] selected = Models(Export("sample.txt", settings => settings.ExportContent = ExportSettings.ExportContentKind.SelectedOnly), "Mesh");
+        Assert.Equal(new[] { "Windows", "Desk" }, selected);
+    }
+
+    [Fact]
+    public void TheDialogStoresItsChoices()
+    {
+        Export("sample.txt", whileOpen: dialog =>
+        {
+            dialog.ExportTextures.SelectedIndex = 2;
+            dialog.CollapseMode.SelectedIndex = 1;
+            dialog.ExportDetail.SelectedIndex = 0;
+            dialog.Controls["MinimalSize"].Text = "0,5";
+            var closeSaveDialog = new Timer { Interval = 200 };
+            closeSaveDialog.Tick += (sender, e) =>
+            {
+                closeSaveDialog.Stop();
+                Application.OpenForms.Cast<Form>().Last().Close();
+            };
+            closeSaveDialog.Start();
+            ((Button)dialog.Controls["ExportButton"]).PerformClick();
+        });
+
+        ExportSettings settings = ExportSettingsStore.GetExportSettings();
+        Assert.Equal(ExportSettings.TextureExportMode.None, settings.ExportTextures);
+        Assert.Equal(ExportSettings.CollapseModeKind.ByMaterial, settings.CollapseMode);
+        Assert.Equal(ExportSettings.ExportDetailLevel.Low, settings.ExportDetail);
+        Assert.Equal(0.5f, settings.GetSmallObjectThreshold());
+        using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryKeyPath))
+            Assert.Equal(2, key.GetValue("CollapseMode"));
+    }
+}
