@@ -63,8 +63,9 @@ public class ExportTests
             settings.SetIncludeMetadata(false); // keep the lighting fixture (an MEP category)
         });
 
-        Assert.Equal(new[] { "Walls", "Floors", "Windows", "Roofs", "Furniture", "Desk", "Lighting Fixtures", "Pendant Light", "{3D}", "Interior" },
+        Assert.Equal(new[] { "Walls", "Floors", "Windows", "Roofs", "Furniture", "Desk", "Lighting Fixtures", "Pendant Light" },
             Models(path, "Null").Skip(2).ToArray());
+        Assert.Equal(new[] { "{3D}", "Interior" }, Models(path, "Camera"));
         Assert.Equal(9, Models(path, "Mesh").Length); // 2 walls, floor, window frame and glass, roof, 2 desks, lamp
         string fbx = File.ReadAllText(path);
         foreach (string material in new[] { "Brick", "Concrete", "Oak", "Glass", "Light Bulb" })

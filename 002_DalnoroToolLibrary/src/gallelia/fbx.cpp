@@ -69,9 +69,9 @@ public:
             << "\t\tP: \"FrontAxis\", \"int\", \"Integer\", \"\",1\n\t\tP: \"FrontAxisSign\", \"int\", \"Integer\", \"\",-1\n"
             << "\t\tP: \"CoordAxis\", \"int\", \"Integer\", \"\",0\n\t\tP: \"CoordAxisSign\", \"int\", \"Integer\", \"\",1\n"
             << "\t\tP: \"UnitScaleFactor\", \"double\", \"Number\", \"\"," << scene.scale << "\n\t}\n}\n"
-            << "Definitions:  {\n\tVersion: 100\n\tCount: " << 1 + models + geometries + materials + textures + videos << "\n"
+            << "Definitions:  {\n\tVersion: 100\n\tCount: " << 1 + models + attributes + geometries + materials + textures + videos << "\n"
             << "\tObjectType: \"GlobalSettings\" {\n\t\tCount: 1\n\t}\n";
-        const std::pair<const char*, int> types[] = { { "Model", models }, { "Geometry", geometries },
+        const std::pair<const char*, int> types[] = { { "Model", models }, { "NodeAttribute", attributes }, { "Geometry", geometries },
             { "Material", materials }, { "Texture", textures }, { "Video", videos } };
         for (auto& type : types)
             if (type.second)
@@ -86,7 +86,7 @@ private:
     std::string baseDirectory;
     std::ostringstream objects, connections;
     int64_t nextId = 1000000;
-    int models = 0, geometries = 0, materials = 0, textures = 0, videos = 0;
+    int models = 0, attributes = 0, geometries = 0, materials = 0, textures = 0, videos = 0;
     std::map<const CMesh*, int64_t> geometryIds;
     std::map<int, int64_t> materialIds;
 
@@ -243,7 +243,19 @@ private:
     {
         int64_t id = nextId++;
         models++;
-        objects << "\tModel: " << id << ", " << Quote("Model::" + name) << ", " << (geometry ? "\"Mesh\"" : "\"Null\"")
+        // a camera or a light object makes the model a "Camera" or "Light" with its node attribute
+        const char* type = geometry ? "Mesh" : "Null";
+        for (const C3DBaseObject* object : node.objects)
+            if (object->kind == C3DBaseObject::CAMERA || object->kind == C3DBaseObject::LIGHT)
+                type = object->kind == C3DBaseObject::CAMERA ? "Camera" : "Light";
+        if (!geometry && type[0] != 'N')
+        {
+            attributes++;
+            objects << "\tNodeAttribute: " << nextId << ", " << Quote(std::string("NodeAttribute::") + name) << ", \"" << type
+                    << "\" {\n\t\tTypeFlags: \"" << type << "\"\n\t}\n";
+            Connect(nextId++, id);
+        }
+        objects << "\tModel: " << id << ", " << Quote("Model::" + name) << ", \"" << type << "\""
                 << " {\n\t\tVersion: 232\n\t\tProperties70:  {\n";
         // local transform as translation, XYZ Euler rotation (degrees) and scaling
         float sx = std::sqrt(tm.m[0] * tm.m[0] + tm.m[4] * tm.m[4] + tm.m[8] * tm.m[8]);
