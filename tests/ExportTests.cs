@@ -55,7 +55,7 @@ public class ExportTests
     }
 
     [Fact]
-    public void ExportWritesTheViewsElementsWithMaterialsTextureAndCameras()
+    public void ExportWritesTheViewsElementsWithMaterialsTextureSharedGeometryAndCameras()
     {
         string path = Export("sample.txt", settings =>
         {
@@ -67,52 +67,47 @@ public class ExportTests
             Models(path, "Null").Skip(2).ToArray());
         Assert.Equal(new[] { "{3D}", "Interior" }, Models(path, "Camera"));
         Assert.Equal(9, Models(path, "Mesh").Length); // 2 walls, floor, window frame and glass, roof, 2 desks, lamp
+        Assert.Equal(8, Count(path, "Geometry: ")); // the two desks share one
         string fbx = File.ReadAllText(path);
         foreach (string material in new[] { "Brick", "Concrete", "Oak", "Glass", "Light Bulb" })
             Assert.Contains("\"Material::" + material + "\"", fbx);
         Assert.Contains("\"DiffuseColor\", \"Color\", \"\", \"A\",0.588235319,0.274509817,0.196078435", fbx); // brick
         Assert.Contains("\"TransparencyFactor\", \"Number\", \"\", \"A\",0.700000048", fbx); // glass
         Assert.Contains("RelativeFilename: \"textures\\brick.png\"", fbx);
+        Assert.Equal(0, Count(path, "Content: "));
         Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(path), "textures", "brick.png")));
     }
 
     [Fact]
-    public void CollapseModesMergeByFamilyOrMaterialOrKeepTheHierarchy()
+    public void CollapseModesMergeByFamilyOrCategoryOrByMaterial()
     {
-        Assert.Equal(new[] { "Exterior - Brick", "Interior Wall", "Floor 300mm", "Window 1200", "Roof", "Desk 1500x750", "Desk 1500x750" },
-            Models(Export("sample.txt", settings => settings.CollapseMode = ExportSettings.CollapseModeKind.ByFamily), "Mesh"));
+        Assert.Equal(new[] { "Walls", "Floors", "Windows", "Roofs", "Desk", "Pendant Light" }, Models(Export("sample.txt", settings =>
+        {
+            settings.CollapseMode = ExportSettings.CollapseModeKind.ByFamily;
+            settings.SetIncludeMetadata(false);
+        }), "Mesh"));
         Assert.Equal(new[] { "Brick", "Concrete", "Oak", "Glass" },
             Models(Export("sample.txt", settings => settings.CollapseMode = ExportSettings.CollapseModeKind.ByMaterial), "Mesh"));
-        Assert.Contains("Furniture", Models(Export("sample.txt", settings => settings.CollapseMode = ExportSettings.CollapseModeKind.None), "Null"));
     }
 
     [Fact]
-    public void InstancesOfOneFamilyTypeShareOneGeometry()
+    public void InstancesWhoseBoundingBoxSizeDiffersGetTheirOwnGeometry()
     {
         string model = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
-        File.WriteAllLines(model, new[]
-        {
-            "material 103 \"Oak\" color 140 100 60", "family 200 \"Desk\"", "symbol 201 \"Desk\" family 200 category OST_Furniture",
-            "  mesh 103", "  box 0 0 2.3 5 2.5 2.5", "instance 2001 \"Desk\" symbol 201 at 3 3 0", "instance 2002 \"Desk\" symbol 201 at 20 3 0",
-            "view 900 \"{3D}\" eye -30 -30 40 forward 1 1 -0.8 up 0.4 0.4 0.82"
-        });
+        File.WriteAllText(model, File.ReadAllText(AddinStartupTests.ModelPath("sample.txt")).Replace("rotate 180", "rotate 90"));
 
-        string path = Export(model, settings => settings.CollapseMode = ExportSettings.CollapseModeKind.ByFamily);
+        string path = Export(model, settings => settings.CollapseMode = ExportSettings.CollapseModeKind.None);
 
-        Assert.Equal(2, Models(path, "Mesh").Length);
-        Assert.Equal(1, Count(path, "Geometry: "));
+        Assert.Equal(8, Models(path, "Mesh").Length);
+        Assert.Equal(8, Count(path, "Geometry: "));
     }
 
     [Fact]
-    public void TexturesAreEmbeddedReferencedOrLeftOut()
+    public void TexturesAreEmbeddedOrLeftOut()
     {
         string embedded = Export("sample.txt", settings => settings.ExportTextures = ExportSettings.TextureExportMode.Export);
         Assert.Equal(1, Count(embedded, "Content: "));
         Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(embedded), "tmp")));
-
-        string referenced = Export("sample.txt");
-        Assert.Equal(0, Count(referenced, "Content: "));
-        Assert.Equal(1, Count(referenced, "Texture: "));
 
         Assert.Equal(0, Count(Export("sample.txt", settings => settings.ExportTextures = ExportSettings.TextureExportMode.None), "Texture: "));
     }
@@ -120,11 +115,19 @@ public class ExportTests
     [Fact]
     public void SmallObjectsAndUnselectedElementsAreLeftOut()
     {
-        string[] large = Models(Export("sample.txt", settings => settings.SetSmallObjectThreshold(2f)), "Mesh");
-        Assert.Equal(new[] { "Walls", "Floors", "Roofs" }, large);
+        Assert.Equal(new[] { "Walls", "Floors", "Roofs" }, Models(Export("sample.txt", settings =>
+        {
+            settings.CollapseMode = ExportSettings.CollapseModeKind.ByFamily;
+            settings.SetSmallObjectThreshold(2f);
+        }), "Mesh"));
 
-        string[] selected = Models(Export("sample.txt", settings => settings.ExportContent = ExportSettings.ExportContentKind.SelectedOnly), "Mesh");
-        Assert.Equal(new[] { "Windows", "Desk" }, selected);
+        string selected = Export("sample.txt", settings =>
+        {
+            settings.CollapseMode = ExportSettings.CollapseModeKind.None;
+            settings.ExportContent = ExportSettings.ExportContentKind.SelectedOnly;
+        });
+        Assert.Equal(new[] { "Windows", "Furniture", "Desk" }, Models(selected, "Null").Skip(2).ToArray());
+        Assert.Equal(3, Models(selected, "Mesh").Length); // window frame and glass, one desk
     }
 
     [Fact]

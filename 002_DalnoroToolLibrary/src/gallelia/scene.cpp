@@ -234,8 +234,17 @@ void C3DScene::CollapseByMaterial()
     }
 }
 
-// One node under the root per filter id, holding the visible geometry of the nodes whose collapse key has
-// that id (its low 32 bits), in world space; the merged object gets the id as custom data under key.
+// Whether the node's collapse key (its low 32 bits) or the custom data under key of one of its objects is id.
+static bool HasFilterId(const C3DSceneNode* node, uint32_t key, int id)
+{
+    bool found = (int)(node->collapseGuid & 0xFFFFFFFF) == id;
+    for (C3DBaseObject* object : node->objects)
+        found |= object->customData.count(key) && object->customData.at(key) == id;
+    return found;
+}
+
+// One node under the root per filter id, holding the visible geometry of the nodes with that id (HasFilterId),
+// in world space; the merged object gets the id as custom data under key.
 void C3DScene::CollapseByFilter(uint32_t key, const int* ids, const char* const* names, int count)
 {
     std::vector<std::pair<C3DSceneNode*, Mat4>> visible;
@@ -243,7 +252,7 @@ void C3DScene::CollapseByFilter(uint32_t key, const int* ids, const char* const*
     std::vector<C3DGeomObject*> merged(count, nullptr);
     for (auto& entry : visible)
         for (int filter = 0; filter < count; filter++)
-            if ((int)(entry.first->collapseGuid & 0xFFFFFFFF) == ids[filter])
+            if (HasFilterId(entry.first, key, ids[filter]))
             {
                 if (!merged[filter])
                     merged[filter] = new C3DGeomObject();
