@@ -2,7 +2,7 @@
 // Usage: TelriroViewer.exe [--port N]   (default: 7870, the port the add-in uses when its settings hold none)
 // Listens on 127.0.0.1 and answers the add-in's BEGIN / SYNCH / END requests (protocol: ResourceCleaner.cs in
 // DalnoRo.Framework). Keeps, per file GUID, the objects received (FBX models with an ObjectGUID, by GUID), applies the
-// deletions, and prints one line per synch: objects received, deleted, total.
+// deletions (the objects of each deleted element), and prints one line per synch: objects received, deleted, total.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -93,7 +93,8 @@ namespace TelriroViewer
 								long[] deletions = fields.Skip(4).Take(count).Select(long.Parse).ToArray();
 								string fbx = Encoding.UTF8.GetString(ReadBytes(stream, int.Parse(fields[4 + count])));
 								Dictionary<long, string> objects = Files[file];
-								int deleted = deletions.Count(objects.Remove);
+								// a deletion removes the objects of that Revit element: those whose GUID has its high 32 bits (PackedKeyIndex.Pack)
+								int deleted = objects.Keys.Where(guid => deletions.Any(deletion => deletion >> 32 == guid >> 32)).ToList().Count(objects.Remove);
 								int received = 0;
 								foreach (Match model in Regex.Matches(fbx, "\tModel: \\d+, \"Model::([^\"]*)\".*?\n\t}", RegexOptions.Singleline))
 								{

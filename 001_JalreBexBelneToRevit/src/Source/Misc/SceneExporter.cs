@@ -210,6 +210,7 @@ namespace SceneExport
 			uint apiVersion = 2018u;
 			int status = 0;
 			ResourceCleaner.SenderError result = sceneIo.BeginSynch(sessionId, fileGuid, reset, ref guids, ref otherGuids, (int)collapseMode, apiVersion, ref status, option, flag);
+			state = ExportState.Update;
 			if (status == 3)
 			{
 				state = ExportState.FullExportRequired;

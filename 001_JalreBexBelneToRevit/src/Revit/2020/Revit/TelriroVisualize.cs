@@ -180,9 +180,48 @@ namespace JalreBex.BelneTo.Revit
 			return "scene";
 		}
 
+		/**
+		* Synchronizes the active 3D view with the viewer: all of it, or in an update only what changed since the last synch.
+		*/
 		public ExportResult StartExport(string destPath, ExportSettings exportData)
 		{
-			throw new NotImplementedException("The synch is written with SynchProgressForm (issue 6)");
+			ExportResult result;
+			View3D view3D = m_Document.ActiveView as View3D;
+			var mooDoc = new SceneExport.SceneExporter(destPath);
+
+			if (exportData.ExportTextures != ExportSettings.TextureExportMode.None)
+			{
+				Directory.CreateDirectory(mooDoc.GetTexturePath());
+				RevitMaterialExporter.ScanAutodeskLibraries();
+			}
+			RevitMaterialExporter.AddExcludedCategories(view3D, exportData.GetIncludeMetadata());
+			m_dlg.SetProgressBar(10);
+
+			// Pre-pass: the ids in the view now, and those removed since the last synch
+			new Autodesk.Revit.DB.CustomExporter(m_Document, new RevitExport.PrePassExportContext(m_revitApp, mooDoc, m_UIDoc, mooDoc.GetImporter(), m_Document, exportData)).Export(view3D);
+			long[] guids = RevitDocumentCache.DocumentCache.GetInstance().GetElementIds(m_Document).ToArray();
+			long[] removedGuids = RevitDocumentCache.DocumentCache.GetInstance().GetOtherElementIds(m_Document).ToArray();
+			m_dlg.SetProgressBar(20);
+
+			if (ParseError(mooDoc.BeginSync(mooDoc.GetFileGuid(), !EventManager.WasSynchronized(m_Document), ref guids, ref removedGuids, Process.GetCurrentProcess().Id, exportData.CollapseMode, exportData.GetMeshPrecision(), exportData.UseFullUV), out result))
+			{
+				EventManager.LoadPendingElements(m_Document);
+				bool optimize = exportData.ExportDetail == ExportSettings.ExportDetailLevel.Low;
+				if (ExportView3D(mooDoc, mooDoc.GetImporter(), m_Document, view3D, exportData) && mooDoc.Synch(exportData.GetIncludeLinks(), optimize, optimize, removedGuids) == 1)
+					result = ExportResult.AllDone;
+				else
+					result = ExportResult.ErrorReturned;
+				m_dlg.SetProgressBar(90);
+
+				if (!ParseError(mooDoc.EndSync(), out ExportResult endResult) && result == ExportResult.AllDone)
+					result = endResult;
+				if (result == ExportResult.AllDone)
+					EventManager.FlushDocumentHistory(m_Document);
+			}
+
+			mooDoc.Dispose();
+			m_dlg.SetProgressBar(100);
+			return result;
 		}
 
 		private bool ParseError(DalnoRo.Framework.Gallelia.ResourceCleaner.SenderError err, out ExportResult result)
