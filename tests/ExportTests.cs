@@ -14,12 +14,23 @@ public class ExportTests
 {
     const string RegistryKeyPath = @"Software\Telriro\RevitExporterv2";
 
+    // The models are read from a copy of stubs/models in a folder whose name has capital letters (file names are case sensitive).
+    static readonly string ModelFolder = CopyModels(Path.Combine(Path.GetTempPath(), "Telriro Models " + Guid.NewGuid().ToString("N")));
+
+    static string CopyModels(string folder)
+    {
+        Directory.CreateDirectory(folder);
+        foreach (string file in new[] { "sample.txt", "brick.png" })
+            File.Copy(AddinStartupTests.ModelPath(file), Path.Combine(folder, file));
+        return folder;
+    }
+
     // Runs the Export command as the host does (sample model, default settings). While its dialog is open, runs
     // `whileOpen` on it, or else exports as the dialog's Export button does after the save dialog (StartExport).
     static string Export(string model, Action<ExportSettings> change = null, Action<ExportSettingsDialog> whileOpen = null)
     {
         var application = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
-        application.OpenAndActivateDocument(model.Contains("/") ? model : AddinStartupTests.ModelPath(model));
+        application.OpenAndActivateDocument(model.Contains("/") ? model : Path.Combine(ModelFolder, model));
         Registry.CurrentUser.DeleteSubKeyTree(RegistryKeyPath, false);
         ExportSettingsStore.LoadSettings();
         var settings = (ExportSettings)ExportSettingsStore.GetExportSettings().CloneSettings();

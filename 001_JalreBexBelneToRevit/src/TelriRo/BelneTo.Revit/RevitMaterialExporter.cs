@@ -350,7 +350,7 @@ namespace Bridge
                             {
                                 continue;
                             }
-                            string fileName = assetPropertyString.Value.ToLower();
+                            string fileName = assetPropertyString.Value;
                             if (fileName.EndsWith(".jpg", true, null) || fileName.EndsWith(".png", true, null) || fileName.EndsWith(".bmp", true, null) || fileName.EndsWith(".tga", true, null) || fileName.EndsWith(".dds", true, null))
                             {
                                 text = fileName;
@@ -484,7 +484,7 @@ namespace Bridge
                         {
                             continue;
                         }
-                        string fileName = array[0].ToLower();
+                        string fileName = array[0];
                         if (fileName.EndsWith(".jpg", true, null) || fileName.EndsWith(".png", true, null) || fileName.EndsWith(".bmp", true, null) || fileName.EndsWith(".tga", true, null) || fileName.EndsWith(".dds", true, null))
                         {
                             text = fileName;
