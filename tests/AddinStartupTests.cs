@@ -16,6 +16,15 @@ public class AddinStartupTests
         return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/models", name));
     }
 
+    // Copies these files of stubs/models into `folder` (made here) and returns it.
+    internal static string CopyModels(string folder, params string[] files)
+    {
+        Directory.CreateDirectory(folder);
+        foreach (string file in files)
+            File.Copy(ModelPath(file), Path.Combine(folder, file));
+        return folder;
+    }
+
     [Fact]
     public void StartupShowsRibbonLoadsDefaultSettingsAndSubscribesDocumentEvents()
     {

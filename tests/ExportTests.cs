@@ -15,15 +15,7 @@ public class ExportTests
     const string RegistryKeyPath = @"Software\Telriro\RevitExporterv2";
 
     // The models are read from a copy of stubs/models in a folder whose name has capital letters (file names are case sensitive).
-    static readonly string ModelFolder = CopyModels(Path.Combine(Path.GetTempPath(), "Telriro Models " + Guid.NewGuid().ToString("N")));
-
-    static string CopyModels(string folder)
-    {
-        Directory.CreateDirectory(folder);
-        foreach (string file in new[] { "sample.txt", "brick.png" })
-            File.Copy(AddinStartupTests.ModelPath(file), Path.Combine(folder, file));
-        return folder;
-    }
+    static readonly string ModelFolder = AddinStartupTests.CopyModels(Path.Combine(Path.GetTempPath(), "Telriro Models " + Guid.NewGuid().ToString("N")), "sample.txt", "brick.png");
 
     // Runs the Export command as the host does (sample model, default settings). While its dialog is open, runs
     // `whileOpen` on it, or else exports as the dialog's Export button does after the save dialog (StartExport).

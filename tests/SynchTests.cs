@@ -27,11 +27,7 @@ public class SynchTests
     // with the EventManager subscribed and the synch port set to a free loopback port.
     public SynchTests()
     {
-        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        foreach (string file in new[] { "sample.txt", "small.txt", "brick.png" })
-            File.Copy(AddinStartupTests.ModelPath(file), Path.Combine(folder, file));
-        m_model = Path.Combine(folder, "sample.txt");
+        m_model = Path.Combine(AddinStartupTests.CopyModels(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), "sample.txt", "small.txt", "brick.png"), "sample.txt");
         new EventManager().Execute(m_application);
         Registry.CurrentUser.DeleteSubKeyTree(@"Software\Telriro\RevitExporterv2", false);
         ExportSettingsStore.LoadSettings();
