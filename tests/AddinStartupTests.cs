@@ -61,6 +61,31 @@ public class AddinStartupTests
     }
 
     [Fact]
+    public void WithoutADocumentExportAndSynchAskForOne()
+    {
+        foreach (IExternalCommand command in new IExternalCommand[] { new TelriroExporter(), new TelriroVisualize() })
+        {
+            string caption = null;
+            string message = null;
+            var application = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    timer.Stop();
+                    System.Windows.Forms.Form messageBox = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Last();
+                    caption = messageBox.Text;
+                    messageBox.Close();
+                };
+                timer.Start();
+
+                Assert.Equal(Result.Cancelled, command.Execute(new ExternalCommandData { Application = application }, ref message, null));
+            }
+            Assert.Equal(Resources2.LocalizationManager.GetString("DLG_OPEN_DOCUMENT_TITLE"), caption);
+        }
+    }
+
+    [Fact]
     public void SettingsComeBackFromTheRegistryAsSaved()
     {
         ExportSettingsStore.LoadSettings();
@@ -73,7 +98,7 @@ public class AddinStartupTests
         revit.CollapseMode = ExportSettings.CollapseModeKind.ByFamily;
         revit.SetMeshPrecision(5123);
         revit.SetOptionFlag(false);
-        revit.SetSmallObjectThreshold(export.GetSmallObjectThreshold()); // both are stored under "MinimalSize"
+        revit.SetSmallObjectThreshold(export.GetSmallObjectThreshold() + 0.25f); // each keeps its own
         var savedExport = (ExportSettings)export.CloneSettings();
         var savedRevit = (ExportSettings)revit.CloneSettings();
 

@@ -76,6 +76,8 @@ public class ExportTests
             Assert.Contains("\"Material::" + material + "\"", fbx);
         Assert.Contains("\"DiffuseColor\", \"Color\", \"\", \"A\",0.588235319,0.274509817,0.196078435", fbx); // brick
         Assert.Contains("\"TransparencyFactor\", \"Number\", \"\", \"A\",0.700000048", fbx); // glass
+        // the lamp's light (a leaf folded into the fixture's node) leaves that node where it is
+        Assert.Matches("\"Model::Pendant Light\", \"Null\" \\{[^}]*\"Lcl Translation\", \"\", \"A\",0,0,0\n", fbx);
         Assert.Contains("RelativeFilename: \"textures\\brick.png\"", fbx);
         Assert.Equal(0, Count(path, "Content: "));
         Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(path), "textures", "brick.png")));

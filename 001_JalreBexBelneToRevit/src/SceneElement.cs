@@ -345,9 +345,9 @@ namespace SceneExport2
 			{
 				SceneElement.SetNodeTransform(node, 0, SceneElement.GetIdentityMatrix());
 			}
-			else
+			else if (node != targetParent)
 			{
-				node.SetNodeLocalTM(0, this.GetTransform());
+				node.SetNodeLocalTM(0, this.GetWorldTransform());
 			}
 			foreach (MeshBuilder meshBuilder in this.GetInstanceEntries())
 			{

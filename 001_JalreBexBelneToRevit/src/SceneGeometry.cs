@@ -192,9 +192,9 @@ internal class MeshBuilder {
         }
 
         C3DFaceList faceList = target.GetFaceList();
-        ResizeFaceList(faceList, GetFaceIndices().Count, 3);
+        ResizeFaceList(faceList, GetFaceIndices().Count / 3, 3);
         CUVWFaceList uvwFaceList = (CUVWFaceList)GetUvwFaceList(uvwChannel);
-        uvwFaceList.SetSize(GetFaceIndices().Count, 3);
+        uvwFaceList.SetSize(GetFaceIndices().Count / 3, 3);
 
         position = 0;
         int materialId = 0;
@@ -208,8 +208,8 @@ internal class MeshBuilder {
             face[position % 3] = (int)faceIndex;
             position++;
             if (position % 3 == 0) {
-                faceList.SetPolySize(position / 3, 3, face, materialId);
-                uvwFaceList.SetPolySize(position / 3, 3, face);
+                faceList.SetPolySize(position / 3 - 1, 3, face, materialId);
+                uvwFaceList.SetPolySize(position / 3 - 1, 3, face);
             }
         }
 

@@ -106,6 +106,7 @@ namespace JalreBex.BelneTo.Revit
                 Y = Math.Max(workingArea.Y, workingArea.Y + (workingArea.Height - notifyUpdateForm.Height) / 2)
             };
             notifyUpdateForm.ShowDialog();
+            notifyUpdateForm.Dispose();
             return Result.Succeeded;
         }
 

@@ -267,7 +267,7 @@ namespace JalreBex.BelneTo.Revit
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     static internal void EraseModification(Document doc, Int32 id)
     {
-      m_hsetModifiedElements.Add(id);
+      m_hsetModifiedElements.Remove(id);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

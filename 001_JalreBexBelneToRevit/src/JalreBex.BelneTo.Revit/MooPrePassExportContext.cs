@@ -24,6 +24,7 @@ namespace RevitExport
     private Autodesk.Revit.DB.ElementId activeSelectionId;
     private Autodesk.Revit.DB.ElementId firstElementId;
     private System.Collections.Generic.Stack<System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId>> selectionStack;
+    private System.Globalization.CultureInfo previousCulture;
 
     private Autodesk.Revit.DB.ElementId CurrentElementId
     {
@@ -79,6 +80,7 @@ namespace RevitExport
 
     public System.Boolean Start()
     {
+      previousCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
       System.Globalization.CultureInfo ci = (System.Globalization.CultureInfo)System.Threading.Thread.CurrentThread.CurrentCulture.Clone();
 
       ci.NumberFormat.NumberDecimalSeparator = ".";
@@ -135,6 +137,7 @@ namespace RevitExport
       documentCache.SetElementIds(documentStack.Peek(), currentIds);
       documentCache.SetOtherElementIds(rootDocument, removedIds);
       lastNames = names;
+      System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
     }
 
     public void OnPolymesh(Autodesk.Revit.DB.PolymeshTopology CPoly)
@@ -298,6 +301,11 @@ namespace RevitExport
 
     public void OnElementEnd(Autodesk.Revit.DB.ElementId elementId)
     {
+      if (activeSelectionId == elementId)
+      {
+        activeSelectionId = Autodesk.Revit.DB.ElementId.InvalidElementId;
+      }
+
       elementStack.Pop();
       return;
     }
@@ -434,7 +442,7 @@ namespace RevitExport
         return;
       }
 
-      if (activeSelectionId == node.GetSymbolId())
+      if (activeSelectionId == CurrentElementId)
       {
         activeSelectionId = Autodesk.Revit.DB.ElementId.InvalidElementId;
       }

@@ -278,7 +278,7 @@ namespace TelriRo.RevitExport
                     revitSettings.SetMeshPrecision(-1);
                 }
 
-                object minimalSize = key.GetValue("MinimalSize");
+                object minimalSize = key.GetValue("SynchMinimalSize");
                 if (minimalSize != null)
                 {
                     revitSettings.SetSmallObjectThreshold(System.Convert.ToSingle(minimalSize.ToString().Replace(",", "."),
@@ -311,7 +311,7 @@ namespace TelriRo.RevitExport
             key.SetValue("SynchCollapseMode", (int) revitSettings.CollapseMode);
             key.SetValue("SynchExcludeMEP", BoolToInt(revitSettings.GetIncludeMetadata()));
             key.SetValue("SynchPort", revitSettings.GetMeshPrecision());
-            key.SetValue("MinimalSize", revitSettings.GetSmallObjectThreshold());
+            key.SetValue("SynchMinimalSize", revitSettings.GetSmallObjectThreshold());
             key.Close();
             return true;
         }

@@ -36,11 +36,11 @@ namespace JalreBex.BelneTo.Revit
         {
             this.application = commandData.Application.Application;
             this.uiDocument = commandData.Application.ActiveUIDocument;
-            this.document = commandData.Application.ActiveUIDocument.Document;
+            this.document = uiDocument?.Document;
 
             // Switch the active view to the default 3D view if it is not
             // 3D already.
-            if (!(uiDocument.ActiveView is View3D))
+            if (uiDocument != null && !(uiDocument.ActiveView is View3D))
             {
                 View3D view3d = (View3D) RevitMaterialExporter.FindDefault3DView(document);
 
@@ -69,7 +69,7 @@ namespace JalreBex.BelneTo.Revit
 
             // Check if the file has been saved, if not, tell the user to save it
             // explicitly using Revit
-            if (string.IsNullOrEmpty(GetSceneName()))
+            if (string.IsNullOrEmpty(document.PathName))
             {
                 MessageBox.Show(LocalizationManager.GetString("DLG_SAVE_DOCUMENT"), LocalizationManager.GetString("DLG_SAVE_DOCUMENT_TITLE"),
                     MessageBoxButtons.OK, MessageBoxIcon.Exclamation);

@@ -536,6 +536,7 @@ namespace p5b5Dl9reKDiaf5V6Y
 
         public RenderNodeAction OnElementBegin(ElementId elementId)
         {
+            var scopeCount = _scopes.Count;
             _nodeCounter = _linkIndex;
             _currentMaterial = null;
             _currentMaterialId = ElementId.InvalidElementId;
@@ -636,7 +637,7 @@ namespace p5b5Dl9reKDiaf5V6Y
                 long familyNodeId = 0L;
                 long typeNodeId = 0L;
                 long categoryNodeId = 0L;
-                var scopeId = MakeNodeId(IdAllocator.IdKind.Element, _rootElementId.IntegerValue, _nodeCounter);
+                var scopeId = MakeNodeId(IdAllocator.IdKind.Element, elementId.IntegerValue, _nodeCounter);
                 var scope = _session.SFgn3gh9yK().hxbGmsspHf(scopeId, CurrentElementName(), CurrentScope(),
                     string.Empty, ExportScope.ExportFlags.Group);
                 _scopes.Push(scope);
@@ -725,6 +726,10 @@ namespace p5b5Dl9reKDiaf5V6Y
             catch (Exception ex)
             {
                 Logger.v8TgE7LYVo("MooExportContext:OnElementBegin", ex);
+                if (_scopes.Count > scopeCount)
+                {
+                    return RenderNodeAction.Proceed;
+                }
             }
             PushEmptyScope();
             return RenderNodeAction.Proceed;

@@ -54,6 +54,8 @@ namespace lMK4hfFB8iogUwDbvP
 
         private HashSet<ElementId> processedElementIds;
 
+        private CultureInfo previousCulture;
+
         private ElementId CurrentElementId
         {
             get
@@ -129,6 +131,7 @@ namespace lMK4hfFB8iogUwDbvP
 
         public bool Start()
         {
+            previousCulture = Thread.CurrentThread.CurrentCulture;
             CultureInfo culture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             SetDecimalSeparator(GetNumberFormat(culture), ".");
             Thread.CurrentThread.CurrentCulture = culture;
@@ -161,6 +164,7 @@ namespace lMK4hfFB8iogUwDbvP
 
         public void Finish()
         {
+            Thread.CurrentThread.CurrentCulture = previousCulture;
         }
 
         public void OnPolymesh(PolymeshTopology node)

@@ -57,8 +57,8 @@ namespace Revit.AssetDescriptors
         public override object GetValue(object component)
         {
             Tuple<Type, object> result = PropertyToValue(_assetProp);
-            _value = result.Item2;
-            _type = result.Item1;
+            _value = result?.Item2;
+            _type = result?.Item1;
 
             return _value;
         }
@@ -189,7 +189,7 @@ namespace Revit.AssetDescriptors
                                         spaces += "   ";
                                     }
                                 }
-                                expStr += "\n " + spaces + "- connected: " + inS.Name + " , value: " + connectValue.Item2.ToString();
+                                expStr += "\n " + spaces + "- connected: " + inS.Name + " , value: " + connectValue?.Item2.ToString();
                             }
                         }
                     }

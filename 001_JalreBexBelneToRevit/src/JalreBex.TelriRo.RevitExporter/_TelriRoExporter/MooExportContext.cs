@@ -88,6 +88,8 @@ namespace ExportContexts
 
 		private int m_iGroupKeyCounter;
 
+		private CultureInfo m_hPreviousCulture;
+
 		private static Dictionary<Document, Dictionary<int, int>> CacheBakeryLinkEntities = new Dictionary<Document, Dictionary<int, int>>();
 
 		private ElementId GetCurrentInstanceId()
@@ -156,6 +158,7 @@ namespace ExportContexts
 
 		public bool Start()
 		{
+			m_hPreviousCulture = Thread.CurrentThread.CurrentCulture;
 			var hCurrentCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
 			hCurrentCulture.NumberFormat.NumberDecimalSeparator = ".";
 			Thread.CurrentThread.CurrentCulture = hCurrentCulture;
@@ -196,6 +199,8 @@ namespace ExportContexts
 			{
 				DocumentCache.GetInstance().SetElementIds(m_documentStack.Peek(), null);
 			}
+
+			Thread.CurrentThread.CurrentCulture = m_hPreviousCulture;
 		}
 
 		public void OnPolymesh(PolymeshTopology node)
@@ -579,6 +584,7 @@ namespace ExportContexts
 
 		public RenderNodeAction OnElementBegin(ElementId id)
 		{
+			int iSceneDepth = m_sceneElementStack.Count;
 			m_iNodeCounter = m_iDocumentIndex;
 			m_hCurrentMaterial = null;
 			m_cCurrentMaterialId = ElementId.InvalidElementId;
@@ -708,7 +714,7 @@ namespace ExportContexts
 						long iSequenceId = 0L;
 						long iNodeGuid = 0L;
 
-						iElementGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Element, m_cRootElementId.IntegerValue, m_iNodeCounter);
+						iElementGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Element, id.IntegerValue, m_iNodeCounter);
 
 						SceneElement hSceneElement = m_hSceneExporter.GetImporter().CreateItem(iElementGuid, GetCurrentEntityName(), GetCurrentSceneElement(), string.Empty, SceneElement.ItemKind.Element);
 
@@ -819,6 +825,11 @@ namespace ExportContexts
 			catch (Exception ex)
 			{
 				Logger.LogException("MooExportContext:OnElementBegin", ex);
+
+				if (m_sceneElementStack.Count > iSceneDepth)
+				{
+					return RenderNodeAction.Proceed;
+				}
 			}
 
 			m_sceneElementStack.Push(null);
@@ -985,6 +996,7 @@ namespace ExportContexts
 		{
 			if (m_cLastIgnoredElement != ElementId.InvalidElementId)
 			{
+				m_meshCacheStack.Pop();
 				return;
 			}
 
@@ -1156,7 +1168,7 @@ namespace ExportContexts
 				return;
 			}
 
-			if (m_cRootElementId == node.GetSymbolId())
+			if (m_cRootElementId == GetCurrentInstanceId())
 			{
 				m_cRootElementId = ElementId.InvalidElementId;
 			}

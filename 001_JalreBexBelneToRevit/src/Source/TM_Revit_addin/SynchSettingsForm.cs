@@ -32,6 +32,7 @@ namespace JalreBex.BelneTo.Revit
         {
             DetailedHistoryForm detailedHistoryForm = new DetailedHistoryForm(this.doc);
             detailedHistoryForm.ShowDialog(this);
+            detailedHistoryForm.Dispose();
         }
 
         private void ResetHistory()

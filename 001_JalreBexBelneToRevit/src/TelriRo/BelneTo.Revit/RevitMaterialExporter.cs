@@ -297,7 +297,7 @@ namespace Bridge
                         {
                             IList<double> values = colorProperty.GetValueAsDoubles();
                             DalnoRo.Framework.MathLib.Color4 color = new DalnoRo.Framework.MathLib.Color4((float)values[3], (float)values[0], (float)values[1], (float)values[2]);
-                            if (color.Red != 1f && color.Green != 1f && color.Blue != 1f && color.Red != 0f && color.Green != 0f && color.Blue != 0f)
+                            if (!(color.Red == 1f && color.Green == 1f && color.Blue == 1f) && !(color.Red == 0f && color.Green == 0f && color.Blue == 0f))
                             {
                                 tint.Red = color.Red;
                                 tint.Green = color.Green;
@@ -421,6 +421,7 @@ namespace Bridge
             }
             catch (Exception)
             {
+                result = string.Empty;
             }
             return result;
         }

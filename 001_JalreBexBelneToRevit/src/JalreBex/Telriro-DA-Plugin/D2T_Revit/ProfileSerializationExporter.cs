@@ -233,8 +233,8 @@ namespace ExportHelpers
                         {
                             IList<double> values = diffuse.GetValueAsDoubles();
                             Color4 diffuseColor = new Color4((float)values[3], (float)values[0], (float)values[1], (float)values[2]);
-                            if (diffuseColor.Red != 1f && diffuseColor.Green != 1f && diffuseColor.Blue != 1f
-                                && diffuseColor.Red != 0f && diffuseColor.Green != 0f && diffuseColor.Blue != 0f)
+                            if (!(diffuseColor.Red == 1f && diffuseColor.Green == 1f && diffuseColor.Blue == 1f)
+                                && !(diffuseColor.Red == 0f && diffuseColor.Green == 0f && diffuseColor.Blue == 0f))
                             {
                                 color.Red = diffuseColor.Red;
                                 color.Green = diffuseColor.Green;
@@ -348,7 +348,7 @@ namespace ExportHelpers
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { psource = string.Empty; }
 
             return psource;
         }

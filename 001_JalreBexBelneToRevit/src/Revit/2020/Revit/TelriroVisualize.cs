@@ -74,12 +74,12 @@ namespace JalreBex.BelneTo.Revit
 			m_UIDoc = commandData.Application.ActiveUIDocument;
 
 			// Retrieves the active document
-			m_Document = commandData.Application.ActiveUIDocument.Document;
+			m_Document = m_UIDoc?.Document;
 			autoSynch = true;
 
 			Autodesk.Revit.DB.TransactionGroup transGroup = null;
 
-			if (!(m_UIDoc.ActiveView is View3D))
+			if (m_UIDoc != null && !(m_UIDoc.ActiveView is View3D))
 			{
 				View3D localView3D = RevitMaterialExporter.FindDefault3DView(m_Document);
 				if (localView3D != null)
@@ -88,10 +88,10 @@ namespace JalreBex.BelneTo.Revit
 
 			ExportSettings exportData = ExportSettingsStore.GetRevitSettings();
 
-			transGroup = new TransactionGroup(m_Document);
-			transGroup.Start("Synch");
+			transGroup = m_Document != null ? new TransactionGroup(m_Document) : null;
+			transGroup?.Start("Synch");
 
-			if (!exportData.GetIncludeMetadata())
+			if (m_UIDoc != null && !exportData.GetIncludeMetadata())
 			{
 				// Set detail level to fine (operated in a transaction)
 				using (Autodesk.Revit.DB.Transaction Trans = new Autodesk.Revit.DB.Transaction(m_Document))
@@ -119,10 +119,11 @@ namespace JalreBex.BelneTo.Revit
 					System.Windows.Forms.MessageBox.Show(Resources2.LocalizationManager.GetString("DLG_OPEN_3DVIEW"), Resources2.LocalizationManager.GetString("DLG_OPEN_3DVIEW_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 				else
 					System.Windows.Forms.MessageBox.Show(Resources2.LocalizationManager.GetString("DLG_OPEN_DOCUMENT"), Resources2.LocalizationManager.GetString("DLG_OPEN_DOCUMENT_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+				transGroup?.RollBack();
 				return Autodesk.Revit.UI.Result.Cancelled;
 			}
 
-			if (String.IsNullOrEmpty(GetSceneName()))
+			if (String.IsNullOrEmpty(m_Document.PathName))
 				System.Windows.Forms.MessageBox.Show(Resources2.LocalizationManager.GetString("DLG_SAVE_DOCUMENT"), Resources2.LocalizationManager.GetString("DLG_SAVE_DOCUMENT_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 
 			m_dlg = new SynchProgressForm(m_Document, this);

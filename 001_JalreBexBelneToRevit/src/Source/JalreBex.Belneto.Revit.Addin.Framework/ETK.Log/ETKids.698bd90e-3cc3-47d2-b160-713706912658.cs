@@ -179,7 +179,7 @@ namespace RevitExportSettings
             registryKey.SetValue("ExportContent", (int)defaultSettings.ExportContent);
             registryKey.SetValue("ExportTextures", (int)defaultSettings.ExportTextures);
             registryKey.SetValue("exportVegetation", defaultSettings.fwg34Js5t6());
-            registryKey.SetValue("CollapseMode", (int)defaultSettings.CollapseMode);
+            registryKey.SetValue("CollapseMode", (int)defaultSettings.CollapseMode + 1);
             registryKey.SetValue("MinimalSize", defaultSettings.NpV3F9dlPe());
             registryKey.SetValue("ExportExcludeMEP", Convert.ToInt32(defaultSettings.QLu3fJ4OrC()));
             registryKey.SetValue("IncludeLinkedFiles", defaultSettings.fm83PtIdU2());
