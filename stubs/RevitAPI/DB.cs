@@ -10,7 +10,7 @@ using Autodesk.Revit.DB.Events;
 
 namespace Autodesk.Revit.DB
 {
-	public enum ViewType { Undefined = 0, FloorPlan = 1, ThreeD = 4 }
+	public enum ViewType { Undefined = 0, ThreeD = 4 }
 	public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
 	public enum StorageType { None = 0, Integer = 1, Double = 2, String = 3, ElementId = 4 }
 	public enum ParameterType { Invalid = 0, Text = 1, Integer = 2, Number = 3, Length = 4, YesNo = 10 }
@@ -298,6 +298,7 @@ namespace Autodesk.Revit.DB
 		public ElementId ViewTemplateId { get { return ElementId.InvalidElementId; } }
 		public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
 		public bool CanModifyDetailLevel() { return true; }
+		public bool HasDetailLevel() { return true; }
 	}
 
 	public class View3D : View
@@ -312,12 +313,6 @@ namespace Autodesk.Revit.DB
 		public bool IsSectionBoxActive { get { return SectionBox != null; } }
 		public BoundingBoxXYZ GetSectionBox() { return SectionBox; }
 		public ViewOrientation3D GetOrientation() { return Orientation; }
-	}
-
-	public class ViewPlan : View
-	{
-		public ViewPlan() { ViewType = ViewType.FloorPlan; }
-		public bool HasDetailLevel() { return true; }
 	}
 
 	public class ViewOrientation3D
@@ -579,6 +574,7 @@ namespace Autodesk.Revit.DB
 		public Transaction(Document document) { }
 		public void Start(string name) { }
 		public void Commit() { }
+		public void RollBack() { }
 		public void Dispose() { }
 	}
 

@@ -215,7 +215,7 @@ namespace JalreBex.BelneTo.Revit
 			{
 				transaction = new Autodesk.Revit.DB.Transaction(uiDocument.Document);
 				transaction.Start("Export-LOD");
-				Autodesk.Revit.DB.ViewPlan viewPlan = uiDocument.Document.GetElement(uiDocument.ActiveView.ViewTemplateId) as Autodesk.Revit.DB.ViewPlan;
+				Autodesk.Revit.DB.View viewPlan = uiDocument.Document.GetElement(uiDocument.ActiveView.ViewTemplateId) as Autodesk.Revit.DB.View;
 				if (viewPlan != null && viewPlan.HasDetailLevel() && viewPlan.DetailLevel != Autodesk.Revit.DB.ViewDetailLevel.Fine)
 				{
 					if (viewPlan.Pinned)

@@ -200,7 +200,7 @@ namespace TelriRo.RevitExport
                 JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode.Standard);
 
             int collapseMode = (int) key.GetValue("CollapseMode",
-                JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByElement);
+                JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByMaterial);
             if (collapseMode < 0)
             {
                 collapseMode = 0;

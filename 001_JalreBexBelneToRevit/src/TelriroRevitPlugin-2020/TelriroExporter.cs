@@ -214,9 +214,14 @@ namespace JalreBex.BelneTo.Revit
             catch (Exception ex)
             {
                 Logger.LogException("StartExport", ex);
+                exportResult = ExportResult.ErrorReturned;
             }
 
-            transaction.Commit();
+            if (exportResult == ExportResult.ErrorReturned)
+                transaction.RollBack();
+            else
+                transaction.Commit();
+            transaction.Dispose();
 
             return exportResult;
         }

@@ -861,6 +861,7 @@ namespace p5b5Dl9reKDiaf5V6Y
         {
             if (_skippedElementId != ElementId.InvalidElementId)
             {
+                _meshMaps.Pop();
                 return;
             }
             var dictionary = _meshMaps.Peek();

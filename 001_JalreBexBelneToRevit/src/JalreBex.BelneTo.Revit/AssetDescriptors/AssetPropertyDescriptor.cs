@@ -21,7 +21,7 @@ namespace Revit.AssetDescriptors
 
         public override Type ComponentType => _assetProp.GetType();
 
-        public override Type PropertyType => _type;
+        public override Type PropertyType => _type ?? PropertyToValue(_assetProp)?.Item1;
 
         public AssetPropertyDescriptor(AssetProperty a)
             : base(a.Name, new Attribute[0])

@@ -52,6 +52,7 @@ namespace JalreBex.BelneTo.Revit
 
 			// Delete temp file
 			File.Delete(tempParamFilename);
+			File.Delete(Path.ChangeExtension(tempParamFilename, null));
 
 			Autodesk.Revit.DB.Binding binding;
 			if (inst)
@@ -98,7 +99,7 @@ namespace JalreBex.BelneTo.Revit
 				{
 					Trans.Start("View");
 
-					Autodesk.Revit.DB.ViewPlan template = m_UIDoc.Document.GetElement(m_UIDoc.ActiveView.ViewTemplateId) as Autodesk.Revit.DB.ViewPlan;
+					Autodesk.Revit.DB.View template = m_UIDoc.Document.GetElement(m_UIDoc.ActiveView.ViewTemplateId) as Autodesk.Revit.DB.View;
 					if ((template != null) && template.HasDetailLevel() && template.DetailLevel != Autodesk.Revit.DB.ViewDetailLevel.Fine)
 					{
 						if (template.Pinned)
