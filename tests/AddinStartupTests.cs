@@ -53,7 +53,7 @@ public class AddinStartupTests
         Assert.Equal(ExportSettings.ExportDetailLevel.Medium, export.ExportDetail);
         Assert.Equal(0.2f, export.GetSmallObjectThreshold());
         Assert.Equal(ExportSettings.CollapseModeKind.None, ExportSettingsStore.GetRevitSettings().CollapseMode);
-        Assert.Equal(-1, ExportSettingsStore.GetRevitSettings().GetMeshPrecision());
+        Assert.Equal(-1, ExportSettingsStore.GetRevitSettings().GetSynchPort());
 
         // DocumentOpened reached the EventManager: the document's SynchID is cached already.
         var document = application.OpenAndActivateDocument(ModelPath("sample.txt")).Document;
@@ -94,10 +94,10 @@ public class AddinStartupTests
         export.CollapseMode = (ExportSettings.CollapseModeKind)(1 + 1); // the dialogs store the list index + 1
         export.ExportTextures = ExportSettings.TextureExportMode.None;
         export.ExportContent = ExportSettings.ExportContentKind.SelectedOnly;
-        export.SetIncludeLinks(false);
+        export.SetExportVegetation(false);
         revit.CollapseMode = ExportSettings.CollapseModeKind.ByFamily;
-        revit.SetMeshPrecision(5123);
-        revit.SetOptionFlag(false);
+        revit.SetSynchPort(5123);
+        revit.SetUseTelriroObjects(false);
         revit.SetSmallObjectThreshold(export.GetSmallObjectThreshold() + 0.25f); // each keeps its own
         var savedExport = (ExportSettings)export.CloneSettings();
         var savedRevit = (ExportSettings)revit.CloneSettings();

@@ -63,7 +63,7 @@ public class ExportTests
         string path = Export("sample.txt", settings =>
         {
             settings.CollapseMode = ExportSettings.CollapseModeKind.None;
-            settings.SetIncludeMetadata(false); // keep the lighting fixture (an MEP category)
+            settings.SetExcludeMEP(false); // keep the lighting fixture (an MEP category)
         });
 
         Assert.Equal(new[] { "Walls", "Floors", "Windows", "Roofs", "Furniture", "Desk", "Lighting Fixtures", "Pendant Light" },
@@ -89,7 +89,7 @@ public class ExportTests
         Assert.Equal(new[] { "Walls", "Floors", "Windows", "Roofs", "Desk", "Pendant Light" }, Models(Export("sample.txt", settings =>
         {
             settings.CollapseMode = ExportSettings.CollapseModeKind.ByFamily;
-            settings.SetIncludeMetadata(false);
+            settings.SetExcludeMEP(false);
         }), "Mesh"));
         Assert.Equal(new[] { "Brick", "Concrete", "Oak", "Glass" },
             Models(Export("sample.txt", settings => settings.CollapseMode = ExportSettings.CollapseModeKind.ByMaterial), "Mesh"));

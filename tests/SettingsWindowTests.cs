@@ -46,15 +46,15 @@ public class SettingsWindowTests
         Assert.True(Find<CheckBox>(form, "UseTMObjectcheckBox").Checked);
         Assert.Equal("-1", Find<TextBox>(form, "porttextBox").Text);
         form.Close();
-        Assert.True(ExportSettingsStore.GetRevitSettings().GetOptionFlag());
+        Assert.True(ExportSettingsStore.GetRevitSettings().GetUseTelriroObjects());
 
         ExportSettingsStore.LoadSettings(); // a new start reads what was saved as default
         ExportSettings settings = ExportSettingsStore.GetRevitSettings();
-        Assert.False(settings.GetOptionFlag());
+        Assert.False(settings.GetUseTelriroObjects());
         Assert.True(settings.ExcludeSmallObjects);
         Assert.Equal(0.1f, settings.GetSmallObjectThreshold());
         Assert.Equal(ExportSettings.CollapseModeKind.ByMaterial, settings.CollapseMode);
-        Assert.Equal(5123, settings.GetMeshPrecision());
+        Assert.Equal(5123, settings.GetSynchPort());
     }
 
     [Fact]

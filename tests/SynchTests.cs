@@ -35,7 +35,7 @@ public class SynchTests
         listener.Start();
         m_port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        ExportSettingsStore.GetRevitSettings().SetMeshPrecision(m_port);
+        ExportSettingsStore.GetRevitSettings().SetSynchPort(m_port);
     }
 
     // Clicks the Synch button: TelriroVisualize.Execute and its progress form. Keeps the text the form shows when the

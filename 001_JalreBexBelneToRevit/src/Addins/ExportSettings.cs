@@ -9,16 +9,16 @@ namespace JalreBex.BelneTo.Revit
         private ExportSettings.ExportContentKind exportContent;
         private ExportSettings.TextureExportMode exportTextures;
         private ExportSettings.CollapseModeKind collapseMode;
-        private bool includeMaterials;
-        private bool includeLinks;
+        private bool includeLinkedFiles;
+        private bool exportVegetation;
         private ExportSettings.ExportDetailLevel exportDetail;
         private ExportSettings.ExportOptionKind exportOption;
-        private bool includeLights;
-        private bool optionFlag;
-        private bool flattenHierarchy;
+        private bool useTelriroMaterials;
+        private bool useTelriroObjects;
+        private bool exportBimInfo;
         private bool useFullUV;
-        private int meshPrecision;
-        private bool includeMetadata;
+        private int synchPort;
+        private bool excludeMEP;
 
         internal enum ExportContentKind { Model, SelectedOnly }
         internal enum TextureExportMode { Export, Standard, None }
@@ -48,28 +48,28 @@ namespace JalreBex.BelneTo.Revit
 				return false;
 			if (this.CollapseMode != other.CollapseMode)
 				return false;
-            if (this.GetIncludeMaterials() != other.GetIncludeMaterials())
+            if (this.GetIncludeLinkedFiles() != other.GetIncludeLinkedFiles())
                 return false;
-            if (this.GetIncludeLinks() != other.GetIncludeLinks())
+            if (this.GetExportVegetation() != other.GetExportVegetation())
                 return false;
             if (this.ExportDetail != other.ExportDetail)
                 return false;
             if (this.GetExportOption() != other.GetExportOption())
                 return false;
-            if (this.GetIncludeLights() != other.GetIncludeLights())
+            if (this.GetUseTelriroMaterials() != other.GetUseTelriroMaterials())
                 return false;
-            if (this.GetOptionFlag() != other.GetOptionFlag())
+            if (this.GetUseTelriroObjects() != other.GetUseTelriroObjects())
                 return false;
-            if (this.GetFlattenHierarchy() != other.GetFlattenHierarchy())
+            if (this.GetExportBimInfo() != other.GetExportBimInfo())
                 return false;
             if (!ignoreMeshOptions)
             {
                 if (this.UseFullUV != other.UseFullUV)
                     return false;
-                if (this.GetMeshPrecision() != other.GetMeshPrecision())
+                if (this.GetSynchPort() != other.GetSynchPort())
                     return false;
             }
-            return this.GetIncludeMetadata() == other.GetIncludeMetadata();
+            return this.GetExcludeMEP() == other.GetExcludeMEP();
         }
 
         internal bool ExcludeSmallObjects
@@ -144,30 +144,30 @@ namespace JalreBex.BelneTo.Revit
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal bool GetIncludeMaterials()
+		internal bool GetIncludeLinkedFiles()
         {
-            return this.includeMaterials;
+            return this.includeLinkedFiles;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal void SetIncludeMaterials(bool value)
+		internal void SetIncludeLinkedFiles(bool value)
         {
-            this.includeMaterials = value;
+            this.includeLinkedFiles = value;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal bool GetIncludeLinks()
+		internal bool GetExportVegetation()
         {
-            return this.includeLinks;
+            return this.exportVegetation;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal void SetIncludeLinks(bool value)
+		internal void SetExportVegetation(bool value)
         {
-            this.includeLinks = value;
+            this.exportVegetation = value;
         }
 
         internal ExportSettings.ExportDetailLevel ExportDetail
@@ -200,44 +200,44 @@ namespace JalreBex.BelneTo.Revit
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal bool GetIncludeLights()
+		internal bool GetUseTelriroMaterials()
         {
-            return this.includeLights;
+            return this.useTelriroMaterials;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal void SetIncludeLights(bool value)
+		internal void SetUseTelriroMaterials(bool value)
         {
-            this.includeLights = value;
+            this.useTelriroMaterials = value;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal bool GetOptionFlag()
+		internal bool GetUseTelriroObjects()
         {
-            return this.optionFlag;
+            return this.useTelriroObjects;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal void SetOptionFlag(bool value)
+		internal void SetUseTelriroObjects(bool value)
         {
-            this.optionFlag = value;
+            this.useTelriroObjects = value;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal bool GetFlattenHierarchy()
+		internal bool GetExportBimInfo()
         {
-            return this.flattenHierarchy;
+            return this.exportBimInfo;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal void SetFlattenHierarchy(bool value)
+		internal void SetExportBimInfo(bool value)
         {
-            this.flattenHierarchy = value;
+            this.exportBimInfo = value;
         }
 
         internal bool UseFullUV
@@ -256,30 +256,30 @@ namespace JalreBex.BelneTo.Revit
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal int GetMeshPrecision()
+		internal int GetSynchPort()
         {
-            return this.meshPrecision;
+            return this.synchPort;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal void SetMeshPrecision(int value)
+		internal void SetSynchPort(int value)
         {
-            this.meshPrecision = value;
+            this.synchPort = value;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal bool GetIncludeMetadata()
+		internal bool GetExcludeMEP()
         {
-            return this.includeMetadata;
+            return this.excludeMEP;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SpecialName]
-		internal void SetIncludeMetadata(bool value)
+		internal void SetExcludeMEP(bool value)
         {
-            this.includeMetadata = value;
+            this.excludeMEP = value;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

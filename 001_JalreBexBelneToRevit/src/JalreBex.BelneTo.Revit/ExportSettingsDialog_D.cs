@@ -124,9 +124,9 @@ namespace JalreBex.BelneTo.Revit
 				CollapseMode.Enabled = true;
 				ExportDetail.Enabled = true;
 				ExportTextures.Enabled = true;
-				excludeMEPCheckBox.Checked = exportSettings.GetIncludeMetadata();
-				includeLinkedFilesCheckBox.Checked = exportSettings.GetIncludeMaterials();
-				exportVegetationCheckBox.Checked = exportSettings.GetIncludeLinks();
+				excludeMEPCheckBox.Checked = exportSettings.GetExcludeMEP();
+				includeLinkedFilesCheckBox.Checked = exportSettings.GetIncludeLinkedFiles();
+				exportVegetationCheckBox.Checked = exportSettings.GetExportVegetation();
 				try
 				{
 					minimalSizeTextBox.Text = Convert.ToSingle(exportSettings.GetSmallObjectThreshold().ToString().Replace(",", "."), CultureInfo.InvariantCulture)
@@ -172,12 +172,12 @@ namespace JalreBex.BelneTo.Revit
 				exportSettings.ExportContent = (ExportSettings.ExportContentKind)ExportContent.SelectedIndex;
 				exportSettings.ExportTextures = (ExportSettings.TextureExportMode)ExportTextures.SelectedIndex;
 				exportSettings.ExportDetail = (ExportSettings.ExportDetailLevel)ExportDetail.SelectedIndex;
-				exportSettings.SetIncludeLinks(exportVegetationCheckBox.Checked);
-				exportSettings.SetFlattenHierarchy(false);
-				exportSettings.SetIncludeLights(false);
+				exportSettings.SetExportVegetation(exportVegetationCheckBox.Checked);
+				exportSettings.SetExportBimInfo(false);
+				exportSettings.SetUseTelriroMaterials(false);
 				exportSettings.CollapseMode = (ExportSettings.CollapseModeKind)(CollapseMode.SelectedIndex + 1);
-				exportSettings.SetIncludeMaterials(includeLinkedFilesCheckBox.Checked);
-				exportSettings.SetIncludeMetadata(excludeMEPCheckBox.Checked);
+				exportSettings.SetIncludeLinkedFiles(includeLinkedFilesCheckBox.Checked);
+				exportSettings.SetExcludeMEP(excludeMEPCheckBox.Checked);
 				float value = 0f;
 				string sizeText = minimalSizeTextBox.Text.Replace(",", ".");
 				exportSettings.ExcludeSmallObjects = true;
@@ -211,7 +211,7 @@ namespace JalreBex.BelneTo.Revit
 			}
 			exportButton.Enabled = false;
 			progressBar.Visible = true;
-			if (!exportSettings.GetIncludeMetadata())
+			if (!exportSettings.GetExcludeMEP())
 			{
 				transaction = new Autodesk.Revit.DB.Transaction(uiDocument.Document);
 				transaction.Start("Export-LOD");

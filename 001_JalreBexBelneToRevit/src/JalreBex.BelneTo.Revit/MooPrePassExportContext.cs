@@ -234,7 +234,7 @@ namespace RevitExport
 
         if (elem is Autodesk.Revit.DB.RevitLinkInstance)
         {
-          if (settings.GetIncludeMaterials())
+          if (settings.GetIncludeLinkedFiles())
           {
             return Autodesk.Revit.DB.RenderNodeAction.Proceed;
           }
@@ -331,7 +331,7 @@ namespace RevitExport
 
     public Autodesk.Revit.DB.RenderNodeAction OnLinkBegin(Autodesk.Revit.DB.LinkNode node)
     {
-      if (!settings.GetIncludeMaterials())
+      if (!settings.GetIncludeLinkedFiles())
       {
         return Autodesk.Revit.DB.RenderNodeAction.Skip;
       }
@@ -437,7 +437,7 @@ namespace RevitExport
 
     public void OnLinkEnd(Autodesk.Revit.DB.LinkNode node)
     {
-      if (!settings.GetIncludeMaterials())
+      if (!settings.GetIncludeLinkedFiles())
       {
         return;
       }

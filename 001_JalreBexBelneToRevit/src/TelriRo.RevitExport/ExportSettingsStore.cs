@@ -47,12 +47,12 @@ namespace TelriRo.RevitExport
 
         internal static void SetMaterialSync(object settings, bool value)
         {
-            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetIncludeLights(value);
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetUseTelriroMaterials(value);
         }
 
         internal static void SetObjectSync(object settings, bool value)
         {
-            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetOptionFlag(value);
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetUseTelriroObjects(value);
         }
 
         internal static object GetInvariantCulture()
@@ -60,19 +60,19 @@ namespace TelriRo.RevitExport
             return System.Globalization.CultureInfo.InvariantCulture;
         }
 
-        internal static void SetTolerance(object settings, float value)
+        internal static void SetMinimalSize(object settings, float value)
         {
             ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetSmallObjectThreshold(value);
         }
 
         internal static bool GetObjectSyncFlag(object settings)
         {
-            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetOptionFlag();
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetUseTelriroObjects();
         }
 
         internal static bool GetBimInfoFlag(object settings)
         {
-            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetFlattenHierarchy();
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetExportBimInfo();
         }
 
         internal static void SetRegistryValue(object key, object name, object value)
@@ -100,9 +100,9 @@ namespace TelriRo.RevitExport
             ((JalreBex.BelneTo.Revit.ExportSettings) settings).ExportTextures = value;
         }
 
-        internal static void SetIncludeHiddenObjects(object settings, bool value)
+        internal static void SetExportVegetation(object settings, bool value)
         {
-            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetIncludeLinks(value);
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetExportVegetation(value);
         }
 
         internal static void SetCollapseMode(object settings, JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind value)
@@ -115,9 +115,9 @@ namespace TelriRo.RevitExport
             ((JalreBex.BelneTo.Revit.ExportSettings) settings).ExportContent = value;
         }
 
-        internal static void SetExportOption(object settings, bool value)
+        internal static void SetIncludeLinkedFiles(object settings, bool value)
         {
-            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetIncludeMaterials(value);
+            ((JalreBex.BelneTo.Revit.ExportSettings) settings).SetIncludeLinkedFiles(value);
         }
 
         internal static object GetRegistryValueOrNull(object key, object name)
@@ -132,7 +132,7 @@ namespace TelriRo.RevitExport
 
         internal static bool GetIncludeLinkedFiles(object settings)
         {
-            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetIncludeMaterials();
+            return ((JalreBex.BelneTo.Revit.ExportSettings) settings).GetIncludeLinkedFiles();
         }
 
         internal static float GetMinimalSize(object settings)
@@ -155,36 +155,36 @@ namespace TelriRo.RevitExport
         {
             revitSettings.ExportContent = JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Model;
             revitSettings.ExportTextures = JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode.Export;
-            revitSettings.SetIncludeLinks(true);
+            revitSettings.SetExportVegetation(true);
             revitSettings.SetSmallObjectThreshold(0.05f);
-            revitSettings.SetIncludeMaterials(true);
+            revitSettings.SetIncludeLinkedFiles(true);
             revitSettings.ExportDetail = JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Low;
             revitSettings.ExcludeSmallObjects = false;
-            revitSettings.SetIncludeLights(true);
-            revitSettings.SetOptionFlag(true);
-            revitSettings.SetFlattenHierarchy(false);
+            revitSettings.SetUseTelriroMaterials(true);
+            revitSettings.SetUseTelriroObjects(true);
+            revitSettings.SetExportBimInfo(false);
             revitSettings.UseFullUV = false;
             revitSettings.CollapseMode = JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByElement;
-            revitSettings.SetIncludeMetadata(true);
-            revitSettings.SetMeshPrecision(-1);
+            revitSettings.SetExcludeMEP(true);
+            revitSettings.SetSynchPort(-1);
         }
 
         internal static void ApplyExportDefaults()
         {
             exportSettings.ExportContent = JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.Model;
             exportSettings.ExportTextures = JalreBex.BelneTo.Revit.ExportSettings.TextureExportMode.Standard;
-            exportSettings.SetIncludeLinks(true);
+            exportSettings.SetExportVegetation(true);
             exportSettings.SetSmallObjectThreshold(0.2f);
             exportSettings.ExcludeSmallObjects = true;
-            exportSettings.SetIncludeMaterials(true);
+            exportSettings.SetIncludeLinkedFiles(true);
             exportSettings.ExportDetail = JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Medium;
-            exportSettings.SetIncludeLights(true);
-            exportSettings.SetOptionFlag(true);
-            exportSettings.SetFlattenHierarchy(false);
+            exportSettings.SetUseTelriroMaterials(true);
+            exportSettings.SetUseTelriroObjects(true);
+            exportSettings.SetExportBimInfo(false);
             exportSettings.UseFullUV = false;
             exportSettings.CollapseMode = JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByMaterial;
-            exportSettings.SetIncludeMetadata(true);
-            exportSettings.SetMeshPrecision(-1);
+            exportSettings.SetExcludeMEP(true);
+            exportSettings.SetSynchPort(-1);
         }
 
         private static bool LoadExportSettings()
@@ -209,18 +209,18 @@ namespace TelriRo.RevitExport
             exportSettings.CollapseMode = (JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind) collapseMode;
             exportSettings.ExportDetail = (JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel) key.GetValue("ExportDetail",
                 JalreBex.BelneTo.Revit.ExportSettings.ExportDetailLevel.Medium);
-            exportSettings.SetIncludeMetadata((int) key.GetValue("ExportExcludeMEP", 1) == 1);
+            exportSettings.SetExcludeMEP((int) key.GetValue("ExportExcludeMEP", 1) == 1);
 
             object value = key.GetValue("IncludeLinkedFiles");
             if (value != null)
             {
-                exportSettings.SetIncludeMaterials(System.Convert.ToBoolean(value));
+                exportSettings.SetIncludeLinkedFiles(System.Convert.ToBoolean(value));
             }
 
             value = key.GetValue("exportVegetation");
             if (value != null)
             {
-                exportSettings.SetIncludeLinks(System.Convert.ToBoolean(value));
+                exportSettings.SetExportVegetation(System.Convert.ToBoolean(value));
             }
 
             try
@@ -258,24 +258,24 @@ namespace TelriRo.RevitExport
                 }
 
                 revitSettings.ExcludeSmallObjects = (int) key.GetValue("ExcludeSmallObjects", 0) == 1;
-                revitSettings.SetIncludeLights((int) key.GetValue("SynchTMMaterial", 1) == 1);
-                revitSettings.SetOptionFlag((int) key.GetValue("SynchTMObject", 1) == 1);
-                revitSettings.SetFlattenHierarchy((int) key.GetValue("SynchBimInfo", 0) == 1);
+                revitSettings.SetUseTelriroMaterials((int) key.GetValue("SynchTMMaterial", 1) == 1);
+                revitSettings.SetUseTelriroObjects((int) key.GetValue("SynchTMObject", 1) == 1);
+                revitSettings.SetExportBimInfo((int) key.GetValue("SynchBimInfo", 0) == 1);
                 revitSettings.UseFullUV = (int) key.GetValue("UseFullUV", 0) == 1;
                 revitSettings.CollapseMode =
                     (JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind) key.GetValue("SynchCollapseMode",
                         JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.None);
-                revitSettings.SetIncludeMetadata((int) key.GetValue("SynchExcludeMEP", 1) == 1);
+                revitSettings.SetExcludeMEP((int) key.GetValue("SynchExcludeMEP", 1) == 1);
 
                 int port;
                 int.TryParse(key.GetValue("SynchPort", "").ToString(), out port);
                 if (port > 0)
                 {
-                    revitSettings.SetMeshPrecision(port);
+                    revitSettings.SetSynchPort(port);
                 }
                 else
                 {
-                    revitSettings.SetMeshPrecision(-1);
+                    revitSettings.SetSynchPort(-1);
                 }
 
                 object minimalSize = key.GetValue("SynchMinimalSize");
@@ -303,14 +303,14 @@ namespace TelriRo.RevitExport
             }
 
             key.SetValue("SynchDetail", (int) revitSettings.ExportDetail);
-            key.SetValue("SynchTMMaterial", System.Convert.ToInt32(revitSettings.GetIncludeLights()));
-            key.SetValue("SynchTMObject", System.Convert.ToInt32(revitSettings.GetOptionFlag()));
-            key.SetValue("SynchBimInfo", System.Convert.ToInt32(revitSettings.GetFlattenHierarchy()));
+            key.SetValue("SynchTMMaterial", System.Convert.ToInt32(revitSettings.GetUseTelriroMaterials()));
+            key.SetValue("SynchTMObject", System.Convert.ToInt32(revitSettings.GetUseTelriroObjects()));
+            key.SetValue("SynchBimInfo", System.Convert.ToInt32(revitSettings.GetExportBimInfo()));
             key.SetValue("UseFullUV", System.Convert.ToInt32(revitSettings.UseFullUV));
             key.SetValue("ExcludeSmallObjects", System.Convert.ToInt32(revitSettings.ExcludeSmallObjects));
             key.SetValue("SynchCollapseMode", (int) revitSettings.CollapseMode);
-            key.SetValue("SynchExcludeMEP", BoolToInt(revitSettings.GetIncludeMetadata()));
-            key.SetValue("SynchPort", revitSettings.GetMeshPrecision());
+            key.SetValue("SynchExcludeMEP", BoolToInt(revitSettings.GetExcludeMEP()));
+            key.SetValue("SynchPort", revitSettings.GetSynchPort());
             key.SetValue("SynchMinimalSize", revitSettings.GetSmallObjectThreshold());
             key.Close();
             return true;
@@ -327,11 +327,11 @@ namespace TelriRo.RevitExport
             key.SetValue("ExportContent", (int) exportSettings.ExportContent);
             key.SetValue("ExportTextures", (int) exportSettings.ExportTextures);
             key.SetValue("ExportDetail", (int) exportSettings.ExportDetail);
-            key.SetValue("exportVegetation", exportSettings.GetIncludeLinks());
+            key.SetValue("exportVegetation", exportSettings.GetExportVegetation());
             key.SetValue("CollapseMode", (int) exportSettings.CollapseMode);
-            key.SetValue("IncludeLinkedFiles", exportSettings.GetIncludeMaterials());
+            key.SetValue("IncludeLinkedFiles", exportSettings.GetIncludeLinkedFiles());
             key.SetValue("MinimalSize", exportSettings.GetSmallObjectThreshold());
-            key.SetValue("ExportExcludeMEP", BoolToInt(exportSettings.GetIncludeMetadata()));
+            key.SetValue("ExportExcludeMEP", BoolToInt(exportSettings.GetExcludeMEP()));
             key.Close();
             return true;
         }

@@ -138,7 +138,7 @@ namespace JalreBex.BelneTo.Revit
                     Logger.LogException("Texture CreateDirectory", ex);
                 }
 
-                RevitMaterialExporter.AddExcludedCategories(document.ActiveView, exportData.GetIncludeMetadata());
+                RevitMaterialExporter.AddExcludedCategories(document.ActiveView, exportData.GetExcludeMEP());
 
                 exportSettingsDialog.SetProgress(20);
 
@@ -166,7 +166,7 @@ namespace JalreBex.BelneTo.Revit
                 else
                 {
                     int num = mooDoc.Save(exportData.ExportTextures == ExportSettings.TextureExportMode.Export,
-                        exportData.CollapseMode, exportData.GetIncludeLinks(), exportData.ExportDetail == 0);
+                        exportData.CollapseMode, exportData.GetExportVegetation(), exportData.ExportDetail == 0);
 
                     if (num == 1)
                     {

@@ -361,7 +361,7 @@ namespace ExportContexts
 					AssetProperty hVersionProp = hMaterialAsset["VersionGUID"];
 					PropertyInfo hValueProp = null;
 
-					if (hVersionProp != null && m_hExportSettings.GetIncludeLights())
+					if (hVersionProp != null && m_hExportSettings.GetUseTelriroMaterials())
 					{
 						hValueProp = hVersionProp.GetType().GetProperty("Value");
 
@@ -640,7 +640,7 @@ namespace ExportContexts
 					m_sceneElementStack.Push(null);
 					m_meshCacheStack.Push(new Dictionary<int, MeshBuilder>());
 
-					return m_hExportSettings.GetIncludeMaterials() ? RenderNodeAction.Proceed : RenderNodeAction.Skip;
+					return m_hExportSettings.GetIncludeLinkedFiles() ? RenderNodeAction.Proceed : RenderNodeAction.Skip;
 				}
 
 				if (!m_bForceExport && !m_bBoundingBoxChanged
@@ -735,7 +735,7 @@ namespace ExportContexts
 							FamilySymbol hSymbol = hFamilyInstance.Symbol;
 							Family hFamily = hSymbol.Family;
 
-							if (m_hExportSettings.GetFlattenHierarchy())
+							if (m_hExportSettings.GetExportBimInfo())
 							{
 								if (hSymbol != null)
 								{
@@ -768,7 +768,7 @@ namespace ExportContexts
 						}
 						else
 						{
-							if (m_hExportSettings.GetFlattenHierarchy())
+							if (m_hExportSettings.GetExportBimInfo())
 							{
 								Element hType = elem.GetTypeId() != ElementId.InvalidElementId
 									? m_documentStack.Peek().GetElement(elem.GetTypeId())
@@ -971,7 +971,7 @@ namespace ExportContexts
 			hInstance.SetDepth(iGroupKey);
 			hInstance.SetTransform(RevitMaterialExporter.ToMatrix(m_transformStack.Peek()));
 
-			if (bIsSubstituted && m_hExportSettings.GetOptionFlag())
+			if (bIsSubstituted && m_hExportSettings.GetUseTelriroObjects())
 			{
 				hInstance.SetSubstitutionKey2(hParameter.AsString());
 			}
@@ -1036,7 +1036,7 @@ namespace ExportContexts
 
 		public RenderNodeAction OnLinkBegin(LinkNode node)
 		{
-			if (!m_hExportSettings.GetIncludeMaterials())
+			if (!m_hExportSettings.GetIncludeLinkedFiles())
 			{
 				return RenderNodeAction.Skip;
 			}
@@ -1163,7 +1163,7 @@ namespace ExportContexts
 
 		public void OnLinkEnd(LinkNode node)
 		{
-			if (!m_hExportSettings.GetIncludeMaterials())
+			if (!m_hExportSettings.GetIncludeLinkedFiles())
 			{
 				return;
 			}
@@ -1225,7 +1225,7 @@ namespace ExportContexts
 
 			var asset = node.GetAsset();
 
-			if (m_hExportSettings.GetOptionFlag())
+			if (m_hExportSettings.GetUseTelriroObjects())
 			{
 				inst.SetSubstitutionKey2(RevitMaterialExporter.DumpAsset(asset, "RPCTypeID"));
 			}

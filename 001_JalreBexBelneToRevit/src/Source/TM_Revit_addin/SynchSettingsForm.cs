@@ -65,14 +65,14 @@ namespace JalreBex.BelneTo.Revit
 
             this.OptimisecheckBox.Checked = exportSettings.ExportDetail == ExportSettings.ExportDetailLevel.Low;
             this.UseFullUV.Checked = exportSettings.UseFullUV;
-            this.UseTMMaterialcheckBox.Checked = exportSettings.GetIncludeLights();
-            this.UseTMObjectcheckBox.Checked = exportSettings.GetOptionFlag();
-            this.ExportBimcheckBox.Checked = exportSettings.GetFlattenHierarchy();
+            this.UseTMMaterialcheckBox.Checked = exportSettings.GetUseTelriroMaterials();
+            this.UseTMObjectcheckBox.Checked = exportSettings.GetUseTelriroObjects();
+            this.ExportBimcheckBox.Checked = exportSettings.GetExportBimInfo();
             this.ExcludeSmallObjects.Checked = exportSettings.ExcludeSmallObjects;
 
             this.MinimalSizeMeter.Enabled = ExcludeSmallObjects.Checked;
             this.MinimalSizeInch.Enabled = ExcludeSmallObjects.Checked;
-            this.ExcludeMEPcheckBox.Checked = exportSettings.GetIncludeMetadata();
+            this.ExcludeMEPcheckBox.Checked = exportSettings.GetExcludeMEP();
 
             int iCollapseIndex = (int)exportSettings.CollapseMode - 1;
             if (iCollapseIndex < 0)
@@ -80,7 +80,7 @@ namespace JalreBex.BelneTo.Revit
             CollapseMode.SelectedIndex = iCollapseIndex;
 
             this.ExportBimcheckBox.Enabled = CollapseMode.SelectedIndex == 2;
-            this.porttextBox.Text = exportSettings.GetMeshPrecision().ToString();
+            this.porttextBox.Text = exportSettings.GetSynchPort().ToString();
 
             try
             {
@@ -220,12 +220,12 @@ namespace JalreBex.BelneTo.Revit
             exportSettings.ExportDetail = enExportDetails;
 
             exportSettings.UseFullUV = this.UseFullUV.Checked;
-            exportSettings.SetIncludeLights(this.UseTMMaterialcheckBox.Checked);
-            exportSettings.SetOptionFlag(this.UseTMObjectcheckBox.Checked);
-            exportSettings.SetFlattenHierarchy(ExportBimcheckBox.Checked);
+            exportSettings.SetUseTelriroMaterials(this.UseTMMaterialcheckBox.Checked);
+            exportSettings.SetUseTelriroObjects(this.UseTMObjectcheckBox.Checked);
+            exportSettings.SetExportBimInfo(ExportBimcheckBox.Checked);
             exportSettings.ExcludeSmallObjects = this.ExcludeSmallObjects.Checked;
             exportSettings.CollapseMode = (ExportSettings.CollapseModeKind)(CollapseMode.SelectedIndex + 1);
-            exportSettings.SetIncludeMetadata(ExcludeMEPcheckBox.Checked);
+            exportSettings.SetExcludeMEP(ExcludeMEPcheckBox.Checked);
 
             int iPort = -1;
             if (int.TryParse(this.porttextBox.Text, out iPort))
@@ -234,7 +234,7 @@ namespace JalreBex.BelneTo.Revit
                 {
                     iPort = -1;
                 }
-                exportSettings.SetMeshPrecision(iPort);
+                exportSettings.SetSynchPort(iPort);
             }
 
             float MinVar = 0.2f;

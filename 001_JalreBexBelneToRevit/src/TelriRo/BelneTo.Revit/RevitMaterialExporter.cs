@@ -607,7 +607,7 @@ namespace Bridge
                 {
                     return true;
                 }
-                if (!settings.GetIncludeLinks() && element.Category.Id.IntegerValue == -2001360)
+                if (!settings.GetExportVegetation() && element.Category.Id.IntegerValue == -2001360)
                 {
                     return true;
                 }

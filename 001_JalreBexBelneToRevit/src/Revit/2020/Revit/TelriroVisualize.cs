@@ -92,7 +92,7 @@ namespace JalreBex.BelneTo.Revit
 			transGroup = m_Document != null ? new TransactionGroup(m_Document) : null;
 			transGroup?.Start("Synch");
 
-			if (m_UIDoc != null && !exportData.GetIncludeMetadata())
+			if (m_UIDoc != null && !exportData.GetExcludeMEP())
 			{
 				// Set detail level to fine (operated in a transaction)
 				using (Autodesk.Revit.DB.Transaction Trans = new Autodesk.Revit.DB.Transaction(m_Document))
@@ -196,7 +196,7 @@ namespace JalreBex.BelneTo.Revit
 				Directory.CreateDirectory(mooDoc.GetTexturePath());
 				RevitMaterialExporter.ScanAutodeskLibraries();
 			}
-			RevitMaterialExporter.AddExcludedCategories(view3D, exportData.GetIncludeMetadata());
+			RevitMaterialExporter.AddExcludedCategories(view3D, exportData.GetExcludeMEP());
 			m_dlg.SetProgressBar(10);
 
 			// Pre-pass: the ids in the view now, and those removed since the last synch
@@ -205,11 +205,11 @@ namespace JalreBex.BelneTo.Revit
 			long[] removedGuids = RevitDocumentCache.DocumentCache.GetInstance().GetOtherElementIds(m_Document).ToArray();
 			m_dlg.SetProgressBar(20);
 
-			if (ParseError(mooDoc.BeginSync(mooDoc.GetFileGuid(), !EventManager.WasSynchronized(m_Document), ref guids, ref removedGuids, Process.GetCurrentProcess().Id, exportData.CollapseMode, exportData.GetMeshPrecision(), exportData.UseFullUV), out result))
+			if (ParseError(mooDoc.BeginSync(mooDoc.GetFileGuid(), !EventManager.WasSynchronized(m_Document), ref guids, ref removedGuids, Process.GetCurrentProcess().Id, exportData.CollapseMode, exportData.GetSynchPort(), exportData.UseFullUV), out result))
 			{
 				EventManager.LoadPendingElements(m_Document);
 				bool optimize = exportData.ExportDetail == ExportSettings.ExportDetailLevel.Low;
-				if (ExportView3D(mooDoc, mooDoc.GetImporter(), m_Document, view3D, exportData) && mooDoc.Synch(exportData.GetIncludeLinks(), optimize, optimize, removedGuids) == 1)
+				if (ExportView3D(mooDoc, mooDoc.GetImporter(), m_Document, view3D, exportData) && mooDoc.Synch(exportData.GetExportVegetation(), optimize, optimize, removedGuids) == 1)
 					result = ExportResult.AllDone;
 				else
 					result = ExportResult.ErrorReturned;
