@@ -81,7 +81,7 @@ public class AddinStartupTests
 
                 Assert.Equal(Result.Cancelled, command.Execute(new ExternalCommandData { Application = application }, ref message, null));
             }
-            Assert.Equal(Resources2.LocalizationManager.GetString("DLG_OPEN_DOCUMENT_TITLE"), caption);
+            Assert.Equal(Localization.LocalizationManager.GetString("DLG_OPEN_DOCUMENT_TITLE"), caption);
         }
     }
 

@@ -111,7 +111,7 @@ public class SynchTests
 
         Assert.Equal(Result.Cancelled, Synch());
 
-        Assert.Equal(Resources2.LocalizationManager.GetString("DLG_SYNCH_RESULT_VIEWERNOTAVAILABLE"), m_shown);
+        Assert.Equal(Localization.LocalizationManager.GetString("DLG_SYNCH_RESULT_VIEWERNOTAVAILABLE"), m_shown);
     }
 
     [Theory]
@@ -142,7 +142,7 @@ public class SynchTests
         Synch();
         listener.Stop();
 
-        Assert.Equal(Resources2.LocalizationManager.GetString("DLG_SYNCH_RESULT_" + expected.ToString().ToUpperInvariant()), m_shown);
+        Assert.Equal(Localization.LocalizationManager.GetString("DLG_SYNCH_RESULT_" + expected.ToString().ToUpperInvariant()), m_shown);
     }
 
     [Fact]
@@ -157,7 +157,7 @@ public class SynchTests
         Assert.NotNull(document.GetElement(new ElementId(500)).LookupParameter("SynchID"));
 
         Synch();
-        Assert.Equal(Resources2.LocalizationManager.GetString("DLG_NOTIFY_LABEL1"), m_shown);
+        Assert.Equal(Localization.LocalizationManager.GetString("DLG_NOTIFY_LABEL1"), m_shown);
         Synch();
         Assert.Null(m_shown);
         viewer.Stop();

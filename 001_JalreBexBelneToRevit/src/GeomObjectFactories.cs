@@ -1,7 +1,7 @@
 namespace GeomObjectFactories {
 using System.Runtime.CompilerServices;
 
-internal class GeomObjectEntry : SceneExport2.SceneElement {
+internal class GeomObjectEntry : SceneExport.SceneElement {
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal GeomObjectEntry(SceneExport.SceneExporter exporter, long id, string name, string label)
         : base(exporter, id, name, label) {

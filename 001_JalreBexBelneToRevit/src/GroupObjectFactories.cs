@@ -1,7 +1,7 @@
 namespace GroupObjectFactories {
 using System.Runtime.CompilerServices;
 
-internal class GroupObjectEntry : SceneExport2.SceneElement {
+internal class GroupObjectEntry : SceneExport.SceneElement {
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal GroupObjectEntry(SceneExport.SceneExporter exporter, long id, string name, string label)
         : base(exporter, id, name, label) {

@@ -2,13 +2,12 @@ using GroupObjectFactories;
 using DalnoRo.Framework.MathLib;
 using DalnoRo.Framework.Gallelia;
 using SceneExport;
-using SceneExport2;
 using PackedKeys;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using SceneGeometry;
 
-namespace SceneExport2
+namespace SceneExport
 {
 	internal abstract class SceneElement
 	{
@@ -48,7 +47,7 @@ namespace SceneExport2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetName2(string value)
+		internal void SetName(string value)
 		{
 			this.name = value;
 		}
@@ -258,7 +257,7 @@ namespace SceneExport2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetSubstitutionKey2(string value)
+		internal void SetSubstitutionKey(string value)
 		{
 			this.substitutionKey = value;
 		}
@@ -318,7 +317,7 @@ namespace SceneExport2
 				node = scene.CreateChildNode(targetParent);
 				node.MarkAsSelected(true);
 				node.SetName(this.GetName());
-				SceneElement.SetCollapseKey2(node, SceneElement.GetCollapseKeyName2(targetParent), targetParent.GetCollapseKeyGuid());
+				SceneElement.SetCollapseKey(node, SceneElement.GetCollapseKeyName(targetParent), targetParent.GetCollapseKeyGuid());
 				num++;
 				C3DBaseObject baseObject = this.CreateBaseObject(node);
 				num++;
@@ -335,7 +334,7 @@ namespace SceneExport2
 				{
 					node.SetSubstitutionKey(this.GetSubstitutionKey());
 				}
-				SceneElement.SetIntCustomData2(baseObject, SceneExporter.RootGuid, (int)(this.GetCustomData() & 4294967295L));
+				SceneElement.SetIntCustomData(baseObject, SceneExporter.RootGuid, (int)(this.GetCustomData() & 4294967295L));
 				if (PackedKeyIndex.GetInstance().IsKindFour(this.GUID))
 				{
 					exporter.GetImporter().NodesByElement.Add(this, node);
@@ -355,7 +354,7 @@ namespace SceneExport2
 				num++;
 				entryNode.MarkAsSelected(true);
 				entryNode.SetNodeLocalTM(0, this.GetWorldTransform());
-				SceneElement.SetCollapseKey2(entryNode, SceneElement.GetCollapseKeyName2(node), node.GetCollapseKeyGuid());
+				SceneElement.SetCollapseKey(entryNode, SceneElement.GetCollapseKeyName(node), node.GetCollapseKeyGuid());
 				C3DGeomObject geomObject = (C3DGeomObject)SceneElement.GetGeometry(meshBuilder);
 				if (geomObject != null)
 				{
@@ -469,13 +468,13 @@ namespace SceneExport2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object GetCollapseKeyName2(object node)
+		internal static object GetCollapseKeyName(object node)
 		{
 			return ((C3DSceneNode)node).GetCollapseKeyName();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void SetCollapseKey2(object node, object keyName, long keyGuid)
+		internal static void SetCollapseKey(object node, object keyName, long keyGuid)
 		{
 			((C3DSceneNode)node).SetCollapseKey((string)keyName, keyGuid);
 		}
@@ -499,7 +498,7 @@ namespace SceneExport2
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void SetIntCustomData2(object baseObject, uint key, int value)
+		internal static void SetIntCustomData(object baseObject, uint key, int value)
 		{
 			((C3DBaseObject)baseObject).SetIntCustomData(key, value);
 		}

@@ -23,7 +23,7 @@ namespace JalreBex.BelneTo.Revit
         {
             Document = document;
             this.visualize = visualize;
-            Text = Resources2.LocalizationManager.GetString("DLG_SYNCH_TITLE");
+            Text = Localization.LocalizationManager.GetString("DLG_SYNCH_TITLE");
             ClientSize = new Size(360, 80);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = false;
@@ -41,7 +41,7 @@ namespace JalreBex.BelneTo.Revit
             ExportResult result = visualize.StartExport(Path.Combine(Path.GetTempPath(), "Telriro", visualize.GetSceneName() + ".fbx"), ExportSettingsStore.GetRevitSettings());
             if (result != ExportResult.AllDone)
             {
-                resultLabel.Text = Resources2.LocalizationManager.GetString("DLG_SYNCH_RESULT_" + result.ToString().ToUpperInvariant());
+                resultLabel.Text = Localization.LocalizationManager.GetString("DLG_SYNCH_RESULT_" + result.ToString().ToUpperInvariant());
                 return;
             }
             if (EventManager.NeedsSynchronization(Document))

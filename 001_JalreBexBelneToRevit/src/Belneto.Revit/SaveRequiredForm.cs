@@ -20,7 +20,7 @@ namespace JalreBex.BelneTo.Revit
       foreach (Control a in Controls)
       {
         if (a.Tag != null && (!string.IsNullOrEmpty(a.Tag.ToString())))
-          a.Text = Resources2.LocalizationManager.GetString(a.Tag.ToString());
+          a.Text = Localization.LocalizationManager.GetString(a.Tag.ToString());
       }
     }
 

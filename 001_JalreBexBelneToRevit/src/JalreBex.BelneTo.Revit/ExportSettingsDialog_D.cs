@@ -71,35 +71,35 @@ namespace JalreBex.BelneTo.Revit
 			{
 				ExportContent.Items.AddRange(new object[2]
 				{
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_CONTENT_ITEM1"),
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_CONTENT_ITEM2")
+					Localization.LocalizationManager.GetString("DLG_EXPORT_CONTENT_ITEM1"),
+					Localization.LocalizationManager.GetString("DLG_EXPORT_CONTENT_ITEM2")
 				});
 				ExportTextures.Items.AddRange(new object[3]
 				{
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_TEXTURES_ITEM1"),
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_TEXTURES_ITEM2"),
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_TEXTURES_ITEM3")
+					Localization.LocalizationManager.GetString("DLG_EXPORT_TEXTURES_ITEM1"),
+					Localization.LocalizationManager.GetString("DLG_EXPORT_TEXTURES_ITEM2"),
+					Localization.LocalizationManager.GetString("DLG_EXPORT_TEXTURES_ITEM3")
 				});
 				CollapseMode.Items.AddRange(new object[3]
 				{
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYFAMILY"),
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYMATERIAL"),
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_NONE")
+					Localization.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYFAMILY"),
+					Localization.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYMATERIAL"),
+					Localization.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_NONE")
 				});
 				ExportDetail.Items.AddRange(new object[2]
 				{
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_DETAIL_ITEM1"),
-					Resources2.LocalizationManager.GetString("DLG_EXPORT_DETAIL_ITEM2")
+					Localization.LocalizationManager.GetString("DLG_EXPORT_DETAIL_ITEM1"),
+					Localization.LocalizationManager.GetString("DLG_EXPORT_DETAIL_ITEM2")
 				});
 			}
 			foreach (Control item in Controls)
 			{
 				if (item.Tag != null && !string.IsNullOrEmpty(item.Tag.ToString()))
 				{
-					item.Text = Resources2.LocalizationManager.GetString(item.Tag.ToString());
+					item.Text = Localization.LocalizationManager.GetString(item.Tag.ToString());
 				}
 			}
-			Text = Resources2.LocalizationManager.GetString("RIBBON_BUTTON");
+			Text = Localization.LocalizationManager.GetString("RIBBON_BUTTON");
 			this.exporter = exporter;
 			UpdateUI();
 		}
@@ -156,7 +156,7 @@ namespace JalreBex.BelneTo.Revit
 		{
 			try
 			{
-				Process.Start(Resources2.LocalizationManager.GetString("HELPLINK"));
+				Process.Start(Localization.LocalizationManager.GetString("HELPLINK"));
 			}
 			catch (Exception ex)
 			{
@@ -197,8 +197,8 @@ namespace JalreBex.BelneTo.Revit
 			try
 			{
 				saveFileDialog.FileName = exporter.GetSceneName();
-				saveFileDialog.Title = Resources2.LocalizationManager.GetString("DLG_SAVEFILE_TITLE");
-				saveFileDialog.Filter = Resources2.LocalizationManager.GetString("DLG_SAVEFILE_FILTER");
+				saveFileDialog.Title = Localization.LocalizationManager.GetString("DLG_SAVEFILE_TITLE");
+				saveFileDialog.Filter = Localization.LocalizationManager.GetString("DLG_SAVEFILE_FILTER");
 			}
 			catch (Exception)
 			{
@@ -246,15 +246,15 @@ namespace JalreBex.BelneTo.Revit
 			progressBar.Visible = false;
 			if (result == ExportResult.AllDone)
 			{
-				MessageBox.Show(this, Resources2.LocalizationManager.GetString("DLG_RESULTS_SUCCESS"), Resources2.LocalizationManager.GetString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				MessageBox.Show(this, Localization.LocalizationManager.GetString("DLG_RESULTS_SUCCESS"), Localization.LocalizationManager.GetString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
 			else if (result == ExportResult.NothingDone)
 			{
-				MessageBox.Show(Resources2.LocalizationManager.GetString("DLG_RESULTS_NOTHING"), Resources2.LocalizationManager.GetString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				MessageBox.Show(Localization.LocalizationManager.GetString("DLG_RESULTS_NOTHING"), Localization.LocalizationManager.GetString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 			else
 			{
-				MessageBox.Show(Resources2.LocalizationManager.GetString("DLG_RESULTS_ERROR"), Resources2.LocalizationManager.GetString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				MessageBox.Show(Localization.LocalizationManager.GetString("DLG_RESULTS_ERROR"), Localization.LocalizationManager.GetString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 		}
 

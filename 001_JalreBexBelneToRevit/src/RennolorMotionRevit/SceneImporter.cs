@@ -3,30 +3,30 @@ namespace SceneImport {
         private string sourceName;
         private string rootName;
         private SceneExport.SceneExporter exporter;
-        private System.Collections.Generic.List<SceneExport2.SceneElement> items;
-        private System.Collections.Generic.List<SceneExport2.SceneElement> pendingItems;
+        private System.Collections.Generic.List<SceneExport.SceneElement> items;
+        private System.Collections.Generic.List<SceneExport.SceneElement> pendingItems;
         private DalnoRo.Framework.Gallelia.C3DScene scene;
         private System.Collections.Generic.Stack<DalnoRo.Framework.Gallelia.C3DSceneNode> nodeStack;
         private System.Collections.Generic.Dictionary<int, SceneImporter.NodeEntry> cubeGroups;
         private System.Collections.Generic.Dictionary<long, DalnoRo.Framework.Gallelia.C3DSceneNode> groupNodes;
         internal System.Collections.Generic.Dictionary<long, DalnoRo.Framework.Gallelia.C3DSceneNode> NodesByKey;
-        internal System.Collections.Generic.Dictionary<SceneExport2.SceneElement, DalnoRo.Framework.Gallelia.C3DSceneNode> NodesByElement;
+        internal System.Collections.Generic.Dictionary<SceneExport.SceneElement, DalnoRo.Framework.Gallelia.C3DSceneNode> NodesByElement;
         private JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind collapseMode;
-        private System.Collections.Generic.Dictionary<long, SceneExport2.SceneElement> itemsById;
+        private System.Collections.Generic.Dictionary<long, SceneExport.SceneElement> itemsById;
         internal static SceneImporter Instance;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal SceneImporter(SceneExport.SceneExporter a, DalnoRo.Framework.Gallelia.C3DScene e) {
             SetExporter(a);
             SetScene(e);
-            SetItems(new System.Collections.Generic.List<SceneExport2.SceneElement>());
-            SetPendingItems(new System.Collections.Generic.List<SceneExport2.SceneElement>());
+            SetItems(new System.Collections.Generic.List<SceneExport.SceneElement>());
+            SetPendingItems(new System.Collections.Generic.List<SceneExport.SceneElement>());
             nodeStack = new System.Collections.Generic.Stack<DalnoRo.Framework.Gallelia.C3DSceneNode>();
             cubeGroups = new System.Collections.Generic.Dictionary<int, SceneImporter.NodeEntry>();
             groupNodes = new System.Collections.Generic.Dictionary<long, DalnoRo.Framework.Gallelia.C3DSceneNode>();
             NodesByKey = new System.Collections.Generic.Dictionary<long, DalnoRo.Framework.Gallelia.C3DSceneNode>();
-            NodesByElement = new System.Collections.Generic.Dictionary<SceneExport2.SceneElement, DalnoRo.Framework.Gallelia.C3DSceneNode>();
-            itemsById = new System.Collections.Generic.Dictionary<long, SceneExport2.SceneElement>();
+            NodesByElement = new System.Collections.Generic.Dictionary<SceneExport.SceneElement, DalnoRo.Framework.Gallelia.C3DSceneNode>();
+            itemsById = new System.Collections.Generic.Dictionary<long, SceneExport.SceneElement>();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -60,22 +60,22 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal System.Collections.Generic.List<SceneExport2.SceneElement> GetItems() {
+        internal System.Collections.Generic.List<SceneExport.SceneElement> GetItems() {
             return items;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetItems(System.Collections.Generic.List<SceneExport2.SceneElement> a) {
+        internal void SetItems(System.Collections.Generic.List<SceneExport.SceneElement> a) {
             items = a;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal System.Collections.Generic.List<SceneExport2.SceneElement> GetPendingItems() {
+        internal System.Collections.Generic.List<SceneExport.SceneElement> GetPendingItems() {
             return pendingItems;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetPendingItems(System.Collections.Generic.List<SceneExport2.SceneElement> a) {
+        internal void SetPendingItems(System.Collections.Generic.List<SceneExport.SceneElement> a) {
             pendingItems = a;
         }
 
@@ -133,7 +133,7 @@ namespace SceneImport {
             }
             if (!cubeGroups.TryGetValue(k, out n)) {
                 n = new SceneImporter.NodeEntry();
-                n.Node = (DalnoRo.Framework.Gallelia.C3DSceneNode)CreateChildNode2(GetScene(), nodeStack.Peek());
+                n.Node = (DalnoRo.Framework.Gallelia.C3DSceneNode)CreateChildNode(GetScene(), nodeStack.Peek());
                 n.Node.SetObjectGUID(nodeStack.Peek().GetObjectGUID(), PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.CubeGroup, k, 0), false);
                 n.Node.MarkAsHidden(true);
                 n.Node.Create3DGroupObject();
@@ -151,7 +151,7 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void BuildNodeHierarchy(SceneExport2.SceneElement a) {
+        internal void BuildNodeHierarchy(SceneExport.SceneElement a) {
             if (!a.GetIsVisible()) {
                 return;
             }
@@ -164,7 +164,7 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void EndGroup(SceneExport2.SceneElement a) {
+        internal void EndGroup(SceneExport.SceneElement a) {
             if (a.GetIsVisible()) {
                 nodeStack.Pop();
             }
@@ -174,23 +174,23 @@ namespace SceneImport {
         internal int ApplyItems(SceneExport.SceneExporter a, bool e, bool j) {
             ((DalnoRo.Framework.Gallelia.C3DSceneNode)GetRootNode(GetScene())).SetName(GetRootName());
             int k = 0;
-            foreach (SceneExport2.SceneElement m in GetItems()) {
+            foreach (SceneExport.SceneElement m in GetItems()) {
                 k += m.AppendToScene(a, GetScene(), null, j);
             }
             return k;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal SceneExport2.SceneElement CreateItem(long a, string e, SceneExport2.SceneElement j, string k, SceneExport2.SceneElement.ItemKind l) {
-            SceneExport2.SceneElement m = null;
+        internal SceneExport.SceneElement CreateItem(long a, string e, SceneExport.SceneElement j, string k, SceneExport.SceneElement.ItemKind l) {
+            SceneExport.SceneElement m = null;
             if (itemsById.TryGetValue(a, out m)) {
                 return m;
             }
-            if (l == SceneExport2.SceneElement.ItemKind.Light) {
+            if (l == SceneExport.SceneElement.ItemKind.Light) {
                 m = new SceneLights.LightItem(GetExporter(), a, e, k);
-            } else if (l == SceneExport2.SceneElement.ItemKind.Camera) {
+            } else if (l == SceneExport.SceneElement.ItemKind.Camera) {
                 m = new TelriRo.CameraNodes.CameraNode(GetExporter(), a, e, k);
-            } else if (l == SceneExport2.SceneElement.ItemKind.Dummy) {
+            } else if (l == SceneExport.SceneElement.ItemKind.Dummy) {
                 m = new SceneObjects.DummySceneObject(GetExporter(), a, e, k);
             } else {
                 m = new GroupObjectFactories.GroupObjectEntry(GetExporter(), a, e, k);
@@ -209,7 +209,7 @@ namespace SceneImport {
             if (cubeGroups != null && cubeGroups.Count > 0) {
                 return false;
             }
-            foreach (SceneExport2.SceneElement item in GetPendingItems()) {
+            foreach (SceneExport.SceneElement item in GetPendingItems()) {
                 if (!item.HasNoContent()) {
                     return false;
                 }
@@ -233,7 +233,7 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void SetScaleFactor2(object a, float e) {
+        internal static void SetScaleFactor(object a, float e) {
             ((DalnoRo.Framework.Gallelia.C3DScene)a).SetScaleFactor(e);
         }
 
@@ -248,7 +248,7 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object CreateChildNode2(object a, object e) {
+        internal static object CreateChildNode(object a, object e) {
             return ((DalnoRo.Framework.Gallelia.C3DScene)a).CreateChildNode((DalnoRo.Framework.Gallelia.C3DSceneNode)e);
         }
 
@@ -274,7 +274,7 @@ namespace SceneImport {
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object GetItemName(object a) {
-            return ((SceneExport2.SceneElement)a).GetName();
+            return ((SceneExport.SceneElement)a).GetName();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -1,6 +1,6 @@
 using System.Reflection;
 using Autodesk.Revit.UI;
-using Resources2;
+using Localization;
 
 namespace Ribbon
 {

@@ -1,7 +1,7 @@
 namespace SceneLights {
 using System.Runtime.CompilerServices;
 
-internal class LightItem : SceneExport2.SceneElement {
+internal class LightItem : SceneExport.SceneElement {
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal LightItem(SceneExport.SceneExporter exporter, long id, string name, string label)
         : base(exporter, id, name, label) {

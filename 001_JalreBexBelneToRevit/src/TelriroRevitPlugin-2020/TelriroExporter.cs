@@ -8,7 +8,7 @@ using Autodesk.Revit.UI;
 using Bridge;
 using Logging;
 using ExportContexts;
-using Resources2;
+using Localization;
 using SceneExport;
 using SceneImport;
 

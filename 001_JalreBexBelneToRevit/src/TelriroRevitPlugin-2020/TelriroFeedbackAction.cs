@@ -2,7 +2,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Logging;
-using Resources2;
+using Localization;
 using System;
 using System.Diagnostics;
 

@@ -1,22 +1,21 @@
 using DalnoRo.Framework.Gallelia;
 using SceneExport;
-using SceneExport2;
 
 namespace TelriRo.CameraNodes
 {
     internal class CameraNode : SceneElement
     {
-        private bool _isVisible2;
+        private bool _isActive;
         private float _scale;
 
-        internal bool GetIsVisible2()
+        internal bool GetIsActive()
         {
-            return _isVisible2;
+            return _isActive;
         }
 
-        internal void SetIsVisible2(bool value)
+        internal void SetIsActive(bool value)
         {
-            _isVisible2 = value;
+            _isActive = value;
         }
 
         internal float GetScale()
@@ -36,7 +35,7 @@ namespace TelriRo.CameraNodes
 
         protected override C3DBaseObject CreateBaseObject(C3DSceneNode pTelriroRevit)
         {
-            return pTelriroRevit.Create3DCameraObject(GetIsVisible2());
+            return pTelriroRevit.Create3DCameraObject(GetIsActive());
         }
     }
 }

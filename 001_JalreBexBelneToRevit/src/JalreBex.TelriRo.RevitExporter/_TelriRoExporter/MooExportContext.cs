@@ -15,7 +15,6 @@ using JalreBex.BelneTo.Revit;
 using SceneMaterials;
 using PackedKeys;
 using SceneExport;
-using SceneExport2;
 using SceneImport;
 using SceneGeometry;
 using Bridge;
@@ -541,7 +540,7 @@ namespace ExportContexts
 
 					if (exporter == null && !EventManager.WasSynchronized(m_documentStack.Peek()))
 					{
-						(hCameraNode as CameraNode).SetIsVisible2(hView.Id == elementId);
+						(hCameraNode as CameraNode).SetIsActive(hView.Id == elementId);
 					}
 
 					hCameraNode.SetIsHidden(false);
@@ -973,7 +972,7 @@ namespace ExportContexts
 
 			if (bIsSubstituted && m_hExportSettings.GetUseTelriroObjects())
 			{
-				hInstance.SetSubstitutionKey2(hParameter.AsString());
+				hInstance.SetSubstitutionKey(hParameter.AsString());
 			}
 
 			m_sceneElementStack.Push(hInstance);
@@ -1227,7 +1226,7 @@ namespace ExportContexts
 
 			if (m_hExportSettings.GetUseTelriroObjects())
 			{
-				inst.SetSubstitutionKey2(RevitMaterialExporter.DumpAsset(asset, "RPCTypeID"));
+				inst.SetSubstitutionKey(RevitMaterialExporter.DumpAsset(asset, "RPCTypeID"));
 			}
 		}
 

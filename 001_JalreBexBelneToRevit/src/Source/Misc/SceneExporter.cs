@@ -6,7 +6,6 @@ using Autodesk.Revit.DB;
 using JalreBex.BelneTo.Revit;
 using static JalreBex.BelneTo.Revit.ExportSettings;
 using DalnoRo.Framework.Gallelia;
-using SceneExport2;
 using SceneGeometry;
 using SceneImport;
 using SceneMaterials;

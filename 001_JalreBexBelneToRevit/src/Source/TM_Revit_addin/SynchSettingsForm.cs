@@ -19,7 +19,7 @@ namespace JalreBex.BelneTo.Revit
             if (!this.DesignMode)
             {
                 // Localize the combobox
-                this.CollapseMode.Items.AddRange(new object[] { Resources2.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYFAMILY"), Resources2.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYMATERIAL"), Resources2.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_NONE") });
+                this.CollapseMode.Items.AddRange(new object[] { Localization.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYFAMILY"), Localization.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_BYMATERIAL"), Localization.LocalizationManager.GetString("DLG_EXPORT_COLLAPSEMODE_NONE") });
 
                 UpdateUI();
             }
@@ -112,7 +112,7 @@ namespace JalreBex.BelneTo.Revit
             {
                 // If tag, localize
                 if (child.Tag != null && !string.IsNullOrEmpty(child.Tag.ToString()))
-                    child.Text = Resources2.LocalizationManager.GetString(child.Tag.ToString());
+                    child.Text = Localization.LocalizationManager.GetString(child.Tag.ToString());
 
                 UpdateForm(child);
             }
@@ -123,13 +123,13 @@ namespace JalreBex.BelneTo.Revit
         private void LocalizeUI()
         {
             UpdateForm(this);
-            this.Text = Resources2.LocalizationManager.GetString(this.Tag.ToString());
+            this.Text = Localization.LocalizationManager.GetString(this.Tag.ToString());
 
             // Update change history
             int iAdded = EventManager.GetAddedElements(doc).Count;
             int iModified = EventManager.GetModifiedElements(doc).Count;
             int iDeleted = EventManager.GetDeletedElements(doc).Count;
-            this.historylabel.Text = Resources2.LocalizationManager.GetString("DLG_SETTINGS_ADDED") + ": " + iAdded + "     " + Resources2.LocalizationManager.GetString("DLG_SETTINGS_MODIFIED") + ": " + iModified + "     " + Resources2.LocalizationManager.GetString("DLG_SETTINGS_REMOVED") + ": " + iDeleted;
+            this.historylabel.Text = Localization.LocalizationManager.GetString("DLG_SETTINGS_ADDED") + ": " + iAdded + "     " + Localization.LocalizationManager.GetString("DLG_SETTINGS_MODIFIED") + ": " + iModified + "     " + Localization.LocalizationManager.GetString("DLG_SETTINGS_REMOVED") + ": " + iDeleted;
         }
 
         void MinimalSizeMeter_TextChanged(object sender, EventArgs e)

@@ -6,7 +6,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Bridge;
-using Resources2;
+using Localization;
 
 #endregion
 

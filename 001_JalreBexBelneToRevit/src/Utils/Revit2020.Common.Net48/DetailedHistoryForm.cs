@@ -82,7 +82,7 @@ namespace JalreBex.BelneTo.Revit
 
 namespace SceneObjects
 {
-    internal class DummySceneObject : SceneExport2.SceneElement
+    internal class DummySceneObject : SceneExport.SceneElement
     {
         internal DummySceneObject(SceneExport.SceneExporter exporter, long guid, string name, string type)
             : base(exporter, guid, name, type)

@@ -117,15 +117,15 @@ namespace JalreBex.BelneTo.Revit
 			if (!RevitMaterialExporter.CanExportActiveView(commandData.Application, null, true))
 			{
 				if (m_UIDoc != null)
-					System.Windows.Forms.MessageBox.Show(Resources2.LocalizationManager.GetString("DLG_OPEN_3DVIEW"), Resources2.LocalizationManager.GetString("DLG_OPEN_3DVIEW_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+					System.Windows.Forms.MessageBox.Show(Localization.LocalizationManager.GetString("DLG_OPEN_3DVIEW"), Localization.LocalizationManager.GetString("DLG_OPEN_3DVIEW_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 				else
-					System.Windows.Forms.MessageBox.Show(Resources2.LocalizationManager.GetString("DLG_OPEN_DOCUMENT"), Resources2.LocalizationManager.GetString("DLG_OPEN_DOCUMENT_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+					System.Windows.Forms.MessageBox.Show(Localization.LocalizationManager.GetString("DLG_OPEN_DOCUMENT"), Localization.LocalizationManager.GetString("DLG_OPEN_DOCUMENT_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 				transGroup?.RollBack();
 				return Autodesk.Revit.UI.Result.Cancelled;
 			}
 
 			if (String.IsNullOrEmpty(m_Document.PathName))
-				System.Windows.Forms.MessageBox.Show(Resources2.LocalizationManager.GetString("DLG_SAVE_DOCUMENT"), Resources2.LocalizationManager.GetString("DLG_SAVE_DOCUMENT_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+				System.Windows.Forms.MessageBox.Show(Localization.LocalizationManager.GetString("DLG_SAVE_DOCUMENT"), Localization.LocalizationManager.GetString("DLG_SAVE_DOCUMENT_TITLE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 
 			m_dlg = new SynchProgressForm(m_Document, this);
 

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Logging;
-using Resources2;
+using Localization;
 
 namespace JalreBex.BelneTo.Revit
 {

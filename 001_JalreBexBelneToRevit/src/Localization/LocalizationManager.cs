@@ -1,6 +1,6 @@
 using System.Resources;
 
-namespace Resources2
+namespace Localization
 {
     internal static class LocalizationManager
     {
