@@ -3,13 +3,13 @@ using System.Runtime.CompilerServices;
 
 internal class GeomObjectEntry : SceneExport.SceneElement {
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal GeomObjectEntry(SceneExport.SceneExporter exporter, long id, string name, string label)
-        : base(exporter, id, name, label) {
+    internal GeomObjectEntry(SceneExport.SceneExporter exporter, long guid, string name, string jsonData)
+        : base(exporter, guid, name, jsonData) {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    protected override DalnoRo.Framework.Gallelia.C3DBaseObject CreateBaseObject(DalnoRo.Framework.Gallelia.C3DSceneNode a) {
-        return a.Create3DGeomObject();
+    protected override DalnoRo.Framework.Gallelia.C3DBaseObject CreateBaseObject(DalnoRo.Framework.Gallelia.C3DSceneNode node) {
+        return node.Create3DGeomObject();
     }
 }
 }

@@ -123,15 +123,15 @@ namespace SceneExport
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal int GetDepth()
+		internal int GetGroupKey()
 		{
-			return this.depth;
+			return this.groupKey;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetDepth(int value)
+		internal void SetGroupKey(int value)
 		{
-			this.depth = value;
+			this.groupKey = value;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -312,7 +312,7 @@ namespace SceneExport
 				targetParent = scene.GetRoot();
 			}
 			C3DSceneNode node = targetParent;
-			if (!((PackedKeyIndex)SceneElement.GetServices()).IsSupportedKind(targetParent.GetObjectGUID()))
+			if (!((PackedKeyIndex)SceneElement.GetServices()).IsElementOrInstanceKey(targetParent.GetObjectGUID()))
 			{
 				node = scene.CreateChildNode(targetParent);
 				node.MarkAsSelected(true);
@@ -321,7 +321,7 @@ namespace SceneExport
 				num++;
 				C3DBaseObject baseObject = this.CreateBaseObject(node);
 				num++;
-				SceneElement.SetObjectGuid(node, targetParent.GetObjectGUID(), this.GUID, PackedKeyIndex.GetInstance().IsSupportedKind(this.GUID));
+				SceneElement.SetObjectGuid(node, targetParent.GetObjectGUID(), this.GUID, PackedKeyIndex.GetInstance().IsElementOrInstanceKey(this.GUID));
 				if (SceneElement.IsNameDifferent(this.GetJsonData(), string.Empty))
 				{
 					node.SetJsonData(this.GetJsonData());
@@ -334,8 +334,8 @@ namespace SceneExport
 				{
 					node.SetSubstitutionKey(this.GetSubstitutionKey());
 				}
-				SceneElement.SetIntCustomData(baseObject, SceneExporter.RootGuid, (int)(this.GetCustomData() & 4294967295L));
-				if (PackedKeyIndex.GetInstance().IsKindFour(this.GUID))
+				SceneElement.SetIntCustomData(baseObject, SceneExporter.CustomDataKey, (int)(this.GetCustomData() & 4294967295L));
+				if (PackedKeyIndex.GetInstance().IsElementKey(this.GUID))
 				{
 					exporter.GetImporter().NodesByElement.Add(this, node);
 				}
@@ -364,7 +364,7 @@ namespace SceneExport
 					SceneElement.SetNodeName(entryNode, SceneElement.GetEntryName(meshBuilder) + "_" + (instanceGuid & 65535L));
 					entryNode.SetObjectGUID(node.GetObjectGUID(), instanceGuid, false);
 					entryNode.SetInstanceGUID(meshBuilder.GUID);
-					((C3DBaseObject)instance).SetIntCustomData(SceneExporter.RootGuid, (int)(this.GetCustomData() & 4294967295L));
+					((C3DBaseObject)instance).SetIntCustomData(SceneExporter.CustomDataKey, (int)(this.GetCustomData() & 4294967295L));
 				}
 				else
 				{
@@ -377,7 +377,7 @@ namespace SceneExport
 					}
 					SceneElement.SetNodeName(entryNode, meshBuilder.GetLabel() + "_" + (meshBuilder.GUID & 65535L));
 					entryNode.SetObjectGUID(node.GetObjectGUID(), meshBuilder.GUID, false);
-					((C3DBaseObject)geomObject).SetIntCustomData(SceneExporter.RootGuid, (int)(this.GetCustomData() & 4294967295L));
+					((C3DBaseObject)geomObject).SetIntCustomData(SceneExporter.CustomDataKey, (int)(this.GetCustomData() & 4294967295L));
 					entryNode.SetInstanceGUID(meshBuilder.GUID);
 				}
 				if (SceneElement.IsNameDifferent(this.GetJsonData(), string.Empty))
@@ -579,7 +579,7 @@ namespace SceneExport
 
 		private bool isSelected;
 
-		private int depth;
+		private int groupKey;
 
 		private bool isVisible;
 

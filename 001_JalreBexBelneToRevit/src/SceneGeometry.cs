@@ -35,7 +35,7 @@ internal class MeshBuilder {
 
     private SceneExporter exporter;
 
-    private int entryId;
+    private int materialId;
 
     private LinkedList<MeshVertex> vertices;
 
@@ -113,13 +113,13 @@ internal class MeshBuilder {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal int GetEntryId() {
-        return entryId;
+    internal int GetMaterialId() {
+        return materialId;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal void SetEntryId(int value) {
-        entryId = value;
+    internal void SetMaterialId(int value) {
+        materialId = value;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -199,7 +199,7 @@ internal class MeshBuilder {
         position = 0;
         int materialId = 0;
         MaterialBinding binding = null;
-        sceneExporter.GetHandlers().TryGetValue(GetEntryId(), out binding);
+        sceneExporter.GetMaterialBindings().TryGetValue(GetMaterialId(), out binding);
         if (binding != null)
             materialId = binding.Material().GetMaterialID();
 

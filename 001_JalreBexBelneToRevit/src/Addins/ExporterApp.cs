@@ -21,9 +21,9 @@ namespace JalreBex.BelneTo.Revit
         private ExternalEvent m_pExportEvent;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static void OnDomainUnload(object pObject, EventArgs e)
+		private static void OnProcessExit(object pObject, EventArgs e)
         {
-            ExporterApp.RemoveProcessExitHandler(AppDomain.CurrentDomain, new EventHandler(ExporterApp.OnDomainUnload));
+            ExporterApp.RemoveProcessExitHandler(AppDomain.CurrentDomain, new EventHandler(ExporterApp.OnProcessExit));
             Library.Shutdown();
         }
 
@@ -78,7 +78,7 @@ namespace JalreBex.BelneTo.Revit
       UIControlledApplication application)
         {
             DalnoRo.Framework.Gallelia.Library.Initialize();
-            AppDomain.CurrentDomain.ProcessExit += new EventHandler ( ExporterApp.OnDomainUnload );
+            AppDomain.CurrentDomain.ProcessExit += new EventHandler ( ExporterApp.OnProcessExit );
             EventManager eventManager = new EventManager();
             this.m_pExportEvent = ExternalEvent.Create ( ( IExternalEventHandler ) eventManager );
             this.m_pExportEvent.Raise();
@@ -86,13 +86,13 @@ namespace JalreBex.BelneTo.Revit
             if (!global::Ribbon.RibbonBuilder.OnStartup(application))
                 return Result.Failed;
 
-            string url = ExporterApp.CheckForUpdate("https://updates.example/2020_DirectLinkRevit2018.txt");
-            url = url.ToLower();
-            url = url.Trim();
-            string str = ExporterApp.GetVersionString();
-            if (!(url != string.Empty))
+            string latestVersion = ExporterApp.CheckForUpdate("https://updates.example/2020_DirectLinkRevit2018.txt");
+            latestVersion = latestVersion.ToLower();
+            latestVersion = latestVersion.Trim();
+            string currentVersion = ExporterApp.GetVersionString();
+            if (!(latestVersion != string.Empty))
                 return Result.Succeeded;
-            if (url.CompareTo(str) == 0)
+            if (latestVersion.CompareTo(currentVersion) == 0)
                 return Result.Succeeded;
 
             NotifyUpdateForm notifyUpdateForm = new NotifyUpdateForm();

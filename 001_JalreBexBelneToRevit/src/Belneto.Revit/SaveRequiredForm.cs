@@ -17,10 +17,10 @@ namespace JalreBex.BelneTo.Revit
     {
       _doc = doc;
       InitializeComponent();
-      foreach (Control a in Controls)
+      foreach (Control control in Controls)
       {
-        if (a.Tag != null && (!string.IsNullOrEmpty(a.Tag.ToString())))
-          a.Text = Localization.LocalizationManager.GetString(a.Tag.ToString());
+        if (control.Tag != null && (!string.IsNullOrEmpty(control.Tag.ToString())))
+          control.Text = Localization.LocalizationManager.GetString(control.Tag.ToString());
       }
     }
 

@@ -135,7 +135,7 @@ namespace RevitExport
       }
 
       documentCache.SetElementIds(documentStack.Peek(), currentIds);
-      documentCache.SetOtherElementIds(rootDocument, removedIds);
+      documentCache.SetRemovedElementIds(rootDocument, removedIds);
       lastNames = names;
       System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
     }
@@ -269,7 +269,7 @@ namespace RevitExport
           activeSelectionId = elementId;
         }
 
-        if (Bridge.RevitMaterialExporter.ShouldExportElement(documentStack.Peek(), elem, rootDocument.ActiveView, settings))
+        if (Bridge.RevitMaterialExporter.ShouldSkipElement(documentStack.Peek(), elem, rootDocument.ActiveView, settings))
         {
           if (firstElementId == Autodesk.Revit.DB.ElementId.InvalidElementId)
           {

@@ -151,7 +151,7 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void BuildNodeHierarchy(SceneExport.SceneElement a) {
+        internal void BeginGroup(SceneExport.SceneElement a) {
             if (!a.GetIsVisible()) {
                 return;
             }
@@ -218,7 +218,7 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetExportMode(JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind a) {
+        internal void SetCollapseMode(JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind a) {
             collapseMode = a;
         }
 

@@ -85,8 +85,8 @@ namespace JalreBex.BelneTo.Revit
 
         public string GetSceneName()
         {
-            if (RevitMaterialExporter.TryGetFileNameWithoutExtension(document.PathName, out var path1))
-                return path1;
+            if (RevitMaterialExporter.TryGetFileNameWithoutExtension(document.PathName, out var fileName))
+                return fileName;
 
             return "scene";
         }
@@ -142,7 +142,7 @@ namespace JalreBex.BelneTo.Revit
 
                 exportSettingsDialog.SetProgress(20);
 
-                SceneExporter mooDoc = new SceneExporter(path);
+                SceneExporter sceneExporter = new SceneExporter(path);
 
                 View3D view3d = document.ActiveView as View3D;
 
@@ -154,7 +154,7 @@ namespace JalreBex.BelneTo.Revit
                 }
                 else
                 {
-                    exported = ExportView3D(mooDoc, mooDoc.GetImporter(), document, view3d, exportData);
+                    exported = ExportView3D(sceneExporter, sceneExporter.GetImporter(), document, view3d, exportData);
                 }
 
                 exportSettingsDialog.SetProgress(90);
@@ -165,18 +165,18 @@ namespace JalreBex.BelneTo.Revit
                 }
                 else
                 {
-                    int num = mooDoc.Save(exportData.ExportTextures == ExportSettings.TextureExportMode.Export,
+                    int num = sceneExporter.Save(exportData.ExportTextures == ExportSettings.TextureExportMode.Export,
                         exportData.CollapseMode, exportData.GetExportVegetation(), exportData.ExportDetail == 0);
 
                     if (num == 1)
                     {
                         exportResult = ExportResult.AllDone;
                     }
-                    else if ((mooDoc.GetImporter() != null && mooDoc.GetImporter().HasPendingItems()) || num == 0)
+                    else if ((sceneExporter.GetImporter() != null && sceneExporter.GetImporter().HasPendingItems()) || num == 0)
                     {
                         exportResult = ExportResult.NothingDone;
                     }
-                    else if (mooDoc.GetImporter() == null)
+                    else if (sceneExporter.GetImporter() == null)
                     {
                         Logger.WriteLogEntry("ErrorReturned", "Scene is null");
                         exportResult = ExportResult.ErrorReturned;
@@ -207,7 +207,7 @@ namespace JalreBex.BelneTo.Revit
                     }
                 }
 
-                mooDoc.Dispose();
+                sceneExporter.Dispose();
 
                 exportSettingsDialog.SetProgress(100);
             }
@@ -229,16 +229,16 @@ namespace JalreBex.BelneTo.Revit
         /// <summary>
         /// ExportView3D function
         /// </summary>
-        /// <param name="mooDoc">SceneExporter. The model exported to Telriro.</param>
-        /// <param name="mooScene">SceneImporter. The scene exported to Telriro.</param>
+        /// <param name="sceneExporter">SceneExporter. The model exported to Telriro.</param>
+        /// <param name="sceneImporter">SceneImporter. The scene exported to Telriro.</param>
         /// <param name="document">Document. The Revit document exported to Telriro.</param>
         /// <param name="view3D">View3D. The 3D view exported to Telriro.</param>
         /// <param name="exportData">Options for controlling the export.</param>
         /// <returns> True if the export is successful, else False.</returns>
-        internal bool ExportView3D(SceneExporter mooDoc, SceneImporter mooScene, Document document, View3D view3D,
+        internal bool ExportView3D(SceneExporter sceneExporter, SceneImporter sceneImporter, Document document, View3D view3D,
             ExportSettings exportData)
         {
-            var geometryCExporterContext = new ModelExportContext(application, mooDoc, uiDocument, mooScene,
+            var geometryCExporterContext = new ModelExportContext(application, sceneExporter, uiDocument, sceneImporter,
                 document, exportData);
 
             CustomExporter customExporter = new CustomExporter(document, geometryCExporterContext);

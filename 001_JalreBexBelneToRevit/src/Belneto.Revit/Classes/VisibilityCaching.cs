@@ -7,11 +7,11 @@ namespace RevitDocumentCache
     {
         private static DocumentCache SingletonInstance;
 
-        private Dictionary<string, HashSet<long>> HiddenCategories = new Dictionary<string, HashSet<long>>();
+        private Dictionary<string, HashSet<long>> ElementIds = new Dictionary<string, HashSet<long>>();
 
-        private HashSet<long> _hiddenCategories;
+        private HashSet<long> pendingElementIds;
 
-        private Dictionary<string, HashSet<long>> VisibleViews = new Dictionary<string, HashSet<long>>();
+        private Dictionary<string, HashSet<long>> RemovedElementIds = new Dictionary<string, HashSet<long>>();
 
         private Dictionary<string, BoundingBoxXYZ> BoundingBoxes = new Dictionary<string, BoundingBoxXYZ>();
 
@@ -28,31 +28,31 @@ namespace RevitDocumentCache
             return SingletonInstance;
         }
 
-        internal void SetElementIds(Document doc, HashSet<long> categories)
+        internal void SetElementIds(Document doc, HashSet<long> elementIds)
         {
-            if (categories != null)
+            if (elementIds != null)
             {
-                _hiddenCategories = categories;
+                pendingElementIds = elementIds;
                 return;
             }
-            HiddenCategories.Remove(doc.PathName);
-            if (_hiddenCategories != null)
+            ElementIds.Remove(doc.PathName);
+            if (pendingElementIds != null)
             {
-                HiddenCategories.Add(doc.PathName, _hiddenCategories);
-                _hiddenCategories = null;
+                ElementIds.Add(doc.PathName, pendingElementIds);
+                pendingElementIds = null;
             }
             else
             {
-                HiddenCategories.Add(doc.PathName, new HashSet<long>());
+                ElementIds.Add(doc.PathName, new HashSet<long>());
             }
         }
 
-        internal bool ContainsElement(Document doc, long categoryId)
+        internal bool ContainsElement(Document doc, long elementId)
         {
             HashSet<long> value = null;
-            if (HiddenCategories.TryGetValue(doc.PathName, out value))
+            if (ElementIds.TryGetValue(doc.PathName, out value))
             {
-                if (value != null && value.Contains(categoryId))
+                if (value != null && value.Contains(elementId))
                 {
                     return true;
                 }
@@ -64,34 +64,34 @@ namespace RevitDocumentCache
         internal HashSet<long> GetElementIds(Document doc)
         {
             HashSet<long> value = null;
-            if (HiddenCategories.TryGetValue(doc.PathName, out value))
+            if (ElementIds.TryGetValue(doc.PathName, out value))
             {
                 return value;
             }
             return new HashSet<long>();
         }
 
-        internal void SetOtherElementIds(Document doc, HashSet<long> categories)
+        internal void SetRemovedElementIds(Document doc, HashSet<long> elementIds)
         {
-            VisibleViews.Remove(doc.PathName);
-            VisibleViews.Add(doc.PathName, categories);
+            RemovedElementIds.Remove(doc.PathName);
+            RemovedElementIds.Add(doc.PathName, elementIds);
         }
 
-        internal HashSet<long> GetOtherElementIds(Document doc)
+        internal HashSet<long> GetRemovedElementIds(Document doc)
         {
             HashSet<long> value = null;
-            if (VisibleViews.TryGetValue(doc.PathName, out value))
+            if (RemovedElementIds.TryGetValue(doc.PathName, out value))
             {
                 return value;
             }
             return new HashSet<long>();
         }
 
-        internal bool ContainsOtherElement(Document doc, long viewId)
+        internal bool ContainsRemovedElement(Document doc, long elementId)
         {
             HashSet<long> value = null;
-            VisibleViews.TryGetValue(doc.PathName, out value);
-            if (value != null && value.Contains(viewId))
+            RemovedElementIds.TryGetValue(doc.PathName, out value);
+            if (value != null && value.Contains(elementId))
             {
                 return true;
             }
@@ -126,7 +126,7 @@ namespace RevitDocumentCache
 
         internal void RemoveDocument(Document doc)
         {
-            HiddenCategories.Remove(doc.PathName);
+            ElementIds.Remove(doc.PathName);
             BoundingBoxes.Remove(doc.PathName);
         }
     }

@@ -28,14 +28,14 @@ namespace TelriRo.CameraNodes
             _scale = value;
         }
 
-        internal CameraNode(SceneExporter exporter, long OutputResolutionX, string OutputFilePath, string GeometryFilePath)
-            : base(exporter, OutputResolutionX, OutputFilePath, GeometryFilePath)
+        internal CameraNode(SceneExporter exporter, long guid, string name, string jsonData)
+            : base(exporter, guid, name, jsonData)
         {
         }
 
-        protected override C3DBaseObject CreateBaseObject(C3DSceneNode pTelriroRevit)
+        protected override C3DBaseObject CreateBaseObject(C3DSceneNode node)
         {
-            return pTelriroRevit.Create3DCameraObject(GetIsActive());
+            return node.Create3DCameraObject(GetIsActive());
         }
     }
 }

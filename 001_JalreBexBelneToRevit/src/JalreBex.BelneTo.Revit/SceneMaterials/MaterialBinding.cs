@@ -77,18 +77,18 @@ namespace SceneMaterials
             materialKey = value;
         }
 
-        private float transparency;
+        private float opacity;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-		internal float Transparency()
+		internal float Opacity()
         {
-            return transparency;
+            return opacity;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetTransparency(float value)
+		internal void SetOpacity(float value)
         {
-            transparency = value;
+            opacity = value;
         }
 
         private C3DMaterial material;
@@ -105,60 +105,60 @@ namespace SceneMaterials
             material = value;
         }
 
-        private float intensity;
+        private float textureScaleX;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-		internal float Intensity()
+		internal float TextureScaleX()
         {
-            return intensity;
+            return textureScaleX;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetIntensity(float value)
+		internal void SetTextureScaleX(float value)
         {
-            intensity = value;
+            textureScaleX = value;
         }
 
-        private float roughness;
+        private float textureScaleY;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-		internal float Roughness()
+		internal float TextureScaleY()
         {
-            return roughness;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetRoughness(float value)
-        {
-            roughness = value;
-        }
-
-        private float density;
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-		internal float Density()
-        {
-            return density;
+            return textureScaleY;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetDensity(float value)
+		internal void SetTextureScaleY(float value)
         {
-            density = value;
+            textureScaleY = value;
         }
 
-        private float glossiness;
+        private float textureOffsetX;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-		internal float Glossiness()
+		internal float TextureOffsetX()
         {
-            return glossiness;
+            return textureOffsetX;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetGlossiness(float value)
+		internal void SetTextureOffsetX(float value)
         {
-            glossiness = value;
+            textureOffsetX = value;
+        }
+
+        private float textureOffsetY;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+		internal float TextureOffsetY()
+        {
+            return textureOffsetY;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+		internal void SetTextureOffsetY(float value)
+        {
+            textureOffsetY = value;
         }
 
         private string jsonData;
@@ -195,9 +195,9 @@ namespace SceneMaterials
             SetExporter(exporter);
             GUID = guid;
             SetName(name);
-            SetTransparency(1f);
-            SetIntensity(1f);
-            SetRoughness(1f);
+            SetOpacity(1f);
+            SetTextureScaleX(1f);
+            SetTextureScaleY(1f);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -211,7 +211,7 @@ namespace SceneMaterials
             SetMaterial(scene.CreateMaterial());
             Material().SetName(Name());
             Material().SetDiffuseColor(0u, DiffuseColor().Red, DiffuseColor().Green, DiffuseColor().Blue);
-            Material().SetTransparencyFactor(0u, 1f - Transparency());
+            Material().SetTransparencyFactor(0u, 1f - Opacity());
             Material().SetObjectGUID(GUID);
 
             if (JsonData() != string.Empty)

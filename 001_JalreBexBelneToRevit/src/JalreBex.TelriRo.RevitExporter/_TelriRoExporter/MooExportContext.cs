@@ -64,7 +64,7 @@ namespace ExportContexts
 		private bool m_bForceExport;
 		private bool m_bBoundingBoxChanged;
 
-		Category m_cExportCategory = null;
+		Category m_cPlantingCategory = null;
 
 		Dictionary<string, Autodesk.Revit.DB.Visual.Asset> CacheAssets = null;
 
@@ -75,7 +75,7 @@ namespace ExportContexts
 		private int m_iNumOfComps = 0;
 		private int m_iCompCount = 0;
 
-		XYZ m_cCurrentExportPos;
+		XYZ m_cDefaultNormal;
 		UV m_cCurrentUVCoords;
 
 		View3D CurrentView = null;
@@ -89,7 +89,7 @@ namespace ExportContexts
 
 		private CultureInfo m_hPreviousCulture;
 
-		private static Dictionary<Document, Dictionary<int, int>> CacheBakeryLinkEntities = new Dictionary<Document, Dictionary<int, int>>();
+		private static Dictionary<Document, Dictionary<int, int>> CacheLinkIndices = new Dictionary<Document, Dictionary<int, int>>();
 
 		private ElementId GetCurrentInstanceId()
 		{
@@ -152,7 +152,7 @@ namespace ExportContexts
 			m_sceneElementStack.Push(hRoot);
 			hRoot.SetIsVisible(true);
 			m_meshCacheStack.Push(new Dictionary<int, MeshBuilder>());
-			m_cExportCategory = hDocument.Settings.Categories.get_Item(BuiltInCategory.OST_Planting);
+			m_cPlantingCategory = hDocument.Settings.Categories.get_Item(BuiltInCategory.OST_Planting);
 		}
 
 		public bool Start()
@@ -226,7 +226,7 @@ namespace ExportContexts
 					long iMeshId = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Mesh, GetCurrentInstanceId().IntegerValue, m_iNodeCounter);
 
 					hMesh = new MeshBuilder(m_hSceneExporter, iMeshId, "Mesh" + m_iNodeCounter);
-					hMesh.SetEntryId(m_cCurrentMaterialId.IntegerValue);
+					hMesh.SetMaterialId(m_cCurrentMaterialId.IntegerValue);
 
 					hMeshCache[m_cCurrentMaterialId.IntegerValue] = hMesh;
 					m_iNodeCounter++;
@@ -250,19 +250,19 @@ namespace ExportContexts
 
 						if (m_hCurrentMaterial != null)
 						{
-							vertUV = new UV((float)tmpUV.U * m_hCurrentMaterial.Intensity() + m_hCurrentMaterial.Density() * m_hCurrentMaterial.Intensity(), (float)tmpUV.V * m_hCurrentMaterial.Roughness() + m_hCurrentMaterial.Glossiness() * m_hCurrentMaterial.Roughness());
+							vertUV = new UV((float)tmpUV.U * m_hCurrentMaterial.TextureScaleX() + m_hCurrentMaterial.TextureOffsetX() * m_hCurrentMaterial.TextureScaleX(), (float)tmpUV.V * m_hCurrentMaterial.TextureScaleY() + m_hCurrentMaterial.TextureOffsetY() * m_hCurrentMaterial.TextureScaleY());
 						}
 						else
 						{
 							vertUV = new UV((float)(tmpUV.U), (float)(tmpUV.V));
 						}
 
-						var vert = new MeshBuilder.MeshVertex(vertPos, m_cCurrentExportPos, vertUV);
+						var vert = new MeshBuilder.MeshVertex(vertPos, m_cDefaultNormal, vertUV);
 						hMesh.GetVertices().AddLast(vert);
 					}
 					else
 					{
-						var vert = new MeshBuilder.MeshVertex(vertPos, m_cCurrentExportPos, m_cCurrentUVCoords);
+						var vert = new MeshBuilder.MeshVertex(vertPos, m_cDefaultNormal, m_cCurrentUVCoords);
 						hMesh.GetVertices().AddLast(vert);
 					}
 				}
@@ -320,7 +320,7 @@ namespace ExportContexts
 				m_cCurrentMaterialId = node.MaterialId;
 				int iMaterialId = m_cCurrentMaterialId.IntegerValue;
 
-				if (m_hSceneExporter.GetHandlers().TryGetValue(iMaterialId, out m_hCurrentMaterial))
+				if (m_hSceneExporter.GetMaterialBindings().TryGetValue(iMaterialId, out m_hCurrentMaterial))
 				{
 					return;
 				}
@@ -345,7 +345,7 @@ namespace ExportContexts
 					m_hCurrentMaterial.SetDiffuseColor(default(Color3));
 				}
 
-				m_hCurrentMaterial.SetTransparency(0.01f * (100 - cMaterial.Transparency));
+				m_hCurrentMaterial.SetOpacity(0.01f * (100 - cMaterial.Transparency));
 
 				Autodesk.Revit.DB.Visual.Asset hMaterialAsset = null;
 				var hAppearance = hMaterialDocument.GetElement(cMaterial.AppearanceAssetId) as AppearanceAssetElement;
@@ -382,11 +382,11 @@ namespace ExportContexts
 							cExportFolder = exporter.ExportFolder;
 						}
 
-						cTexturePath = RevitMaterialExporter.ExtractTextureInfo(hMaterialAsset, cExportFolder, ref cDiffuseColor, out float fGlossiness, out float fRoughness, out float fReflectivity, out float fOpacity);
+						cTexturePath = RevitMaterialExporter.ExtractTextureInfo(hMaterialAsset, cExportFolder, ref cDiffuseColor, out float fScaleX, out float fScaleY, out float fOffsetX, out float fOffsetY);
 
 						if (string.IsNullOrEmpty(cTexturePath) && CacheAssets.TryGetValue(hMaterialAsset.Name, out hMaterialAsset))
 						{
-							cTexturePath = RevitMaterialExporter.ExtractTextureInfo(hMaterialAsset, cExportFolder, ref cDiffuseColor, out fGlossiness, out fRoughness, out fReflectivity, out fOpacity);
+							cTexturePath = RevitMaterialExporter.ExtractTextureInfo(hMaterialAsset, cExportFolder, ref cDiffuseColor, out fScaleX, out fScaleY, out fOffsetX, out fOffsetY);
 						}
 
 						if (!string.IsNullOrEmpty(cTexturePath))
@@ -404,17 +404,17 @@ namespace ExportContexts
 							}
 
 							m_hCurrentMaterial.SetMaterialKey(cTextureName);
-							m_hCurrentMaterial.SetIntensity(fGlossiness);
-							m_hCurrentMaterial.SetRoughness(fRoughness);
-							m_hCurrentMaterial.SetDensity(fReflectivity);
-							m_hCurrentMaterial.SetGlossiness(fOpacity);
+							m_hCurrentMaterial.SetTextureScaleX(fScaleX);
+							m_hCurrentMaterial.SetTextureScaleY(fScaleY);
+							m_hCurrentMaterial.SetTextureOffsetX(fOffsetX);
+							m_hCurrentMaterial.SetTextureOffsetY(fOffsetY);
 						}
 					}
 
 					m_hCurrentMaterial.SetDiffuseColor(cDiffuseColor);
 				}
 
-				m_hSceneExporter.GetHandlers()[iMaterialId] = m_hCurrentMaterial;
+				m_hSceneExporter.GetMaterialBindings()[iMaterialId] = m_hCurrentMaterial;
 			}
 			catch (Exception ex)
 			{
@@ -648,7 +648,7 @@ namespace ExportContexts
 				{
 					bool bIsPending = false;
 
-					if (!DocumentCache.GetInstance().ContainsOtherElement(m_hDocument, iElementGuid))
+					if (!DocumentCache.GetInstance().ContainsRemovedElement(m_hDocument, iElementGuid))
 					{
 						bIsPending = EventManager.IsPendingElement(m_documentStack.Peek(), id.IntegerValue);
 
@@ -686,7 +686,7 @@ namespace ExportContexts
 						m_cRootElementId = id;
 					}
 
-					if (RevitMaterialExporter.ShouldExportElement(m_documentStack.Peek(), elem, m_hDocument.ActiveView, m_hExportSettings))
+					if (RevitMaterialExporter.ShouldSkipElement(m_documentStack.Peek(), elem, m_hDocument.ActiveView, m_hExportSettings))
 					{
 						if (m_cLastIgnoredElement == ElementId.InvalidElementId)
 						{
@@ -967,7 +967,7 @@ namespace ExportContexts
 			hInstance.SetSequenceId(hParent.GetSequenceId());
 			hInstance.SetIsHidden(m_bIsHidden);
 			hInstance.SetIsSelected(m_bIsSelected);
-			hInstance.SetDepth(iGroupKey);
+			hInstance.SetGroupKey(iGroupKey);
 			hInstance.SetTransform(RevitMaterialExporter.ToMatrix(m_transformStack.Peek()));
 
 			if (bIsSubstituted && m_hExportSettings.GetUseTelriroObjects())
@@ -1019,7 +1019,7 @@ namespace ExportContexts
 
 				if (m_cCurrentSymbolId == null)
 				{
-					int iGroupKey = GetCurrentSceneElement().GetDepth();
+					int iGroupKey = GetCurrentSceneElement().GetGroupKey();
 
 					m_hSceneExporter.GetNodeGroups()[iGroupKey] = GetCurrentSceneElement().GetInstanceEntries();
 					m_hSceneExporter.GetRemapTable()[iGroupKey] = GetCurrentElement().Id.IntegerValue;
@@ -1071,11 +1071,11 @@ namespace ExportContexts
 
 					m_iDocumentIndex++;
 
-					if (!CacheBakeryLinkEntities.TryGetValue(m_hDocument, out cLinkIndices))
+					if (!CacheLinkIndices.TryGetValue(m_hDocument, out cLinkIndices))
 					{
 						cLinkIndices = new Dictionary<int, int>();
 						cLinkIndices.Add(cLinkInstanceId.IntegerValue, m_iDocumentIndex);
-						CacheBakeryLinkEntities.Add(m_hDocument, cLinkIndices);
+						CacheLinkIndices.Add(m_hDocument, cLinkIndices);
 					}
 					else if (cLinkIndices.TryGetValue(cLinkInstanceId.IntegerValue, out int iKnownIndex))
 					{
@@ -1086,12 +1086,12 @@ namespace ExportContexts
 						cLinkIndices.Add(cLinkInstanceId.IntegerValue, m_iDocumentIndex);
 					}
 
-					string currExportPathTmp = "Scene";
+					string cLinkSceneName = "Scene";
 
-					if (!CacheScenes.TryGetValue(hLinkedDocument.PathName, out currExportPathTmp)
-						&& RevitMaterialExporter.TryGetFileName(hLinkedDocument.PathName, out currExportPathTmp))
+					if (!CacheScenes.TryGetValue(hLinkedDocument.PathName, out cLinkSceneName)
+						&& RevitMaterialExporter.TryGetFileName(hLinkedDocument.PathName, out cLinkSceneName))
 					{
-						CacheScenes.Add(hLinkedDocument.PathName, currExportPathTmp);
+						CacheScenes.Add(hLinkedDocument.PathName, cLinkSceneName);
 					}
 
 					long iLinkGuid = PackedKeyIndex.GetInstance().Pack(PackedKeyIndex.EntityKind.Link, cLinkInstanceId.IntegerValue, m_iDocumentIndex);
@@ -1110,9 +1110,9 @@ namespace ExportContexts
 						m_bForceExport |= bIsPending;
 					}
 
-					currExportPathTmp = currExportPathTmp + "-" + m_iDocumentIndex;
+					cLinkSceneName = cLinkSceneName + "-" + m_iDocumentIndex;
 
-					SceneElement hLinkNode = m_hSceneExporter.GetImporter().CreateItem(iLinkGuid, currExportPathTmp, null, string.Empty, SceneElement.ItemKind.Element);
+					SceneElement hLinkNode = m_hSceneExporter.GetImporter().CreateItem(iLinkGuid, cLinkSceneName, null, string.Empty, SceneElement.ItemKind.Element);
 					m_sceneElementStack.Push(hLinkNode);
 
 					hLinkNode.SetIsVisible(true);
@@ -1136,8 +1136,8 @@ namespace ExportContexts
 
 						try
 						{
-							var cIDTour = new UIDocument(hLinkedDocument).Selection.GetElementIds();
-							m_selectedElementsStack.Push(cIDTour);
+							var cLinkSelection = new UIDocument(hLinkedDocument).Selection.GetElementIds();
+							m_selectedElementsStack.Push(cLinkSelection);
 						}
 						catch (Exception)
 						{

@@ -15,11 +15,11 @@ namespace PackedKeys
     {
         internal static PackedKeyIndex Current;
 
-        // Element is kind 4 (IsKindFour), Instance kind 11 (IsSupportedKind)
+        // The kind sits in bits 27-31 of a key.
         internal enum EntityKind { DOCUMENT, Mesh, Material, Camera, Element, Link, Light, Rpc, Group, CubeGroup, Project, Instance }
 
-        private Dictionary<int, HashSet<long>> idsByDocument = new Dictionary<int, HashSet<long>>();
-        private Dictionary<long, int> documentByElement = new Dictionary<long, int>();
+        private Dictionary<int, HashSet<long>> keysByElement = new Dictionary<int, HashSet<long>>();
+        private Dictionary<long, int> elementByKey = new Dictionary<long, int>();
 
         protected PackedKeyIndex()
         {
@@ -37,60 +37,60 @@ namespace PackedKeys
             return singleton;
         }
 
-        internal bool IsSupportedKind(long elementId)
+        internal bool IsElementOrInstanceKey(long key)
         {
-            int kind = (int)((elementId >> 27) & 31);
-            return kind == 4 || kind == 11;
+            int kind = (int)((key >> 27) & 31);
+            return kind == (int)EntityKind.Element || kind == (int)EntityKind.Instance;
         }
 
-        internal bool IsKindSix(long elementId)
+        internal bool IsLightKey(long key)
         {
-            return (int)((elementId >> 27) & 31) == 6;
+            return (int)((key >> 27) & 31) == (int)EntityKind.Light;
         }
 
-        internal bool IsKindFour(long elementId)
+        internal bool IsElementKey(long key)
         {
-            return (int)((elementId >> 27) & 31) == 4;
+            return (int)((key >> 27) & 31) == (int)EntityKind.Element;
         }
 
-        internal void Register(int docId, long elementId)
+        internal void Register(int elementId, long key)
         {
             HashSet<long> set;
-            if (!idsByDocument.TryGetValue(docId, out set))
+            if (!keysByElement.TryGetValue(elementId, out set))
             {
                 set = new HashSet<long>();
-                idsByDocument.Add(docId, set);
+                keysByElement.Add(elementId, set);
             }
-            set.Add(elementId);
-            if (!documentByElement.ContainsKey(elementId))
+            set.Add(key);
+            if (!elementByKey.ContainsKey(key))
             {
-                documentByElement.Add(elementId, docId);
+                elementByKey.Add(key, elementId);
             }
         }
 
-        internal HashSet<long> GetValuesFor(int docId)
+        internal HashSet<long> GetValuesFor(int elementId)
         {
             HashSet<long> result;
-            if (!idsByDocument.TryGetValue(docId, out result))
+            if (!keysByElement.TryGetValue(elementId, out result))
             {
                 result = new HashSet<long>();
             }
             return result;
         }
 
-        internal int GetIndexOf(long elementId)
+        internal int GetIndexOf(long key)
         {
             int result;
-            if (documentByElement.TryGetValue(elementId, out result))
+            if (elementByKey.TryGetValue(key, out result))
             {
                 return result;
             }
             return 0;
         }
 
-        internal long Pack(EntityKind type, int docId, int sourceObjectId)
+        internal long Pack(EntityKind type, int elementId, int sourceObjectId)
         {
-            return (((((long)docId) & 0xFFFFFFFF) << 5 | (int)type & 31) << 11 | ((long)sourceObjectId) & 0x7FF) << 16;
+            return (((((long)elementId) & 0xFFFFFFFF) << 5 | (int)type & 31) << 11 | ((long)sourceObjectId) & 0x7FF) << 16;
         }
 
         private static long HashText(string txt)
@@ -121,9 +121,9 @@ namespace PackedKeys
             return l;
         }
 
-        internal long PackId(int docId)
+        internal long PackId(int elementId)
         {
-            return Pack(EntityKind.DOCUMENT, docId, 0);
+            return Pack(EntityKind.DOCUMENT, elementId, 0);
         }
 
         internal long PackWithFlags(EntityKind type, long fatherId, long elementId, int elementIndex)

@@ -14,7 +14,7 @@ namespace SceneExport
 {
 	internal partial class SceneExporter
 	{
-		public static readonly uint RootGuid = 1380275785u;
+		public static readonly uint CustomDataKey = 1380275785u;
 
 		internal static int SynchResult;
 		
@@ -22,7 +22,7 @@ namespace SceneExport
 
 		private string scenePath;
 
-		private Dictionary<int, MaterialBinding> handlers;
+		private Dictionary<int, MaterialBinding> materialBindings;
 
 		private Dictionary<int, List<MeshBuilder>> nodeGroups;
 
@@ -42,7 +42,7 @@ namespace SceneExport
 		internal SceneExporter(string path)
 		{
 			SetScenePath(path);
-			SetHandlers(new Dictionary<int, MaterialBinding>());
+			SetMaterialBindings(new Dictionary<int, MaterialBinding>());
 			SetNodeGroups(new Dictionary<int, List<MeshBuilder>>());
 			SetAttributes(new Dictionary<string, string>());
 			guidNames = new Dictionary<long, string>();
@@ -70,15 +70,15 @@ namespace SceneExport
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal Dictionary<int, MaterialBinding> GetHandlers()
+		internal Dictionary<int, MaterialBinding> GetMaterialBindings()
 		{
-			return handlers;
+			return materialBindings;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetHandlers(Dictionary<int, MaterialBinding> value)
+		internal void SetMaterialBindings(Dictionary<int, MaterialBinding> value)
 		{
-			handlers = value;
+			materialBindings = value;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -164,7 +164,7 @@ namespace SceneExport
 								hashSet.Add(num);
 							}
 						}
-						GetImporter().GetScene().CollapseSceneByFilter(RootGuid, list.ToArray(), list2.ToArray());
+						GetImporter().GetScene().CollapseSceneByFilter(CustomDataKey, list.ToArray(), list2.ToArray());
 					}
 					else if (collapseMode == CollapseModeKind.ByMaterial)
 					{
@@ -175,7 +175,7 @@ namespace SceneExport
 						foreach (KeyValuePair<long, C3DSceneNode> item2 in importer.NodesByKey)
 						{
 							C3DSceneNode node = item2.Value;
-							GetImporter().GetScene().CollapseNode(node, false, RootGuid);
+							GetImporter().GetScene().CollapseNode(node, false, CustomDataKey);
 						}
 					}
 					GetImporter().GetScene().ShowHiddenNodes(true);
@@ -204,17 +204,17 @@ namespace SceneExport
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal ResourceCleaner.SenderError BeginSync(uint fileGuid, bool reset, ref long[] guids, ref long[] otherGuids, long sessionId, CollapseModeKind collapseMode, int option, bool flag)
+		internal ResourceCleaner.SenderError BeginSync(uint fileGuid, bool reset, ref long[] guids, ref long[] otherGuids, long sessionId, CollapseModeKind collapseMode, int port, bool useFullUV)
 		{
 			uint apiVersion = 2018u;
 			int status = 0;
-			ResourceCleaner.SenderError result = sceneIo.BeginSynch(sessionId, fileGuid, reset, ref guids, ref otherGuids, (int)collapseMode, apiVersion, ref status, option, flag);
+			ResourceCleaner.SenderError result = sceneIo.BeginSynch(sessionId, fileGuid, reset, ref guids, ref otherGuids, (int)collapseMode, apiVersion, ref status, port, useFullUV);
 			state = ExportState.Update;
 			if (status == 3)
 			{
 				state = ExportState.FullExportRequired;
 			}
-			GetImporter().SetExportMode(collapseMode);
+			GetImporter().SetCollapseMode(collapseMode);
 			return result;
 		}
 
@@ -253,17 +253,17 @@ namespace SceneExport
 			foreach (KeyValuePair<SceneElement, C3DSceneNode> item in GetImporter().NodesByElement)
 			{
 				bool shifted = GetImporter().GetScene().ShiftLocalTMToParent(item.Value);
-				C3DSceneNode node = GetImporter().GetScene().CollapseNode(item.Value, shifted, RootGuid);
+				C3DSceneNode node = GetImporter().GetScene().CollapseNode(item.Value, shifted, CustomDataKey);
 				if (node == null || !shifted || item.Key.GetChildCount() <= 0)
 				{
 					continue;
 				}
-				int depth = item.Key.GetChild(0).GetDepth();
-				if (depth <= 0)
+				int groupKey = item.Key.GetChild(0).GetGroupKey();
+				if (groupKey <= 0)
 				{
 					continue;
 				}
-				long guid = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Instance, depth, 0);
+				long guid = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Instance, groupKey, 0);
 				C3DGeomObject geomObject;
 				if (dictionary.TryGetValue(guid, out geomObject))
 				{
@@ -288,7 +288,7 @@ namespace SceneExport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private int ApplyHandlers(bool collapse, bool exportVeget)
 		{
-			foreach (MaterialBinding value in GetHandlers().Values)
+			foreach (MaterialBinding value in GetMaterialBindings().Values)
 			{
 				value.ApplyToScene(this, GetImporter().GetScene());
 			}

@@ -595,7 +595,7 @@ namespace Bridge
             excludedCategoryIds.Add(-2009612);
         }
 
-        internal static bool ShouldExportElement(Document document, Element element, View view, JalreBex.BelneTo.Revit.ExportSettings settings)
+        internal static bool ShouldSkipElement(Document document, Element element, View view, JalreBex.BelneTo.Revit.ExportSettings settings)
         {
             if (element == null)
             {

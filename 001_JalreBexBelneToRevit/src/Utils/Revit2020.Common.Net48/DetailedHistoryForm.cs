@@ -84,8 +84,8 @@ namespace SceneObjects
 {
     internal class DummySceneObject : SceneExport.SceneElement
     {
-        internal DummySceneObject(SceneExport.SceneExporter exporter, long guid, string name, string type)
-            : base(exporter, guid, name, type)
+        internal DummySceneObject(SceneExport.SceneExporter exporter, long guid, string name, string jsonData)
+            : base(exporter, guid, name, jsonData)
         {
         }
 

@@ -174,9 +174,9 @@ namespace JalreBex.BelneTo.Revit
         */
         public string GetSceneName()
 		{
-			if (RevitMaterialExporter.TryGetFileNameWithoutExtension(m_Document.PathName, out var scenePath))
+			if (RevitMaterialExporter.TryGetFileNameWithoutExtension(m_Document.PathName, out var fileName))
 			{
-				return scenePath;
+				return fileName;
 			}
 
 			return "scene";
@@ -189,39 +189,39 @@ namespace JalreBex.BelneTo.Revit
 		{
 			ExportResult result;
 			View3D view3D = m_Document.ActiveView as View3D;
-			var mooDoc = new SceneExport.SceneExporter(destPath);
+			var sceneExporter = new SceneExport.SceneExporter(destPath);
 
 			if (exportData.ExportTextures != ExportSettings.TextureExportMode.None)
 			{
-				Directory.CreateDirectory(mooDoc.GetTexturePath());
+				Directory.CreateDirectory(sceneExporter.GetTexturePath());
 				RevitMaterialExporter.ScanAutodeskLibraries();
 			}
 			RevitMaterialExporter.AddExcludedCategories(view3D, exportData.GetExcludeMEP());
 			m_dlg.SetProgressBar(10);
 
 			// Pre-pass: the ids in the view now, and those removed since the last synch
-			new Autodesk.Revit.DB.CustomExporter(m_Document, new RevitExport.PrePassExportContext(m_revitApp, mooDoc, m_UIDoc, mooDoc.GetImporter(), m_Document, exportData)).Export(view3D);
+			new Autodesk.Revit.DB.CustomExporter(m_Document, new RevitExport.PrePassExportContext(m_revitApp, sceneExporter, m_UIDoc, sceneExporter.GetImporter(), m_Document, exportData)).Export(view3D);
 			long[] guids = RevitDocumentCache.DocumentCache.GetInstance().GetElementIds(m_Document).ToArray();
-			long[] removedGuids = RevitDocumentCache.DocumentCache.GetInstance().GetOtherElementIds(m_Document).ToArray();
+			long[] removedGuids = RevitDocumentCache.DocumentCache.GetInstance().GetRemovedElementIds(m_Document).ToArray();
 			m_dlg.SetProgressBar(20);
 
-			if (ParseError(mooDoc.BeginSync(mooDoc.GetFileGuid(), !EventManager.WasSynchronized(m_Document), ref guids, ref removedGuids, Process.GetCurrentProcess().Id, exportData.CollapseMode, exportData.GetSynchPort(), exportData.UseFullUV), out result))
+			if (ParseError(sceneExporter.BeginSync(sceneExporter.GetFileGuid(), !EventManager.WasSynchronized(m_Document), ref guids, ref removedGuids, Process.GetCurrentProcess().Id, exportData.CollapseMode, exportData.GetSynchPort(), exportData.UseFullUV), out result))
 			{
 				EventManager.LoadPendingElements(m_Document);
 				bool optimize = exportData.ExportDetail == ExportSettings.ExportDetailLevel.Low;
-				if (ExportView3D(mooDoc, mooDoc.GetImporter(), m_Document, view3D, exportData) && mooDoc.Synch(exportData.GetExportVegetation(), optimize, optimize, removedGuids) == 1)
+				if (ExportView3D(sceneExporter, sceneExporter.GetImporter(), m_Document, view3D, exportData) && sceneExporter.Synch(exportData.GetExportVegetation(), optimize, optimize, removedGuids) == 1)
 					result = ExportResult.AllDone;
 				else
 					result = ExportResult.ErrorReturned;
 				m_dlg.SetProgressBar(90);
 
-				if (!ParseError(mooDoc.EndSync(), out ExportResult endResult) && result == ExportResult.AllDone)
+				if (!ParseError(sceneExporter.EndSync(), out ExportResult endResult) && result == ExportResult.AllDone)
 					result = endResult;
 				if (result == ExportResult.AllDone)
 					EventManager.FlushDocumentHistory(m_Document);
 			}
 
-			mooDoc.Dispose();
+			sceneExporter.Dispose();
 			m_dlg.SetProgressBar(100);
 			return result;
 		}
@@ -243,9 +243,9 @@ namespace JalreBex.BelneTo.Revit
 			}
 		}
 
-		internal bool ExportView3D(SceneExport.SceneExporter mooDoc, SceneImport.SceneImporter mooScene, Autodesk.Revit.DB.Document document, Autodesk.Revit.DB.View3D view3D, ExportSettings exportData)
+		internal bool ExportView3D(SceneExport.SceneExporter sceneExporter, SceneImport.SceneImporter sceneImporter, Autodesk.Revit.DB.Document document, Autodesk.Revit.DB.View3D view3D, ExportSettings exportData)
 		{
-			var customExporterContext = new ModelExportContext(m_revitApp, mooDoc, m_UIDoc, mooScene, document, exportData);
+			var customExporterContext = new ModelExportContext(m_revitApp, sceneExporter, m_UIDoc, sceneImporter, document, exportData);
 			var customExportService = new Autodesk.Revit.DB.CustomExporter(document, customExporterContext);
 			customExporterContext.progressCallback += OnExportProgress;
 

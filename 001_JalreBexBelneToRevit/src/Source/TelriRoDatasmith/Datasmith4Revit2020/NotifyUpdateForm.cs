@@ -44,7 +44,7 @@ namespace JalreBex.BelneTo.Revit
             mMoreInfos = moreInfosURL;
         }
 
-        private void linkLabel_LinkClicked(object sender, EventArgs e)
+        private void downloadButton_Click(object sender, EventArgs e)
         {
             try
             {
@@ -100,7 +100,7 @@ namespace JalreBex.BelneTo.Revit
             this.downloadButton.Name = "donwloadbutton";
             this.downloadButton.Tag = "DLG_NOTIFY_VERSION_DOWNLOAD";
             this.downloadButton.UseVisualStyleBackColor = true;
-            this.downloadButton.Click += new EventHandler(this.linkLabel_LinkClicked);
+            this.downloadButton.Click += new EventHandler(this.downloadButton_Click);
             // 
             // laterButton
             // 
