@@ -21,7 +21,7 @@ namespace SceneExport
         private List<SceneEntry> entries;
         private bool scaled;
         private bool locked;
-        private int depth;
+        private int groupKey;
         private bool hidden;
         
         //! The parent node of this node
@@ -60,7 +60,7 @@ namespace SceneExport
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetName2(string value)
+        internal void SetName(string value)
         {
             this.name = value;
         }
@@ -139,15 +139,15 @@ namespace SceneExport
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal int GetDepth()
+        internal int GetGroupKey()
         {
-            return this.depth;
+            return this.groupKey;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetDepth(int value)
+        internal void SetGroupKey(int value)
         {
-            this.depth = value;
+            this.groupKey = value;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -299,7 +299,7 @@ namespace SceneExport
             this.SetChildren(new List<SceneElement>(10));
             this.SetParent(null);
             this.SetJsonData(jsonData);
-            this.SetName2(name);
+            this.SetName(name);
             this.GUID = guid;
         }
 
@@ -318,7 +318,7 @@ namespace SceneExport
                 {
                     return count;
                 }
-                DalnoRo.Framework.Gallelia.C3DSceneNode placeholderNode = context.G2XVzyuW6S().Kvpb15ey8D(
+                DalnoRo.Framework.Gallelia.C3DSceneNode placeholderNode = context.GetImporter().CreateCubeNode(
                     1f,
                     1f,
                     1f,
@@ -342,7 +342,7 @@ namespace SceneExport
             DalnoRo.Framework.Gallelia.C3DSceneNode sourceNode = parentNode;
             if (createLinked && parentNode != null)
             {
-                sourceNode = context.G2XVzyuW6S().IM2bCh9EoQ(parentNode, this.GetCategory(), this.GetGroup());
+                sourceNode = context.GetImporter().SyncNode(parentNode, this.GetCategory(), this.GetGroup());
                 count++;
                 createLinked = false;
             }
@@ -352,7 +352,7 @@ namespace SceneExport
             }
 
             DalnoRo.Framework.Gallelia.C3DSceneNode node = sourceNode;
-            if (!PackedKeyIndex.GetInstance().IsSupportedKind(sourceNode.GetObjectGUID()))
+            if (!PackedKeyIndex.GetInstance().IsElementOrInstanceKey(sourceNode.GetObjectGUID()))
             {
                 node = scene.CreateChildNode(sourceNode);
                 node.MarkAsSelected(true);
@@ -361,7 +361,7 @@ namespace SceneExport
                 count++;
                 DalnoRo.Framework.Gallelia.C3DBaseObject baseObject = this.CreateBaseObject(node);
                 count++;
-                node.SetObjectGUID(sourceNode.GetObjectGUID(), this.GUID, PackedKeyIndex.GetInstance().IsSupportedKind(this.GUID));
+                node.SetObjectGUID(sourceNode.GetObjectGUID(), this.GUID, PackedKeyIndex.GetInstance().IsElementOrInstanceKey(this.GUID));
                 if (this.GetJsonData() != string.Empty)
                 {
                     node.SetJsonData(this.GetJsonData());
@@ -374,10 +374,10 @@ namespace SceneExport
                 {
                     node.SetSubstitutionKey(this.GetSubstitutionKey());
                 }
-                baseObject.SetIntCustomData(FactoryContext.y7VdVQYqfe, (int)(this.GetCustomValue() & 4294967295L));
-                if (PackedKeyIndex.GetInstance().IsKindFour(this.GUID))
+                baseObject.SetIntCustomData(FactoryContext.CustomDataKey, (int)(this.GetCustomValue() & 4294967295L));
+                if (PackedKeyIndex.GetInstance().IsElementKey(this.GUID))
                 {
-                    context.G2XVzyuW6S().S51YNjKRpE.Add(this, node);
+                    context.GetImporter().NodesByElement.Add(this, node);
                 }
             }
 
@@ -397,29 +397,29 @@ namespace SceneExport
                 entryNode.MarkAsSelected(true);
                 entryNode.SetNodeLocalTM(0, this.GetWorldTransform());
                 entryNode.SetCollapseKey(node.GetCollapseKeyName(), node.GetCollapseKeyGuid());
-                DalnoRo.Framework.Gallelia.C3DGeomObject geometry = entry.sC5ThhKPVH();
+                DalnoRo.Framework.Gallelia.C3DGeomObject geometry = entry.GetGeomObject();
                 if (geometry != null)
                 {
                     DalnoRo.Framework.Gallelia.C3DGeomObject instance = scene.CreateObjectInstance(geometry, entryNode);
-                    long instanceGuid = PackedKeyIndex.GetInstance().PackWithFlags(PackedKeyIndex.EntityKind.Instance, node.GetObjectGUID(), entry.GUID, entry.tPxTqik29G());
-                    entry.ABdTcLRN5d(entry.tPxTqik29G() + 1);
-                    entryNode.SetName(string.Concat(entry.xCfTaIkKtY(), "_", instanceGuid & 65535L));
+                    long instanceGuid = PackedKeyIndex.GetInstance().PackWithFlags(PackedKeyIndex.EntityKind.Instance, node.GetObjectGUID(), entry.GUID, entry.GetIndex());
+                    entry.SetIndex(entry.GetIndex() + 1);
+                    entryNode.SetName(string.Concat(entry.GetLabel(), "_", instanceGuid & 65535L));
                     entryNode.SetObjectGUID(node.GetObjectGUID(), instanceGuid, false);
                     entryNode.SetInstanceGUID(entry.GUID);
-                    ((DalnoRo.Framework.Gallelia.C3DBaseObject)instance).SetIntCustomData(FactoryContext.y7VdVQYqfe, (int)(this.GetCustomValue() & 4294967295L));
+                    ((DalnoRo.Framework.Gallelia.C3DBaseObject)instance).SetIntCustomData(FactoryContext.CustomDataKey, (int)(this.GetCustomValue() & 4294967295L));
                 }
                 else
                 {
                     geometry = entryNode.Create3DGeomObject();
-                    if (entry.pD4TQ0FC1b(context, scene, geometry))
+                    if (entry.BuildGeometry(context, scene, geometry))
                     {
-                        entry.wTcTS7gBxT(geometry);
-                        entry.XXqTwLEcgX(entryNode);
-                        entry.ABdTcLRN5d(1);
+                        entry.SetGeomObject(geometry);
+                        entry.SetSceneNode(entryNode);
+                        entry.SetIndex(1);
                     }
-                    entryNode.SetName(string.Concat(entry.xCfTaIkKtY(), "_", entry.GUID & 65535L));
+                    entryNode.SetName(string.Concat(entry.GetLabel(), "_", entry.GUID & 65535L));
                     entryNode.SetObjectGUID(node.GetObjectGUID(), entry.GUID, false);
-                    ((DalnoRo.Framework.Gallelia.C3DBaseObject)geometry).SetIntCustomData(FactoryContext.y7VdVQYqfe, (int)(this.GetCustomValue() & 4294967295L));
+                    ((DalnoRo.Framework.Gallelia.C3DBaseObject)geometry).SetIntCustomData(FactoryContext.CustomDataKey, (int)(this.GetCustomValue() & 4294967295L));
                     entryNode.SetInstanceGUID(entry.GUID);
                 }
                 if (this.GetJsonData() != string.Empty)

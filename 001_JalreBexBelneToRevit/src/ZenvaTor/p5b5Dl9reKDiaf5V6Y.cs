@@ -6,20 +6,19 @@ using System.Threading;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
 using Autodesk.Revit.UI;
-using c5Uwqgyk062IV6cWZX;
+using SceneMaterials;
 using JalreBex.BelneTo.Revit;
 using ExportHelpers;
-using h4OLur3SZwRMPETLZy;
+using SceneImport;
 using DalnoRo.Framework.MathLib;
-using lx7QK9SvSRcQsS7ZVB;
-using mVKjoTn2ixwT6XSQHV;
-using OSeI0OjOa7emycDjZr;
-using UvJiDsDyprY0fmCuu0;
-using vTHkBsL1LEawF4utel;
-using xav5NuWxdlE3T06CHP;
-using zKoadhu3bRrf44KPVI;
+using PackedKeys;
+using Logging;
+using RevitDocumentCache;
+using SceneGeometry;
+using SceneExport;
+using TelriRo.CameraNodes;
 
-namespace p5b5Dl9reKDiaf5V6Y
+namespace ExportContexts
 {
     internal class ModelExportContext : IModelExportContext
     {
@@ -116,7 +115,7 @@ namespace p5b5Dl9reKDiaf5V6Y
 
         private static long MakeNodeId(IdAllocator.IdKind kind, int value, int index)
         {
-            return IdAllocator.RFKgi2G6GD().gHgg78jZ0s(kind, value, index);
+            return IdAllocator.GetInstance().Pack(kind, value, index);
         }
 
         private string GetSceneName(Document document)
@@ -147,7 +146,7 @@ namespace p5b5Dl9reKDiaf5V6Y
             _sceneNames.Add("", "DefaultScene");
             _documents.Push(document);
             var sceneName = GetSceneName(document);
-            _session.XjYdzBcGXZ(new Dictionary<int, int>());
+            _session.SetRemapTable(new Dictionary<int, int>());
             var description = string.Empty;
             long rootId;
             if (document.SiteLocation != null)
@@ -166,10 +165,10 @@ namespace p5b5Dl9reKDiaf5V6Y
                     rootId = MakeNodeId(IdAllocator.IdKind.Scene, document.PathName.GetHashCode(), _nodeCounter);
                 }
             }
-            var root = _session.SFgn3gh9yK().hxbGmsspHf(rootId, sceneName, null, description,
+            var root = _session.GetImporter().CreateItem(rootId, sceneName, null, description,
                 ExportScope.ExportFlags.Group);
             _scopes.Push(root);
-            root.H0Anws9fDl(true);
+            root.SetIsVisible(true);
             _meshMaps.Push(new Dictionary<int, ElementState>());
             _plantingCategory = document.Settings.Categories.get_Item(BuiltInCategory.OST_Planting);
         }
@@ -202,7 +201,7 @@ namespace p5b5Dl9reKDiaf5V6Y
             }
             catch (Exception ex)
             {
-                Logger.v8TgE7LYVo("MooExportContext:Start", ex);
+                Logger.LogException("MooExportContext:Start", ex);
                 _totalElements = 1;
             }
             return true;
@@ -214,7 +213,7 @@ namespace p5b5Dl9reKDiaf5V6Y
             {
                 return;
             }
-            ExportService.WX6s5GjY3().kwvJvhQSR(_documents.Peek(), null);
+            ExportService.GetInstance().SetElementIds(_documents.Peek(), null);
         }
 
         public void OnPolymesh(PolymeshTopology node)
@@ -235,11 +234,11 @@ namespace p5b5Dl9reKDiaf5V6Y
                 {
                     var meshId = MakeNodeId(IdAllocator.IdKind.Mesh, CurrentElementId().IntegerValue, _nodeCounter);
                     mesh = new ElementState(_session, meshId, "Mesh" + _nodeCounter);
-                    mesh.qcQggXgmKf(_currentMaterialId.IntegerValue);
+                    mesh.SetMaterialId(_currentMaterialId.IntegerValue);
                     dictionary[_currentMaterialId.IntegerValue] = mesh;
                     _nodeCounter++;
                 }
-                var offset = (uint)mesh.KpPgnhNdTG().Count;
+                var offset = (uint)mesh.GetVertices().Count;
                 var points = node.GetPoints();
                 var uvs = node.GetUVs();
                 var numberOfPoints = node.NumberOfPoints;
@@ -254,8 +253,8 @@ namespace p5b5Dl9reKDiaf5V6Y
                         if (_currentMaterial != null)
                         {
                             uv = new UV(
-                                (float)sourceUv.U * _currentMaterial.DQTdNqxSXX() + _currentMaterial.NBNdAf2O5h() * _currentMaterial.DQTdNqxSXX(),
-                                (float)sourceUv.V * _currentMaterial.sKLda3pdxo() + _currentMaterial.DWGdrTmva5() * _currentMaterial.sKLda3pdxo());
+                                (float)sourceUv.U * _currentMaterial.TextureScaleX() + _currentMaterial.TextureOffsetX() * _currentMaterial.TextureScaleX(),
+                                (float)sourceUv.V * _currentMaterial.TextureScaleY() + _currentMaterial.TextureOffsetY() * _currentMaterial.TextureScaleY());
                         }
                         else
                         {
@@ -267,7 +266,7 @@ namespace p5b5Dl9reKDiaf5V6Y
                         uv = _defaultUv;
                     }
                     var vertex = new ElementState.VertexData(xyz, _defaultNormal, uv);
-                    mesh.KpPgnhNdTG().AddLast(vertex);
+                    mesh.GetVertices().AddLast(vertex);
                     num++;
                 }
                 var facets = node.GetFacets();
@@ -279,15 +278,15 @@ namespace p5b5Dl9reKDiaf5V6Y
                     var v1 = (uint)polymeshFacet.V1 + offset;
                     var v2 = (uint)polymeshFacet.V2 + offset;
                     var v3 = (uint)polymeshFacet.V3 + offset;
-                    mesh.HoDgNDq8GM().AddLast(v1);
-                    mesh.HoDgNDq8GM().AddLast(v2);
-                    mesh.HoDgNDq8GM().AddLast(v3);
+                    mesh.GetFaceIndices().AddLast(v1);
+                    mesh.GetFaceIndices().AddLast(v2);
+                    mesh.GetFaceIndices().AddLast(v3);
                     num++;
                 }
             }
             catch (Exception ex)
             {
-                Logger.v8TgE7LYVo("MooExportContext:OnPolymesh", ex);
+                Logger.LogException("MooExportContext:OnPolymesh", ex);
             }
         }
 
@@ -317,7 +316,7 @@ namespace p5b5Dl9reKDiaf5V6Y
             {
                 _currentMaterialId = node.MaterialId;
                 var materialKey = _currentMaterialId.IntegerValue;
-                if (_session.uQBdCKtJyY().TryGetValue(materialKey, out _currentMaterial))
+                if (_session.GetMaterialBindings().TryGetValue(materialKey, out _currentMaterial))
                 {
                     return;
                 }
@@ -329,17 +328,17 @@ namespace p5b5Dl9reKDiaf5V6Y
                 }
                 _currentMaterial = new MaterialBuilder(_session,
                     MakeNodeId(IdAllocator.IdKind.Material, materialKey, 0), material.Name);
-                _currentMaterial.pt7d2dqadr("");
+                _currentMaterial.SetSubstitutionKey("");
                 if (material.Color.IsValid)
                 {
-                    _currentMaterial.IoigqWxxlf(new Color3(material.Color.Red,
+                    _currentMaterial.SetDiffuseColor(new Color3(material.Color.Red,
                         material.Color.Green, material.Color.Blue));
                 }
                 else
                 {
-                    _currentMaterial.IoigqWxxlf(default(Color3));
+                    _currentMaterial.SetDiffuseColor(default(Color3));
                 }
-                _currentMaterial.VVIdgQHHYy(0.01f * (100 - material.Transparency));
+                _currentMaterial.SetOpacity(0.01f * (100 - material.Transparency));
                 Asset renderingAsset = null;
                 var appearanceAsset = document.GetElement(material.AppearanceAssetId) as AppearanceAssetElement;
                 if (appearanceAsset != null)
@@ -349,22 +348,22 @@ namespace p5b5Dl9reKDiaf5V6Y
                 if (renderingAsset != null)
                 {
                     var versionProperty = renderingAsset.FindByName("VersionGUID");
-                    if (versionProperty != null && _settings.ep431QXNFI())
+                    if (versionProperty != null && _settings.GetUseTelriroMaterials())
                     {
                         var valueProperty = versionProperty.GetType().GetProperty("Value");
                         if (valueProperty != null)
                         {
-                            _currentMaterial.pt7d2dqadr(valueProperty.GetValue(versionProperty).ToString());
+                            _currentMaterial.SetSubstitutionKey(valueProperty.GetValue(versionProperty).ToString());
                         }
                     }
-                    var color = _currentMaterial.Nsfg54LwQ7();
+                    var color = _currentMaterial.DiffuseColor();
                     var texturePath = string.Empty;
                     if (_settings.ExportTextures != ExportSettings.TextureExportMode.None)
                     {
-                        var textureFolder = _session.zVudJSGqS0();
+                        var textureFolder = _session.GetTexturePath();
                         if (Exporter != null)
                         {
-                            textureFolder = Exporter.bKtNtkkM5U;
+                            textureFolder = Exporter.ExportFolder;
                         }
                         float uScale, vScale, uOffset, vOffset;
                         texturePath = MaterialExporter.ReadTextureProperties(renderingAsset, textureFolder, ref color,
@@ -380,26 +379,26 @@ namespace p5b5Dl9reKDiaf5V6Y
                             if (_settings.ExportTextures != ExportSettings.TextureExportMode.Reference)
                             {
                                 var directory = new DirectoryInfo(textureFolder);
-                                _session.VRTdLgyleb(textureId, directory.Name + "\\" + Path.GetFileName(texturePath));
+                                _session.AddAttribute(textureId, directory.Name + "\\" + Path.GetFileName(texturePath));
                             }
                             else
                             {
-                                _session.VRTdLgyleb(textureId, texturePath);
+                                _session.AddAttribute(textureId, texturePath);
                             }
-                            _currentMaterial.RVodZnRmmQ(textureId);
-                            _currentMaterial.tnodGDyDJg(uScale);
-                            _currentMaterial.YQtdDucbon(vScale);
-                            _currentMaterial.FyCdmS0QhZ(uOffset);
-                            _currentMaterial.sjwde9XLIj(vOffset);
+                            _currentMaterial.SetMaterialKey(textureId);
+                            _currentMaterial.SetTextureScaleX(uScale);
+                            _currentMaterial.SetTextureScaleY(vScale);
+                            _currentMaterial.SetTextureOffsetX(uOffset);
+                            _currentMaterial.SetTextureOffsetY(vOffset);
                         }
                     }
-                    _currentMaterial.IoigqWxxlf(color);
+                    _currentMaterial.SetDiffuseColor(color);
                 }
-                _session.uQBdCKtJyY()[materialKey] = _currentMaterial;
+                _session.GetMaterialBindings()[materialKey] = _currentMaterial;
             }
             catch (Exception ex)
             {
-                Logger.v8TgE7LYVo("MooExportContext:OnMaterial", ex);
+                Logger.LogException("MooExportContext:OnMaterial", ex);
             }
         }
 
@@ -414,7 +413,7 @@ namespace p5b5Dl9reKDiaf5V6Y
             }
             catch (Exception ex)
             {
-                Logger.v8TgE7LYVo("MooExportContext:GetMaterialName", ex);
+                Logger.LogException("MooExportContext:GetMaterialName", ex);
             }
             return "";
         }
@@ -430,7 +429,7 @@ namespace p5b5Dl9reKDiaf5V6Y
             }
             catch (Exception ex)
             {
-                Logger.v8TgE7LYVo("MooExportContext:IsMaterialValid", ex);
+                Logger.LogException("MooExportContext:IsMaterialValid", ex);
             }
             return false;
         }
@@ -452,10 +451,10 @@ namespace p5b5Dl9reKDiaf5V6Y
             if (_view3D.IsSectionBoxActive)
             {
                 var sectionBox = _view3D.GetSectionBox();
-                _requiresFullExport = ExportService.WX6s5GjY3().e8MXFgSAY(_documents.Peek(), sectionBox);
+                _requiresFullExport = ExportService.GetInstance().UpdateBoundingBox(_documents.Peek(), sectionBox);
                 return RenderNodeAction.Proceed;
             }
-            _requiresFullExport = ExportService.WX6s5GjY3().e8MXFgSAY(_documents.Peek(), null);
+            _requiresFullExport = ExportService.GetInstance().UpdateBoundingBox(_documents.Peek(), null);
             return RenderNodeAction.Proceed;
         }
 
@@ -472,11 +471,11 @@ namespace p5b5Dl9reKDiaf5V6Y
                         continue;
                     }
                     bool export;
-                    if (_session.Ea5dxBfn07() != ExportSession.Rd60mWkoblSovimTp8.Synchronize)
+                    if (_session.GetState() != ExportSession.ExportState.Synchronize)
                     {
                         export = true;
                     }
-                    else if (EventManager.spj3IKek4l(_documents.Peek(), view.Id.IntegerValue))
+                    else if (EventManager.RemovePendingElement(_documents.Peek(), view.Id.IntegerValue))
                     {
                         export = true;
                     }
@@ -498,23 +497,23 @@ namespace p5b5Dl9reKDiaf5V6Y
                         continue;
                     }
                     var cameraNodeId = MakeNodeId(IdAllocator.IdKind.Camera, view.Id.IntegerValue, _nodeCounter);
-                    var scope = _session.SFgn3gh9yK().hxbGmsspHf(cameraNodeId, view.Name, null,
+                    var scope = _session.GetImporter().CreateItem(cameraNodeId, view.Name, null,
                         string.Empty, ExportScope.ExportFlags.Camera);
                     if (Exporter == null && !EventManager.WasSynchronized(_documents.Peek()))
                     {
-                        ((object)scope as VisibilityController).Y4YmkUOj6(view.Id == elementId);
+                        ((object)scope as VisibilityController).SetIsActive(view.Id == elementId);
                     }
-                    scope.qStnLgE7Ua(false);
-                    scope.yUUn1G4Ns3(false);
+                    scope.SetIsHidden(false);
+                    scope.SetIsSelected(false);
                     var orientation = view.GetOrientation();
                     var matrix = BuildLookAtMatrix(orientation.EyePosition,
                         orientation.EyePosition + orientation.ForwardDirection, orientation.UpDirection);
-                    scope.zvmnPvk2ys(matrix);
+                    scope.SetTransform(matrix);
                 }
             }
             catch (Exception ex)
             {
-                Logger.v8TgE7LYVo("MooExportContext:OnViewEnd", ex);
+                Logger.LogException("MooExportContext:OnViewEnd", ex);
             }
         }
 
@@ -551,8 +550,8 @@ namespace p5b5Dl9reKDiaf5V6Y
                 _elementIds.Push(elementId);
                 var element = _documents.Peek().GetElement(elementId);
                 var nodeId = MakeNodeId(IdAllocator.IdKind.Element, elementId.IntegerValue, _nodeCounter);
-                IdAllocator.RFKgi2G6GD().abMg6OCxWx(elementId.IntegerValue, nodeId);
-                IdAllocator.RFKgi2G6GD().abMg6OCxWx(element.GetTypeId().IntegerValue, nodeId);
+                IdAllocator.GetInstance().Register(elementId.IntegerValue, nodeId);
+                IdAllocator.GetInstance().Register(element.GetTypeId().IntegerValue, nodeId);
                 ICollection<ElementId> selection = null;
                 if (_settings.ExportContent == ExportSettings.ExportContentMode.Selection)
                 {
@@ -575,19 +574,19 @@ namespace p5b5Dl9reKDiaf5V6Y
                 if (element is RevitLinkInstance)
                 {
                     PushEmptyScope();
-                    return _settings.fm83PtIdU2() ? RenderNodeAction.Proceed : RenderNodeAction.Skip;
+                    return _settings.GetIncludeLinkedFiles() ? RenderNodeAction.Proceed : RenderNodeAction.Skip;
                 }
                 if (!_forceExport && !_requiresFullExport
-                    && _session.Ea5dxBfn07() == ExportSession.Rd60mWkoblSovimTp8.Synchronize
-                    && ExportService.WX6s5GjY3().dBE1lGlCa(_hostDocument, nodeId))
+                    && _session.GetState() == ExportSession.ExportState.Synchronize
+                    && ExportService.GetInstance().ContainsElement(_hostDocument, nodeId))
                 {
                     var synchronized = false;
-                    if (!ExportService.WX6s5GjY3().QvSvj9MoX(_hostDocument, nodeId))
+                    if (!ExportService.GetInstance().ContainsRemovedElement(_hostDocument, nodeId))
                     {
-                        synchronized = EventManager.NWP3gPGnMl(_documents.Peek(), elementId.IntegerValue);
+                        synchronized = EventManager.IsPendingElement(_documents.Peek(), elementId.IntegerValue);
                         if (!synchronized && element.GetTypeId() != ElementId.InvalidElementId)
                         {
-                            synchronized = EventManager.NWP3gPGnMl(_documents.Peek(), element.GetTypeId().IntegerValue);
+                            synchronized = EventManager.IsPendingElement(_documents.Peek(), element.GetTypeId().IntegerValue);
                         }
                     }
                     if (!synchronized)
@@ -616,7 +615,7 @@ namespace p5b5Dl9reKDiaf5V6Y
                 {
                     _rootElementId = elementId;
                 }
-                if (MaterialExporter.ShouldExportElement(_documents.Peek(), element, _hostDocument.ActiveView, _settings))
+                if (MaterialExporter.ShouldSkipElement(_documents.Peek(), element, _hostDocument.ActiveView, _settings))
                 {
                     if (_skippedElementId == ElementId.InvalidElementId)
                     {
@@ -638,63 +637,63 @@ namespace p5b5Dl9reKDiaf5V6Y
                 long typeNodeId = 0L;
                 long categoryNodeId = 0L;
                 var scopeId = MakeNodeId(IdAllocator.IdKind.Element, elementId.IntegerValue, _nodeCounter);
-                var scope = _session.SFgn3gh9yK().hxbGmsspHf(scopeId, CurrentElementName(), CurrentScope(),
+                var scope = _session.GetImporter().CreateItem(scopeId, CurrentElementName(), CurrentScope(),
                     string.Empty, ExportScope.ExportFlags.Group);
                 _scopes.Push(scope);
                 _meshMaps.Push(new Dictionary<int, ElementState>());
-                scope.wpwnYdRf58(collapseId);
-                scope.PxKKdk6Bgu(categoryNodeId);
-                scope.hirK3tLhjm(typeNodeId);
-                scope.EafnhqoIB5(familyNodeId);
-                scope.qStnLgE7Ua(_nodeVisible);
-                scope.yUUn1G4Ns3(_nodeEnabled);
+                scope.SetCustomData(collapseId);
+                scope.SetNodeGuid(categoryNodeId);
+                scope.SetSequenceId(typeNodeId);
+                scope.SetSourceGuid(familyNodeId);
+                scope.SetIsHidden(_nodeVisible);
+                scope.SetIsSelected(_nodeEnabled);
                 var document = _documents.Peek();
                 if (element is FamilyInstance familyInstance)
                 {
                     var symbol = familyInstance.Symbol;
                     var family = symbol.Family;
-                    if (_settings.FOv3wXE0vg())
+                    if (_settings.GetExportBimInfo())
                     {
                         if (symbol != null)
                         {
-                            scope.n9nK0SVRV2(MaterialExporter.GroupParametersByGroup(document, symbol.GetOrderedParameters()));
+                            scope.SetParametersInfo(MaterialExporter.GroupParametersByGroup(document, symbol.GetOrderedParameters()));
                         }
                         else
                         {
-                            scope.n9nK0SVRV2(MaterialExporter.GroupParametersByGroup(document, element.GetOrderedParameters()));
+                            scope.SetParametersInfo(MaterialExporter.GroupParametersByGroup(document, element.GetOrderedParameters()));
                         }
                     }
                     if (_settings.CollapseMode == ExportSettings.CollapseModeOption.ByType)
                     {
                         GetSceneName(document);
                     }
-                    categoryNodeId = _session.lAcdXqgybH(_linkIndex, symbol.Category.Id.IntegerValue, symbol.Category.Name);
-                    familyNodeId = _session.lAcdXqgybH(_linkIndex, family.Id.IntegerValue, family.Name);
+                    categoryNodeId = _session.RegisterGuidName(_linkIndex, symbol.Category.Id.IntegerValue, symbol.Category.Name);
+                    familyNodeId = _session.RegisterGuidName(_linkIndex, family.Id.IntegerValue, family.Name);
                     var typeElement = document.GetElement(element.GetTypeId());
-                    typeNodeId = _session.lAcdXqgybH(_linkIndex, typeElement.Id.IntegerValue, typeElement.Name);
-                    CurrentScope().PxKKdk6Bgu(categoryNodeId);
-                    CurrentScope().hirK3tLhjm(typeNodeId);
-                    CurrentScope().EafnhqoIB5(familyNodeId);
+                    typeNodeId = _session.RegisterGuidName(_linkIndex, typeElement.Id.IntegerValue, typeElement.Name);
+                    CurrentScope().SetNodeGuid(categoryNodeId);
+                    CurrentScope().SetSequenceId(typeNodeId);
+                    CurrentScope().SetSourceGuid(familyNodeId);
                 }
                 else
                 {
-                    if (_settings.FOv3wXE0vg())
+                    if (_settings.GetExportBimInfo())
                     {
                         if (element.GetTypeId() != ElementId.InvalidElementId)
                         {
                             var typeElement = document.GetElement(element.GetTypeId());
                             if (typeElement != null)
                             {
-                                scope.n9nK0SVRV2(MaterialExporter.GroupParametersByGroup(document, typeElement.GetOrderedParameters()));
+                                scope.SetParametersInfo(MaterialExporter.GroupParametersByGroup(document, typeElement.GetOrderedParameters()));
                             }
                             else
                             {
-                                scope.n9nK0SVRV2(MaterialExporter.GroupParametersByGroup(document, element.GetOrderedParameters()));
+                                scope.SetParametersInfo(MaterialExporter.GroupParametersByGroup(document, element.GetOrderedParameters()));
                             }
                         }
                         else
                         {
-                            scope.n9nK0SVRV2(MaterialExporter.GroupParametersByGroup(document, element.GetOrderedParameters()));
+                            scope.SetParametersInfo(MaterialExporter.GroupParametersByGroup(document, element.GetOrderedParameters()));
                         }
                     }
                     if (element.Category != null)
@@ -703,15 +702,15 @@ namespace p5b5Dl9reKDiaf5V6Y
                         {
                             GetSceneName(document);
                         }
-                        categoryNodeId = _session.lAcdXqgybH(_linkIndex, element.Category.Id.IntegerValue, element.Category.Name);
+                        categoryNodeId = _session.RegisterGuidName(_linkIndex, element.Category.Id.IntegerValue, element.Category.Name);
                         familyNodeId = categoryNodeId;
-                        typeNodeId = _session.lAcdXqgybH(_linkIndex, element.Id.IntegerValue, element.Name);
-                        CurrentScope().PxKKdk6Bgu(categoryNodeId);
-                        CurrentScope().hirK3tLhjm(typeNodeId);
-                        CurrentScope().EafnhqoIB5(familyNodeId);
+                        typeNodeId = _session.RegisterGuidName(_linkIndex, element.Id.IntegerValue, element.Name);
+                        CurrentScope().SetNodeGuid(categoryNodeId);
+                        CurrentScope().SetSequenceId(typeNodeId);
+                        CurrentScope().SetSourceGuid(familyNodeId);
                     }
                 }
-                scope.EOBKQhQFWT(string.Empty);
+                scope.SetJsonData(string.Empty);
                 if (_settings.CollapseMode == ExportSettings.CollapseModeOption.ByFamily)
                 {
                     collapseId = familyNodeId;
@@ -720,12 +719,12 @@ namespace p5b5Dl9reKDiaf5V6Y
                 {
                     collapseId = typeNodeId;
                 }
-                CurrentScope().wpwnYdRf58(collapseId);
+                CurrentScope().SetCustomData(collapseId);
                 return RenderNodeAction.Proceed;
             }
             catch (Exception ex)
             {
-                Logger.v8TgE7LYVo("MooExportContext:OnElementBegin", ex);
+                Logger.LogException("MooExportContext:OnElementBegin", ex);
                 if (_scopes.Count > scopeCount)
                 {
                     return RenderNodeAction.Proceed;
@@ -750,20 +749,20 @@ namespace p5b5Dl9reKDiaf5V6Y
                 var dictionary = _meshMaps.Peek();
                 if (dictionary.Count > 0 && CurrentScope() != null)
                 {
-                    if (CurrentScope().uGankCo56E().Capacity < CurrentScope().uGankCo56E().Count + dictionary.Count)
+                    if (CurrentScope().GetInstanceEntries().Capacity < CurrentScope().GetInstanceEntries().Count + dictionary.Count)
                     {
-                        CurrentScope().uGankCo56E().Capacity += dictionary.Count;
+                        CurrentScope().GetInstanceEntries().Capacity += dictionary.Count;
                     }
                     foreach (var keyValuePair in dictionary)
                     {
-                        CurrentScope().uGankCo56E().Add(keyValuePair.Value);
+                        CurrentScope().GetInstanceEntries().Add(keyValuePair.Value);
                     }
                 }
                 dictionary.Clear();
             }
             catch (Exception ex)
             {
-                Logger.v8TgE7LYVo("MooExportContext:OnElementEnd", ex);
+                Logger.LogException("MooExportContext:OnElementEnd", ex);
             }
             _elementIds.Pop();
             _scopes.Pop();
@@ -831,29 +830,29 @@ namespace p5b5Dl9reKDiaf5V6Y
             }
             var hasValue = parameter != null && parameter.HasValue;
             var instanceId = MakeNodeId(IdAllocator.IdKind.Instance, CurrentElementId().IntegerValue, _nodeCounter);
-            var instance = _session.SFgn3gh9yK().hxbGmsspHf(instanceId, node.NodeName, CurrentScope(), string.Empty,
+            var instance = _session.GetImporter().CreateItem(instanceId, node.NodeName, CurrentScope(), string.Empty,
                 hasValue ? ExportScope.ExportFlags.Asset : ExportScope.ExportFlags.Instance);
-            instance.wpwnYdRf58(CurrentScope().Px7nfGaO2I());
-            instance.PxKKdk6Bgu(CurrentScope().A0gKg3ScL5());
-            instance.EafnhqoIB5(CurrentScope().p9knqjWRYJ());
-            instance.hirK3tLhjm(CurrentScope().VBoKZYDKn5());
-            instance.qStnLgE7Ua(_nodeVisible);
-            instance.yUUn1G4Ns3(_nodeEnabled);
+            instance.SetCustomData(CurrentScope().GetCustomData());
+            instance.SetNodeGuid(CurrentScope().GetNodeGuid());
+            instance.SetSourceGuid(CurrentScope().GetSourceGuid());
+            instance.SetSequenceId(CurrentScope().GetSequenceId());
+            instance.SetIsHidden(_nodeVisible);
+            instance.SetIsSelected(_nodeEnabled);
             var matrix = MaterialExporter.ToMatrix(_transforms.Peek());
-            instance.VqZnEbthqV(nodeIndex);
-            instance.zvmnPvk2ys(matrix);
-            if (hasValue && _settings.z0Q3EAiZi4())
+            instance.SetGroupKey(nodeIndex);
+            instance.SetTransform(matrix);
+            if (hasValue && _settings.GetUseTelriroObjects())
             {
-                instance.pl1KbGG1SV(parameter.AsString());
+                instance.SetSubstitutionKey(parameter.AsString());
             }
             _scopes.Push(instance);
             _meshMaps.Push(new Dictionary<int, ElementState>());
-            if (!_session.NZOdYsYZie().ContainsKey(nodeIndex))
+            if (!_session.GetNodeGroups().ContainsKey(nodeIndex))
             {
                 _currentSymbolId = null;
                 return RenderNodeAction.Proceed;
             }
-            CurrentScope().WkPnVHqsMt(_session.NZOdYsYZie()[nodeIndex]);
+            CurrentScope().SetInstanceEntries(_session.GetNodeGroups()[nodeIndex]);
             return RenderNodeAction.Proceed;
         }
 
@@ -867,21 +866,21 @@ namespace p5b5Dl9reKDiaf5V6Y
             var dictionary = _meshMaps.Peek();
             if (dictionary.Count > 0 && CurrentScope() != null)
             {
-                var meshes = CurrentScope().uGankCo56E();
+                var meshes = CurrentScope().GetInstanceEntries();
                 if (meshes.Capacity < meshes.Count + dictionary.Count)
                 {
                     meshes.Capacity += dictionary.Count;
                 }
                 foreach (var keyValuePair in dictionary)
                 {
-                    CurrentScope().uGankCo56E().Add(keyValuePair.Value);
+                    CurrentScope().GetInstanceEntries().Add(keyValuePair.Value);
                 }
                 dictionary.Clear();
                 if (_currentSymbolId == null)
                 {
-                    var nodeIndex = CurrentScope().QCAnSVC6Yk();
-                    _session.NZOdYsYZie()[nodeIndex] = CurrentScope().uGankCo56E();
-                    _session.qsFdh2ZeJM()[nodeIndex] = CurrentElement().Id.IntegerValue;
+                    var nodeIndex = CurrentScope().GetGroupKey();
+                    _session.GetNodeGroups()[nodeIndex] = CurrentScope().GetInstanceEntries();
+                    _session.GetRemapTable()[nodeIndex] = CurrentElement().Id.IntegerValue;
                 }
             }
             _currentSymbolId = null;
@@ -892,7 +891,7 @@ namespace p5b5Dl9reKDiaf5V6Y
 
         public RenderNodeAction OnLinkBegin(LinkNode node)
         {
-            if (!_settings.fm83PtIdU2())
+            if (!_settings.GetIncludeLinkedFiles())
             {
                 return RenderNodeAction.Skip;
             }
@@ -940,22 +939,22 @@ namespace p5b5Dl9reKDiaf5V6Y
                     var sceneName = GetSceneName(linkDocument);
                     var linkNodeId = MakeNodeId(IdAllocator.IdKind.Link, linkInstanceId.IntegerValue, _linkIndex);
                     _forceExport = _requiresFullExport;
-                    if (!_requiresFullExport && _session.Ea5dxBfn07() == ExportSession.Rd60mWkoblSovimTp8.Synchronize)
+                    if (!_requiresFullExport && _session.GetState() == ExportSession.ExportState.Synchronize)
                     {
-                        var synchronized = EventManager.NWP3gPGnMl(_documents.Peek(), linkInstanceId.IntegerValue);
+                        var synchronized = EventManager.IsPendingElement(_documents.Peek(), linkInstanceId.IntegerValue);
                         if (!synchronized)
                         {
-                            synchronized = EventManager.NWP3gPGnMl(_documents.Peek(), symbolId.IntegerValue);
+                            synchronized = EventManager.IsPendingElement(_documents.Peek(), symbolId.IntegerValue);
                         }
                         _forceExport |= synchronized;
                     }
                     sceneName = sceneName + "-" + _linkIndex;
-                    var linkScope = _session.SFgn3gh9yK().hxbGmsspHf(linkNodeId, sceneName, null, string.Empty,
+                    var linkScope = _session.GetImporter().CreateItem(linkNodeId, sceneName, null, string.Empty,
                         ExportScope.ExportFlags.Group);
                     _scopes.Push(linkScope);
-                    linkScope.H0Anws9fDl(true);
+                    linkScope.SetIsVisible(true);
                     var matrix = MaterialExporter.ToMatrix(node.GetTransform());
-                    linkScope.zvmnPvk2ys(matrix);
+                    linkScope.SetTransform(matrix);
                     _meshMaps.Push(new Dictionary<int, ElementState>());
                     FilteredElementCollector linkCollector;
                     if (linkDocument.ActiveView != null)
@@ -988,7 +987,7 @@ namespace p5b5Dl9reKDiaf5V6Y
                 }
                 catch (Exception ex)
                 {
-                    Logger.v8TgE7LYVo("MooExportContext:OnLinkBegin", ex);
+                    Logger.LogException("MooExportContext:OnLinkBegin", ex);
                 }
             }
             _documents.Push(linkDocument);
@@ -997,7 +996,7 @@ namespace p5b5Dl9reKDiaf5V6Y
 
         public void OnLinkEnd(LinkNode node)
         {
-            if (!_settings.fm83PtIdU2())
+            if (!_settings.GetIncludeLinkedFiles())
             {
                 return;
             }
@@ -1022,7 +1021,7 @@ namespace p5b5Dl9reKDiaf5V6Y
             }
             catch (Exception ex)
             {
-                Logger.v8TgE7LYVo("MooExportContext:OnLinkEnd", ex);
+                Logger.LogException("MooExportContext:OnLinkEnd", ex);
             }
         }
 
@@ -1030,30 +1029,30 @@ namespace p5b5Dl9reKDiaf5V6Y
         {
             _nodeCounter++;
             var lightNodeId = MakeNodeId(IdAllocator.IdKind.Light, CurrentElementId().IntegerValue, _nodeCounter);
-            var scope = _session.SFgn3gh9yK().hxbGmsspHf(lightNodeId, node.NodeName, CurrentScope(), string.Empty,
+            var scope = _session.GetImporter().CreateItem(lightNodeId, node.NodeName, CurrentScope(), string.Empty,
                 ExportScope.ExportFlags.Light);
-            scope.qStnLgE7Ua(false);
-            scope.yUUn1G4Ns3(false);
+            scope.SetIsHidden(false);
+            scope.SetIsSelected(false);
             var matrix = MaterialExporter.ToMatrix(node.GetTransform());
-            scope.zvmnPvk2ys(matrix);
+            scope.SetTransform(matrix);
         }
 
         public void OnRPC(RPCNode node)
         {
             _nodeCounter++;
             var rpcNodeId = MakeNodeId(IdAllocator.IdKind.Rpc, CurrentElementId().IntegerValue, _nodeCounter);
-            var scope = _session.SFgn3gh9yK().hxbGmsspHf(rpcNodeId, node.NodeName, CurrentScope(), string.Empty,
+            var scope = _session.GetImporter().CreateItem(rpcNodeId, node.NodeName, CurrentScope(), string.Empty,
                 ExportScope.ExportFlags.Asset);
-            scope.qStnLgE7Ua(false);
-            scope.yUUn1G4Ns3(false);
+            scope.SetIsHidden(false);
+            scope.SetIsSelected(false);
             var matrix = MaterialExporter.ToMatrix(node.GetTransform());
-            scope.zvmnPvk2ys(matrix);
+            scope.SetTransform(matrix);
             var asset = node.GetAsset();
-            if (!_settings.z0Q3EAiZi4())
+            if (!_settings.GetUseTelriroObjects())
             {
                 return;
             }
-            scope.pl1KbGG1SV(MaterialExporter.DumpAsset(asset, "RPCTypeID"));
+            scope.SetSubstitutionKey(MaterialExporter.DumpAsset(asset, "RPCTypeID"));
         }
 
         public RenderNodeAction OnCurve(CurveNode node)

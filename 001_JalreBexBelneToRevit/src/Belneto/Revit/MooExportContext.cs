@@ -6,7 +6,7 @@ using System.Globalization;
 using System.Threading;
 using System;
 
-namespace lMK4hfFB8iogUwDbvP
+namespace ExportContexts
 {
     internal class MooExportContext : IModelExportContext
     {
@@ -22,11 +22,11 @@ namespace lMK4hfFB8iogUwDbvP
 
         private Stack<ElementId> elementIdStack;
 
-        private Stack<OSeI0OjOa7emycDjZr.ExportScope> scopeStack;
+        private Stack<SceneExport.ExportScope> scopeStack;
 
         private Stack<Transform> transformStack;
 
-        private Stack<Dictionary<int, vTHkBsL1LEawF4utel.ElementState>> elementStateStack;
+        private Stack<Dictionary<int, SceneGeometry.ElementState>> elementStateStack;
 
         private Stack<ICollection<ElementId>> selectionStack;
 
@@ -36,7 +36,7 @@ namespace lMK4hfFB8iogUwDbvP
 
         private Document document;
 
-        private xav5NuWxdlE3T06CHP.ExportSession session;
+        private SceneExport.ExportSession session;
 
         private JalreBex.BelneTo.Revit.ExportSettings settings;
 
@@ -76,7 +76,7 @@ namespace lMK4hfFB8iogUwDbvP
             }
         }
 
-        private OSeI0OjOa7emycDjZr.ExportScope CurrentScope
+        private SceneExport.ExportScope CurrentScope
         {
             get
             {
@@ -88,7 +88,7 @@ namespace lMK4hfFB8iogUwDbvP
             }
         }
 
-        internal MooExportContext(Autodesk.Revit.ApplicationServices.Application application, xav5NuWxdlE3T06CHP.ExportSession session, UIDocument uiDocument, h4OLur3SZwRMPETLZy.ExportOptions options, Document document, JalreBex.BelneTo.Revit.ExportSettings settings)
+        internal MooExportContext(Autodesk.Revit.ApplicationServices.Application application, SceneExport.ExportSession session, UIDocument uiDocument, SceneImport.ExportOptions options, Document document, JalreBex.BelneTo.Revit.ExportSettings settings)
         {
             currentMaterialId = ElementId.InvalidElementId;
             previousMaterialId = ElementId.InvalidElementId;
@@ -96,9 +96,9 @@ namespace lMK4hfFB8iogUwDbvP
             lastMaterialId = ElementId.InvalidElementId;
             documentStack = new Stack<Document>();
             elementIdStack = new Stack<ElementId>();
-            scopeStack = new Stack<OSeI0OjOa7emycDjZr.ExportScope>();
+            scopeStack = new Stack<SceneExport.ExportScope>();
             transformStack = new Stack<Transform>();
-            elementStateStack = new Stack<Dictionary<int, vTHkBsL1LEawF4utel.ElementState>>();
+            elementStateStack = new Stack<Dictionary<int, SceneGeometry.ElementState>>();
             selectionStack = new Stack<ICollection<ElementId>>();
             assets = new Dictionary<string, Asset>();
             sceneNames = new Dictionary<string, string>();
@@ -119,13 +119,13 @@ namespace lMK4hfFB8iogUwDbvP
                 sceneNames.Add(document.PathName, sceneName);
             }
 
-            this.session.XjYdzBcGXZ(new Dictionary<int, int>());
+            this.session.SetRemapTable(new Dictionary<int, int>());
             string description = string.Empty;
-            long rootId = lx7QK9SvSRcQsS7ZVB.IdAllocator.RFKgi2G6GD().gHgg78jZ0s(lx7QK9SvSRcQsS7ZVB.IdAllocator.IdKind.JJ1hN2WmHDf8E1J9KV4, document.SiteLocation.Id.IntegerValue, linkLevel);
-            OSeI0OjOa7emycDjZr.ExportScope rootScope = this.session.SFgn3gh9yK().hxbGmsspHf(rootId, sceneName, null, description, OSeI0OjOa7emycDjZr.ExportScope.ExportFlags.OI3fehu3Fq7xM7ukdG8);
+            long rootId = PackedKeys.IdAllocator.GetInstance().Pack(PackedKeys.IdAllocator.IdKind.Scene, document.SiteLocation.Id.IntegerValue, linkLevel);
+            SceneExport.ExportScope rootScope = this.session.GetImporter().CreateItem(rootId, sceneName, null, description, SceneExport.ExportScope.ExportFlags.Group);
             scopeStack.Push(rootScope);
             SetScopeState(rootScope, true);
-            elementStateStack.Push(new Dictionary<int, vTHkBsL1LEawF4utel.ElementState>());
+            elementStateStack.Push(new Dictionary<int, SceneGeometry.ElementState>());
             partsCategory = ((Categories)GetCategories(document.Settings))[BuiltInCategory.OST_Parts];
         }
 
@@ -272,12 +272,12 @@ namespace lMK4hfFB8iogUwDbvP
 
         internal static int GetScopeCount(object stack)
         {
-            return ((Stack<OSeI0OjOa7emycDjZr.ExportScope>)stack).Count;
+            return ((Stack<SceneExport.ExportScope>)stack).Count;
         }
 
         internal static void SetScopeState(object scope, bool state)
         {
-            ((OSeI0OjOa7emycDjZr.ExportScope)scope).H0Anws9fDl(state);
+            ((SceneExport.ExportScope)scope).SetIsVisible(state);
         }
 
         internal static object GetCategories(object documentSettings)
@@ -302,7 +302,7 @@ namespace lMK4hfFB8iogUwDbvP
 
         internal static void LogError(object message, object exception)
         {
-            mVKjoTn2ixwT6XSQHV.Logger.v8TgE7LYVo((string)message, (Exception)exception);
+            Logging.Logger.LogException((string)message, (Exception)exception);
         }
     }
 }

@@ -3,7 +3,6 @@ using Autodesk.Revit.UI;
 using DalnoRo.Framework.Gallelia;
 using System.Windows.Forms;
 using SceneExport;
-using orhZ7PoCfnQTeKnOU0;
 
 namespace DummyObjects
 {

@@ -13,7 +13,7 @@ namespace SceneExport
         private List<SceneItem> items;
         private bool enabled;
         private bool selected;
-        private int depth;
+        private int groupKey;
         private bool hidden;
         private SceneExportNode parent;
         private List<SceneExportNode> children;
@@ -38,7 +38,7 @@ namespace SceneExport
             return this.name;
         }
 
-        internal void SetName2(string value)
+        internal void SetName(string value)
         {
             this.name = value;
         }
@@ -102,14 +102,14 @@ namespace SceneExport
             this.selected = value;
         }
 
-        internal int GetDepth()
+        internal int GetGroupKey()
         {
-            return this.depth;
+            return this.groupKey;
         }
 
-        internal void SetDepth(int value)
+        internal void SetGroupKey(int value)
         {
-            this.depth = value;
+            this.groupKey = value;
         }
 
         internal bool IsHidden()
@@ -215,7 +215,7 @@ namespace SceneExport
             return this.substitutionKey;
         }
 
-        internal void SetSubstitutionKey2(string value)
+        internal void SetSubstitutionKey(string value)
         {
             this.substitutionKey = value;
         }
@@ -235,7 +235,7 @@ namespace SceneExport
             SetDataKey(key);
             SetJsonData(jsonData);
             this.GUID = guid;
-            SetName2(name);
+            SetName(name);
             SetParent(null);
             SetChildren(new List<SceneExportNode>(10));
             SetItems(new List<SceneItem>(10));

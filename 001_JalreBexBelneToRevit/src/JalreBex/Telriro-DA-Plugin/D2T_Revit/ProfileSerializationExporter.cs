@@ -517,7 +517,7 @@ namespace ExportHelpers
             excludedCategories.Add(-2009612);
         }
 
-        internal static bool ShouldExportElement(Document document, Element element, View view, ExportSettings settings)
+        internal static bool ShouldSkipElement(Document document, Element element, View view, ExportSettings settings)
         {
             if (element == null)
                 return true;
@@ -527,7 +527,7 @@ namespace ExportHelpers
                 if (excludedCategories != null && excludedCategories.Contains(element.Category.Id.IntegerValue))
                     return true;
 
-                if (!settings.fwg34Js5t6() && element.Category.Id.IntegerValue == -2001360)
+                if (!settings.GetExportVegetation() && element.Category.Id.IntegerValue == -2001360)
                     return true;
             }
 
@@ -537,7 +537,7 @@ namespace ExportHelpers
                 if (box != null)
                 {
                     XYZ diff = box.Max - box.Min;
-                    if (diff.X * diff.X + diff.Y * diff.Y + diff.Z * diff.Z < settings.NpV3F9dlPe() * 3.28 * settings.NpV3F9dlPe() * 3.28)
+                    if (diff.X * diff.X + diff.Y * diff.Y + diff.Z * diff.Z < settings.GetSmallObjectThreshold() * 3.28 * settings.GetSmallObjectThreshold() * 3.28)
                         return true;
 
                     return false;

@@ -34,17 +34,17 @@ namespace RevitExportSettings
         {
             activeSettings.ExportTextures = ExportSettings.TextureExportMode.None;
             activeSettings.ExportContent = ExportSettings.ExportContentMode.Both;
-            activeSettings.smU3kjFTk9(true);
+            activeSettings.SetExportVegetation(true);
             activeSettings.CollapseMode = ExportSettings.CollapseModeOption.Smallest;
-            activeSettings.boM36fMEt2(0.05f);
+            activeSettings.SetSmallObjectThreshold(0.05f);
             activeSettings.UseFullUV = false;
             activeSettings.ExcludeSmallObjects = false;
-            activeSettings.lj938TM4k6(true);
-            activeSettings.U3t3HsMrS2(true);
-            activeSettings.QU83v88ldC(true);
-            activeSettings.zVi3x3DZui(false);
-            activeSettings.bX53Y12hJU(true);
-            activeSettings.but3CvLqlY(-1);
+            activeSettings.SetIncludeLinkedFiles(true);
+            activeSettings.SetUseTelriroMaterials(true);
+            activeSettings.SetUseTelriroObjects(true);
+            activeSettings.SetExportBimInfo(false);
+            activeSettings.SetExcludeMEP(true);
+            activeSettings.SetSynchPort(-1);
             activeSettings.ExportDetail = ExportSettings.DetailLevel.Coarse;
         }
 
@@ -57,31 +57,31 @@ namespace RevitExportSettings
             {
                 activeSettings.ExportDetail = ((int)registryKey.GetValue("SynchDetail", (object)ExportSettings.DetailLevel.Medium) == 0) ? ExportSettings.DetailLevel.Coarse : ExportSettings.DetailLevel.Fine;
                 activeSettings.ExcludeSmallObjects = ((int)registryKey.GetValue("ExcludeSmallObjects", (object)0) == 1);
-                activeSettings.U3t3HsMrS2((int)registryKey.GetValue("SynchTMMaterial", (object)1) == 1);
-                activeSettings.QU83v88ldC((int)registryKey.GetValue("SynchTMObject", (object)1) == 1);
-                activeSettings.zVi3x3DZui((int)registryKey.GetValue("SynchBimInfo", (object)0) == 1);
+                activeSettings.SetUseTelriroMaterials((int)registryKey.GetValue("SynchTMMaterial", (object)1) == 1);
+                activeSettings.SetUseTelriroObjects((int)registryKey.GetValue("SynchTMObject", (object)1) == 1);
+                activeSettings.SetExportBimInfo((int)registryKey.GetValue("SynchBimInfo", (object)0) == 1);
                 activeSettings.UseFullUV = ((int)registryKey.GetValue("UseFullUV", (object)0) == 1);
                 activeSettings.CollapseMode = (ExportSettings.CollapseModeOption)registryKey.GetValue("SynchCollapseMode", (object)ExportSettings.CollapseModeOption.Full);
-                activeSettings.bX53Y12hJU((int)registryKey.GetValue("SynchExcludeMEP", (object)1) == 1);
+                activeSettings.SetExcludeMEP((int)registryKey.GetValue("SynchExcludeMEP", (object)1) == 1);
                 int port = -1;
                 int.TryParse(registryKey.GetValue("SynchPort", (object)"").ToString(), out port);
                 if (port > 0)
                 {
-                    activeSettings.but3CvLqlY(port);
+                    activeSettings.SetSynchPort(port);
                 }
                 else
                 {
-                    activeSettings.but3CvLqlY(-1);
+                    activeSettings.SetSynchPort(-1);
                 }
                 object value = registryKey.GetValue("MinimalSize");
                 if (value != null)
                 {
-                    activeSettings.boM36fMEt2(Convert.ToSingle(value.ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+                    activeSettings.SetSmallObjectThreshold(Convert.ToSingle(value.ToString().Replace(",", "."), CultureInfo.InvariantCulture));
                 }
             }
             catch (Exception e2)
             {
-                mVKjoTn2ixwT6XSQHV.Logger.v8TgE7LYVo("LoadSettings", e2);
+                Logging.Logger.LogException("LoadSettings", e2);
                 return true;
             }
             finally
@@ -97,15 +97,15 @@ namespace RevitExportSettings
             if (registryKey != null)
             {
                 registryKey.SetValue("SynchDetail", (int)activeSettings.ExportDetail);
-                registryKey.SetValue("SynchPort", activeSettings.o6U3ulSZrI());
-                registryKey.SetValue("MinimalSize", activeSettings.NpV3F9dlPe());
+                registryKey.SetValue("SynchPort", activeSettings.GetSynchPort());
+                registryKey.SetValue("MinimalSize", activeSettings.GetSmallObjectThreshold());
                 registryKey.SetValue("ExcludeSmallObjects", Convert.ToInt32(activeSettings.ExcludeSmallObjects));
                 registryKey.SetValue("UseFullUV", Convert.ToInt32(activeSettings.UseFullUV));
                 registryKey.SetValue("SynchCollapseMode", (int)activeSettings.CollapseMode);
-                registryKey.SetValue("SynchTMMaterial", Convert.ToInt32(activeSettings.ep431QXNFI()));
-                registryKey.SetValue("SynchTMObject", Convert.ToInt32(activeSettings.z0Q3EAiZi4()));
-                registryKey.SetValue("SynchBimInfo", Convert.ToInt32(activeSettings.FOv3wXE0vg()));
-                registryKey.SetValue("SynchExcludeMEP", Convert.ToInt32(activeSettings.QLu3fJ4OrC()));
+                registryKey.SetValue("SynchTMMaterial", Convert.ToInt32(activeSettings.GetUseTelriroMaterials()));
+                registryKey.SetValue("SynchTMObject", Convert.ToInt32(activeSettings.GetUseTelriroObjects()));
+                registryKey.SetValue("SynchBimInfo", Convert.ToInt32(activeSettings.GetExportBimInfo()));
+                registryKey.SetValue("SynchExcludeMEP", Convert.ToInt32(activeSettings.GetExcludeMEP()));
                 registryKey.Close();
             }
             return true;
@@ -115,17 +115,17 @@ namespace RevitExportSettings
         {
             defaultSettings.ExportTextures = ExportSettings.TextureExportMode.Simplified;
             defaultSettings.ExportContent = ExportSettings.ExportContentMode.Both;
-            defaultSettings.smU3kjFTk9(true);
+            defaultSettings.SetExportVegetation(true);
             defaultSettings.CollapseMode = ExportSettings.CollapseModeOption.Standard;
-            defaultSettings.boM36fMEt2(0.2f);
+            defaultSettings.SetSmallObjectThreshold(0.2f);
             defaultSettings.UseFullUV = false;
             defaultSettings.ExcludeSmallObjects = true;
-            defaultSettings.lj938TM4k6(true);
-            defaultSettings.U3t3HsMrS2(true);
-            defaultSettings.QU83v88ldC(true);
-            defaultSettings.zVi3x3DZui(false);
-            defaultSettings.bX53Y12hJU(true);
-            defaultSettings.but3CvLqlY(-1);
+            defaultSettings.SetIncludeLinkedFiles(true);
+            defaultSettings.SetUseTelriroMaterials(true);
+            defaultSettings.SetUseTelriroObjects(true);
+            defaultSettings.SetExportBimInfo(false);
+            defaultSettings.SetExcludeMEP(true);
+            defaultSettings.SetSynchPort(-1);
             defaultSettings.ExportDetail = ExportSettings.DetailLevel.Medium;
         }
 
@@ -139,7 +139,7 @@ namespace RevitExportSettings
             object value = registryKey.GetValue("exportVegetation");
             if (value != null)
             {
-                defaultSettings.smU3kjFTk9(Convert.ToBoolean(value));
+                defaultSettings.SetExportVegetation(Convert.ToBoolean(value));
             }
             int num = (int)registryKey.GetValue("CollapseMode", (object)ExportSettings.CollapseModeOption.Smallest) - 1;
             if (num < 0)
@@ -152,17 +152,17 @@ namespace RevitExportSettings
                 value = registryKey.GetValue("MinimalSize");
                 if (value != null)
                 {
-                    defaultSettings.boM36fMEt2(Convert.ToSingle(value.ToString().Replace(",", "."), CultureInfo.InvariantCulture));
+                    defaultSettings.SetSmallObjectThreshold(Convert.ToSingle(value.ToString().Replace(",", "."), CultureInfo.InvariantCulture));
                 }
             }
             catch (Exception)
             {
             }
-            defaultSettings.bX53Y12hJU((int)registryKey.GetValue("ExportExcludeMEP", (object)1) == 1);
+            defaultSettings.SetExcludeMEP((int)registryKey.GetValue("ExportExcludeMEP", (object)1) == 1);
             value = registryKey.GetValue("IncludeLinkedFiles");
             if (value != null)
             {
-                defaultSettings.lj938TM4k6(Convert.ToBoolean(value));
+                defaultSettings.SetIncludeLinkedFiles(Convert.ToBoolean(value));
             }
             defaultSettings.ExportDetail = (ExportSettings.DetailLevel)registryKey.GetValue("ExportDetail", (object)ExportSettings.DetailLevel.Medium);
             registryKey.Close();
@@ -178,11 +178,11 @@ namespace RevitExportSettings
             }
             registryKey.SetValue("ExportContent", (int)defaultSettings.ExportContent);
             registryKey.SetValue("ExportTextures", (int)defaultSettings.ExportTextures);
-            registryKey.SetValue("exportVegetation", defaultSettings.fwg34Js5t6());
+            registryKey.SetValue("exportVegetation", defaultSettings.GetExportVegetation());
             registryKey.SetValue("CollapseMode", (int)defaultSettings.CollapseMode + 1);
-            registryKey.SetValue("MinimalSize", defaultSettings.NpV3F9dlPe());
-            registryKey.SetValue("ExportExcludeMEP", Convert.ToInt32(defaultSettings.QLu3fJ4OrC()));
-            registryKey.SetValue("IncludeLinkedFiles", defaultSettings.fm83PtIdU2());
+            registryKey.SetValue("MinimalSize", defaultSettings.GetSmallObjectThreshold());
+            registryKey.SetValue("ExportExcludeMEP", Convert.ToInt32(defaultSettings.GetExcludeMEP()));
+            registryKey.SetValue("IncludeLinkedFiles", defaultSettings.GetIncludeLinkedFiles());
             registryKey.SetValue("ExportDetail", (int)defaultSettings.ExportDetail);
             registryKey.Close();
             return true;
@@ -227,25 +227,25 @@ namespace RevitExportSettings
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void SetTmMaterialExport(object settings, bool value)
         {
-            ((ExportSettings)settings).U3t3HsMrS2(value);
+            ((ExportSettings)settings).SetUseTelriroMaterials(value);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void SetBimInfoExport(object settings, bool value)
         {
-            ((ExportSettings)settings).zVi3x3DZui(value);
+            ((ExportSettings)settings).SetExportBimInfo(value);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void SetExcludeMep(object settings, bool value)
         {
-            ((ExportSettings)settings).bX53Y12hJU(value);
+            ((ExportSettings)settings).SetExcludeMEP(value);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void SetCollapseLevel(object settings, int value)
         {
-            ((ExportSettings)settings).but3CvLqlY(value);
+            ((ExportSettings)settings).SetSynchPort(value);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -257,7 +257,7 @@ namespace RevitExportSettings
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void SetMinimalSize(object settings, float value)
         {
-            ((ExportSettings)settings).boM36fMEt2(value);
+            ((ExportSettings)settings).SetSmallObjectThreshold(value);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -317,7 +317,7 @@ namespace RevitExportSettings
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static bool GetIncludeLinkedFiles(object settings)
         {
-            return ((ExportSettings)settings).fm83PtIdU2();
+            return ((ExportSettings)settings).GetIncludeLinkedFiles();
         }
     }
 
