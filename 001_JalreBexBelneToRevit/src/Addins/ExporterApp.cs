@@ -79,8 +79,7 @@ namespace JalreBex.BelneTo.Revit
         {
             DalnoRo.Framework.Gallelia.Library.Initialize();
             AppDomain.CurrentDomain.ProcessExit += new EventHandler ( ExporterApp.OnProcessExit );
-            EventManager eventManager = new EventManager();
-            this.m_pExportEvent = ExternalEvent.Create ( ( IExternalEventHandler ) eventManager );
+            this.m_pExportEvent = ExternalEvent.Create ( new EventManager() );
             this.m_pExportEvent.Raise();
             ExporterApp.LoadSettings();
             if (!global::Ribbon.RibbonBuilder.OnStartup(application))
@@ -139,39 +138,39 @@ namespace JalreBex.BelneTo.Revit
 		internal static object GetVersionInfo(
       object fileName)
         {
-            return (object) FileVersionInfo.GetVersionInfo((string) fileName);
+            return FileVersionInfo.GetVersionInfo((string) fileName);
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object TrimString(object text)
         {
-            return (object) ((string) text).Trim();
+            return ((string) text).Trim();
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object GetCurrentProcess()
         {
-            return (object) Process.GetCurrentProcess();
+            return Process.GetCurrentProcess();
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object GetScreenFromHandle(
       IntPtr handle)
         {
-            return (object) Screen.FromHandle(handle);
+            return Screen.FromHandle(handle);
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object GetPrimaryScreen()
         {
-            return (object) Screen.PrimaryScreen;
+            return Screen.PrimaryScreen;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object CreateExternalEvent(
       object handler)
         {
-            return (object) ExternalEvent.Create((IExternalEventHandler) handler);
+            return ExternalEvent.Create((IExternalEventHandler) handler);
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -205,7 +204,7 @@ namespace JalreBex.BelneTo.Revit
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object GetAssemblyLocation(object assembly)
         {
-            return (object) ((Assembly) assembly).Location;
+            return ((Assembly) assembly).Location;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -607,7 +606,7 @@ namespace Bridge
                 {
                     return true;
                 }
-                if (!settings.GetExportVegetation() && element.Category.Id.IntegerValue == -2001360)
+                if (!settings.GetExportVegetation() && element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Planting)
                 {
                     return true;
                 }
@@ -642,18 +641,16 @@ namespace Bridge
             {
                 return false;
             }
-            bool result;
             try
             {
                 fileName = Path.GetFileNameWithoutExtension(path);
-                result = true;
             }
             catch (Exception)
             {
                 fileName = string.Empty;
                 return false;
             }
-            return result;
+            return true;
         }
 
         internal static bool TryGetFileName(string path, out string fileName)
@@ -663,18 +660,16 @@ namespace Bridge
             {
                 return false;
             }
-            bool result;
             try
             {
                 fileName = Path.GetFileName(path);
-                result = true;
             }
             catch (Exception)
             {
                 fileName = string.Empty;
                 return false;
             }
-            return result;
+            return true;
         }
 
         public static Dictionary<string, string[]> GroupParametersByLabel(Document document, IList<Parameter> parameters)
@@ -886,7 +881,7 @@ namespace Bridge
                 }
                 if (obj is DoubleArray)
                 {
-                    obj = ((IEnumerable)(obj as DoubleArray)).Cast<double>().Aggregate("", (string current, double d) => current + Math.Round(d, 5) + ",");
+                    obj = (obj as DoubleArray).Cast<double>().Aggregate("", (string current, double d) => current + Math.Round(d, 5) + ",");
                 }
                 if (propertyName == "" || propertyName == assetProperty.Name)
                 {

@@ -26,7 +26,7 @@ namespace ExportContexts
 {
 	internal class ModelExportContext : IModelExportContext
 	{
-		private const int CameraCategoryId = -2000500;
+		private const int CameraCategoryId = (int)BuiltInCategory.OST_Cameras;
 		private const BuiltInParameter SubstitutionKeyParameter = (BuiltInParameter)(-1005195);
 
 		internal Action<float> progressCallback;
@@ -296,8 +296,7 @@ namespace ExportContexts
 
 		private string GetCurrentEntityName()
 		{
-			Element		hCurrentEntity = GetCurrentElement();
-			return hCurrentEntity?.Name ?? string.Empty;
+			return GetCurrentElement()?.Name ?? string.Empty;
 		}
 
 		public void OnMaterial(MaterialNode node)
@@ -470,8 +469,7 @@ namespace ExportContexts
 		{
 			node.LevelOfDetail = -1;
 
-			CameraInfo hCameraInfo = node.GetCameraInfo();
-			CurrentCamera = hCameraInfo;
+			CurrentCamera = node.GetCameraInfo();
 			CurrentView = this.m_documentStack.Peek().GetElement(node.ViewId) as View3D;
 
 			if(CurrentView != null)
@@ -574,10 +572,10 @@ namespace ExportContexts
 
 			var matrix = default(Matrix);
 
-			matrix.set_Columns(0, new DalnoRo.Framework.MathLib.Vector4((float)xDir.X, (float)xDir.Y, (float)xDir.Z, (float) 0));
-			matrix.set_Columns(1, new DalnoRo.Framework.MathLib.Vector4((float)yDir.X, (float)yDir.Y, (float)yDir.Z, (float) 0));
-			matrix.set_Columns(2, new DalnoRo.Framework.MathLib.Vector4((float)zDir.X, (float)zDir.Y, (float)zDir.Z, (float) 0));
-			matrix.set_Columns(3, new DalnoRo.Framework.MathLib.Vector4((float)origin.X, (float)origin.Y, (float)origin.Z, (float) 1));
+			matrix.set_Columns(0, new DalnoRo.Framework.MathLib.Vector4((float)xDir.X, (float)xDir.Y, (float)xDir.Z, 0f));
+			matrix.set_Columns(1, new DalnoRo.Framework.MathLib.Vector4((float)yDir.X, (float)yDir.Y, (float)yDir.Z, 0f));
+			matrix.set_Columns(2, new DalnoRo.Framework.MathLib.Vector4((float)zDir.X, (float)zDir.Y, (float)zDir.Z, 0f));
+			matrix.set_Columns(3, new DalnoRo.Framework.MathLib.Vector4((float)origin.X, (float)origin.Y, (float)origin.Z, 1f));
 			return matrix;
 		}
 
@@ -1145,9 +1143,7 @@ namespace ExportContexts
 						}
 					}
 
-					var cCachedCollection = hElementCollector.ToElements();
-
-					m_iNumOfComps += cCachedCollection.Count;
+					m_iNumOfComps += hElementCollector.ToElements().Count;
 				}
 				catch (Exception ex)
 				{

@@ -42,7 +42,7 @@ namespace JalreBex.BelneTo.Revit
             // 3D already.
             if (uiDocument != null && !(uiDocument.ActiveView is View3D))
             {
-                View3D view3d = (View3D) RevitMaterialExporter.FindDefault3DView(document);
+                View3D view3d = RevitMaterialExporter.FindDefault3DView(document);
 
                 if (view3d != null)
                 {
@@ -111,15 +111,11 @@ namespace JalreBex.BelneTo.Revit
 
             transaction.Start("Export");
 
-            exportResult = ExportResult.NothingDone;
-
             try
             {
                 exportSettingsDialog.SetProgress(10);
 
-                var path = destPath;
-
-                var directoryName = Path.GetDirectoryName(path);
+                var directoryName = Path.GetDirectoryName(destPath);
 
                 ExportFolder = Path.Combine(directoryName, exportData.ExportTextures == ExportSettings.TextureExportMode.Export
                     ? "tmp" : "textures");
@@ -142,7 +138,7 @@ namespace JalreBex.BelneTo.Revit
 
                 exportSettingsDialog.SetProgress(20);
 
-                SceneExporter sceneExporter = new SceneExporter(path);
+                SceneExporter sceneExporter = new SceneExporter(destPath);
 
                 View3D view3d = document.ActiveView as View3D;
 
@@ -166,7 +162,7 @@ namespace JalreBex.BelneTo.Revit
                 else
                 {
                     int num = sceneExporter.Save(exportData.ExportTextures == ExportSettings.TextureExportMode.Export,
-                        exportData.CollapseMode, exportData.GetExportVegetation(), exportData.ExportDetail == 0);
+                        exportData.CollapseMode, exportData.GetExportVegetation(), exportData.ExportDetail == ExportSettings.ExportDetailLevel.Low);
 
                     if (num == 1)
                     {

@@ -14,8 +14,6 @@ namespace JalreBex.BelneTo.Revit
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            Result result = Result.Succeeded;
-
             try
             {
                 string helpLink = LocalizationManager.GetString("HELPLINK");
@@ -30,7 +28,7 @@ namespace JalreBex.BelneTo.Revit
                 Logger.LogException("NotifyUpdateForm linkLabel", ex);
             }
 
-            return result;
+            return Result.Succeeded;
         }
     }
 }

@@ -10,9 +10,7 @@ namespace JalreBex.BelneTo.Revit
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            Result result = Result.Succeeded;
-
-            return result;
+            return Result.Succeeded;
         }
     }
 }

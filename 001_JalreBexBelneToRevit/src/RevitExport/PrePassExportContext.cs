@@ -101,10 +101,7 @@ namespace RevitExport
       {
         if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.SelectedOnly)
         {
-          System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId> selectedElements = null;
-
-          selectedElements = uiDocument.Selection.GetElementIds();
-          selectionStack.Push(selectedElements);
+          selectionStack.Push(uiDocument.Selection.GetElementIds());
         }
       }
       catch (Exception e)
@@ -223,8 +220,7 @@ namespace RevitExport
         instanceIndex = instanceBase;
         elementStack.Push(elementId);
         Autodesk.Revit.DB.Element elem = documentStack.Peek().GetElement(elementId);
-        PackedKeys.PackedKeyIndex.EntityKind CategoryHolder = PackedKeys.PackedKeyIndex.EntityKind.Element;
-        System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(CategoryHolder, elementId.IntegerValue, instanceIndex);
+        System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Element, elementId.IntegerValue, instanceIndex);
         System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId> selectedElements = null;
 
         if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.SelectedOnly)
@@ -279,7 +275,7 @@ namespace RevitExport
           return Autodesk.Revit.DB.RenderNodeAction.Proceed;
         }
 
-        if (elem.Category != null && elem.Category.Id.IntegerValue == -2000500)
+        if (elem.Category != null && elem.Category.Id.IntegerValue == (int)Autodesk.Revit.DB.BuiltInCategory.OST_Cameras)
         {
           cameraElementIds.Add(elem.Id);
           return Autodesk.Revit.DB.RenderNodeAction.Skip;

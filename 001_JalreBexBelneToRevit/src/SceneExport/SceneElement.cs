@@ -286,7 +286,7 @@ namespace SceneExport
 			{
 				if (this.GetInstanceEntries().Count > 0)
 				{
-					C3DSceneNode hiddenNode = exporter.GetImporter().CreateCubeNode(1f, 1f, 1f, (int)(this.GetSequenceId() & 4294967295L), this.GUID, this.GetJsonData());
+					C3DSceneNode hiddenNode = exporter.GetImporter().CreateCubeNode(1f, 1f, 1f, (int)(this.GetSequenceId() & uint.MaxValue), this.GUID, this.GetJsonData());
 					hiddenNode.MarkAsHidden(true);
 					if (this.GetChildren().Count == 0)
 					{
@@ -334,7 +334,7 @@ namespace SceneExport
 				{
 					node.SetSubstitutionKey(this.GetSubstitutionKey());
 				}
-				SceneElement.SetIntCustomData(baseObject, SceneExporter.CustomDataKey, (int)(this.GetCustomData() & 4294967295L));
+				SceneElement.SetIntCustomData(baseObject, SceneExporter.CustomDataKey, (int)(this.GetCustomData() & uint.MaxValue));
 				if (PackedKeyIndex.GetInstance().IsElementKey(this.GUID))
 				{
 					exporter.GetImporter().NodesByElement.Add(this, node);
@@ -364,7 +364,7 @@ namespace SceneExport
 					SceneElement.SetNodeName(entryNode, SceneElement.GetEntryName(meshBuilder) + "_" + (instanceGuid & 65535L));
 					entryNode.SetObjectGUID(node.GetObjectGUID(), instanceGuid, false);
 					entryNode.SetInstanceGUID(meshBuilder.GUID);
-					((C3DBaseObject)instance).SetIntCustomData(SceneExporter.CustomDataKey, (int)(this.GetCustomData() & 4294967295L));
+					instance.SetIntCustomData(SceneExporter.CustomDataKey, (int)(this.GetCustomData() & uint.MaxValue));
 				}
 				else
 				{
@@ -377,7 +377,7 @@ namespace SceneExport
 					}
 					SceneElement.SetNodeName(entryNode, meshBuilder.GetLabel() + "_" + (meshBuilder.GUID & 65535L));
 					entryNode.SetObjectGUID(node.GetObjectGUID(), meshBuilder.GUID, false);
-					((C3DBaseObject)geomObject).SetIntCustomData(SceneExporter.CustomDataKey, (int)(this.GetCustomData() & 4294967295L));
+					geomObject.SetIntCustomData(SceneExporter.CustomDataKey, (int)(this.GetCustomData() & uint.MaxValue));
 					entryNode.SetInstanceGUID(meshBuilder.GUID);
 				}
 				if (SceneElement.IsNameDifferent(this.GetJsonData(), string.Empty))

@@ -101,7 +101,7 @@ namespace SceneImport {
                 string groupName = GetExporter().GetGuidName(groupKey);
                 groupNode.SetName(groupName);
                 groupNodes.Add(groupKey, groupNode);
-                groupNode.SetObjectGUID(parent.GetObjectGUID(), ComposeGuid(PackedKeys.PackedKeyIndex.GetInstance(), PackedKeys.PackedKeyIndex.EntityKind.Group, (int)(groupKey & 4294967295L), (int)(groupKey >> 32)), false);
+                groupNode.SetObjectGUID(parent.GetObjectGUID(), ComposeGuid(PackedKeys.PackedKeyIndex.GetInstance(), PackedKeys.PackedKeyIndex.EntityKind.Group, (int)(groupKey & uint.MaxValue), (int)(groupKey >> 32)), false);
                 if (collapseMode == JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByGroup
                     || collapseMode == JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByGroupHierarchy) {
                     groupNode.SetCollapseKey(groupName, groupKey);
@@ -115,7 +115,7 @@ namespace SceneImport {
             string nodeName = GetExporter().GetGuidName(nodeKey);
             node.SetName(nodeName);
             NodesByKey.Add(nodeKey, node);
-            node.SetObjectGUID(groupNode.GetObjectGUID(), PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Element, (int)(nodeKey & 4294967295L), (int)(nodeKey >> 32)), false);
+            node.SetObjectGUID(groupNode.GetObjectGUID(), PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Element, (int)(nodeKey & uint.MaxValue), (int)(nodeKey >> 32)), false);
             if (collapseMode == JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByGroup
                 || collapseMode == JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind.ByGroupHierarchy) {
                 node.SetCollapseKey(GetExporter().GetGuidName(groupKey), groupKey);
