@@ -17,7 +17,7 @@ namespace DalnoRo.Framework.Gallelia
 
         public unsafe void SetIntCustomData(uint p_key, int p_value)
         {
-            Module1.gta((gallelia.C3DBaseObject*)m_native, p_key, p_value);
+            NativeMethods.C3DBaseObject_SetIntCustomData((gallelia.C3DBaseObject*)m_native, p_key, p_value);
         }
 
         protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

@@ -34,7 +34,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return new C3DFaceList(Module1.gib((gallelia.C3DGeomObject*)m_native), false);
+        return new C3DFaceList(NativeMethods.C3DGeomObject_GetFaceList((gallelia.C3DGeomObject*)m_native), false);
 
     }
 
@@ -42,7 +42,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return new C3DPointList(Module1.gic((gallelia.C3DGeomObject*)m_native), false);
+        return new C3DPointList(NativeMethods.C3DGeomObject_GetPointList((gallelia.C3DGeomObject*)m_native), false);
 
     }
 
@@ -50,7 +50,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        gallelia.CPointNormalChannel* m_native_call = Module1.glx((gallelia.C3DGeomObject*)m_native);
+        gallelia.CPointNormalChannel* m_native_call = NativeMethods.C3DGeomObject_GetPointNormalChannel((gallelia.C3DGeomObject*)m_native);
 
         return (m_native_call == null) ? null : new CPointNormalChannel(m_native_call, false);
 
@@ -60,7 +60,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        gallelia.CDependentChannels* m_native_call = Module1.glw((gallelia.C3DGeomObject*)m_native);
+        gallelia.CDependentChannels* m_native_call = NativeMethods.C3DGeomObject_GetChannels((gallelia.C3DGeomObject*)m_native);
 
         return (m_native_call == null) ? null : new CDependentChannels(m_native_call, false);
 
@@ -70,7 +70,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return (int)Module1.glz((gallelia.C3DGeomObject*)m_native);
+        return (int)NativeMethods.C3DGeomObject_GetGlobalUVWChannel((gallelia.C3DGeomObject*)m_native);
 
     }
 
@@ -78,7 +78,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return (int)Module1.gma((gallelia.C3DGeomObject*)m_native, p_scene.getNative(), p_removeOthers);
+        return (int)NativeMethods.C3DGeomObject_GlobalizeChannels((gallelia.C3DGeomObject*)m_native, p_scene.getNative(), p_removeOthers);
 
     }
 
@@ -88,7 +88,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return Module1.gmb((gallelia.C3DGeomObject*)m_native);
+        return NativeMethods.C3DGeomObject_UnifyNormals((gallelia.C3DGeomObject*)m_native);
 
     }
 
@@ -98,7 +98,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return Module1.gmc((gallelia.C3DGeomObject*)m_native, 0, true);
+        return NativeMethods.C3DGeomObject_FlipNormals((gallelia.C3DGeomObject*)m_native, 0, true);
 
     }
 
@@ -108,7 +108,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return Module1.gmd((gallelia.C3DGeomObject*)m_native, ushort.MaxValue, 0, true);
+        return NativeMethods.C3DGeomObject_Triangulate((gallelia.C3DGeomObject*)m_native, ushort.MaxValue, 0, true);
 
     }
 
@@ -118,7 +118,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return (Module1.gid((gallelia.C3DGeomObject*)m_native, p_distance, 1, ushort.MaxValue, 0) == 0) ? false : true;
+        return (NativeMethods.C3DGeomObject_Weld3DPoints((gallelia.C3DGeomObject*)m_native, p_distance, 1, ushort.MaxValue, 0) == 0) ? false : true;
 
     }
 
@@ -130,7 +130,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return Module1.gte((gallelia.C3DGeomObject*)m_native);
+        return NativeMethods.C3DGeomObject_Clean((gallelia.C3DGeomObject*)m_native);
 
     }
 
@@ -138,9 +138,9 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        gallelia.CUVWChannel* m_native_call = (gallelia.CUVWChannel*)Module1.glv(gallelia._Channel3DType.CHANNEL3D_UVW, (uint)channelID);
+        gallelia.CUVWChannel* m_native_call = (gallelia.CUVWChannel*)NativeMethods.CChannel_Create(gallelia._Channel3DType.CHANNEL3D_UVW, (uint)channelID);
 
-        Module1.gly((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)m_native_call);
+        NativeMethods.C3DGeomObject_AddChannel((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)m_native_call);
 
         return new CUVWChannel(m_native_call, false);
 
@@ -150,9 +150,9 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        gallelia.CSpecNormalChannel* m_native_call = (gallelia.CSpecNormalChannel*)Module1.glv(gallelia._Channel3DType.CHANNEL3D_SPECIFIC_NORMALS, uint.MaxValue);
+        gallelia.CSpecNormalChannel* m_native_call = (gallelia.CSpecNormalChannel*)NativeMethods.CChannel_Create(gallelia._Channel3DType.CHANNEL3D_SPECIFIC_NORMALS, uint.MaxValue);
 
-        Module1.gly((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)m_native_call);
+        NativeMethods.C3DGeomObject_AddChannel((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)m_native_call);
 
         return new CSpecNormalChannel(m_native_call, false);
 

@@ -10,12 +10,12 @@ namespace DalnoRo.Framework.Gallelia
 
         public unsafe void SetSize(int p_size)
         {
-            Module1.gpa(m_native, p_size);
+            NativeMethods.C3DPointList_SetSize(m_native, p_size);
         }
 
         public unsafe void SetElementAt(int p_index, float p_x, float p_y, float p_z)
         {
-            Module1.gpb(m_native, p_index, p_x, p_y, p_z);
+            NativeMethods.C3DPointList_SetElementAt(m_native, p_index, p_x, p_y, p_z);
         }
 
         internal unsafe C3DPointList(gallelia.C3DPointList* p_list, [MarshalAs(UnmanagedType.U1)] bool p_ownsNativeObject)
@@ -34,12 +34,12 @@ namespace DalnoRo.Framework.Gallelia
         // Makes p_count faces of p_polySize point indices, all 0 (degenerate until set; Clean drops those left).
         public unsafe void SetSize(int p_count, int p_polySize)
         {
-            Module1.gfa(m_native, p_count, p_polySize);
+            NativeMethods.C3DFaceList_SetSize(m_native, p_count, p_polySize);
         }
 
         public unsafe void SetPolySize(int p_face, int p_size, int[] p_indices, int p_materialId)
         {
-            Module1.gfb(m_native, p_face, p_size, p_indices, p_materialId);
+            NativeMethods.C3DFaceList_SetPolySize(m_native, p_face, p_size, p_indices, p_materialId);
         }
 
         internal unsafe C3DFaceList(gallelia.C3DFaceList* p_list, [MarshalAs(UnmanagedType.U1)] bool p_ownsNativeObject)
@@ -57,12 +57,12 @@ namespace DalnoRo.Framework.Gallelia
 
         public unsafe void SetSize(int p_size)
         {
-            Module1.gua(m_native, p_size);
+            NativeMethods.CUVWPointList_SetSize(m_native, p_size);
         }
 
         public unsafe void SetElementAt(int p_index, float p_u, float p_v, float p_w)
         {
-            Module1.gub(m_native, p_index, p_u, p_v, p_w);
+            NativeMethods.CUVWPointList_SetElementAt(m_native, p_index, p_u, p_v, p_w);
         }
 
         internal unsafe CUVWPointList(gallelia.CUVWPointList* p_list, [MarshalAs(UnmanagedType.U1)] bool p_ownsNativeObject)
@@ -80,12 +80,12 @@ namespace DalnoRo.Framework.Gallelia
 
         public unsafe void SetSize(int p_count, int p_polySize)
         {
-            Module1.guc(m_native, p_count, p_polySize);
+            NativeMethods.CUVWFaceList_SetSize(m_native, p_count, p_polySize);
         }
 
         public unsafe void SetPolySize(int p_face, int p_size, int[] p_indices)
         {
-            Module1.gud(m_native, p_face, p_size, p_indices);
+            NativeMethods.CUVWFaceList_SetPolySize(m_native, p_face, p_size, p_indices);
         }
 
         internal unsafe CUVWFaceList(gallelia.CUVWFaceList* p_list, [MarshalAs(UnmanagedType.U1)] bool p_ownsNativeObject)

@@ -9,72 +9,72 @@ namespace DalnoRo.Framework.Gallelia
 
         public unsafe C3DScene()
         {
-            m_native = Module1.gsa();
+            m_native = NativeMethods.C3DScene_Create();
         }
 
         public unsafe C3DSceneNode GetRoot()
         {
-            return new C3DSceneNode(Module1.gsc(m_native));
+            return new C3DSceneNode(NativeMethods.C3DScene_GetRoot(m_native));
         }
 
         public unsafe C3DSceneNode CreateChildNode(C3DSceneNode p_parent)
         {
-            return new C3DSceneNode(Module1.gse(m_native, p_parent.getNative()));
+            return new C3DSceneNode(NativeMethods.C3DScene_CreateChildNode(m_native, p_parent.getNative()));
         }
 
         // Gives p_node an object that shares the geometry of p_object (in place of the node's own geometry).
         public unsafe C3DGeomObject CreateObjectInstance(C3DGeomObject p_object, C3DSceneNode p_node)
         {
-            return new C3DGeomObject(Module1.gsf(m_native, p_object.getNative(), p_node.getNative()), false);
+            return new C3DGeomObject(NativeMethods.C3DScene_CreateObjectInstance(m_native, p_object.getNative(), p_node.getNative()), false);
         }
 
         public unsafe C3DMaterial CreateMaterial()
         {
-            return new C3DMaterial(Module1.gsg(m_native));
+            return new C3DMaterial(NativeMethods.C3DScene_CreateMaterial(m_native));
         }
 
         public unsafe void SetScaleFactor(float p_scale)
         {
-            Module1.gsh(m_native, p_scale);
+            NativeMethods.C3DScene_SetScaleFactor(m_native, p_scale);
         }
 
         public unsafe int DoOptimisation()
         {
-            return Module1.gsi(m_native);
+            return NativeMethods.C3DScene_DoOptimisation(m_native);
         }
 
         public unsafe void CollapseSceneByFilter(uint p_key, int[] p_ids, string[] p_names)
         {
-            Module1.gsj(m_native, p_key, p_ids, p_names, p_ids.Length);
+            NativeMethods.C3DScene_CollapseSceneByFilter(m_native, p_key, p_ids, p_names, p_ids.Length);
         }
 
         public unsafe void CollapseByMaterial()
         {
-            Module1.gsk(m_native);
+            NativeMethods.C3DScene_CollapseByMaterial(m_native);
         }
 
         public unsafe C3DSceneNode CollapseNode(C3DSceneNode p_node, [MarshalAs(UnmanagedType.U1)] bool p_keepLocalTM, uint p_key)
         {
-            gallelia.C3DSceneNode* m_native_call = Module1.gsl(m_native, p_node.getNative(), p_keepLocalTM, p_key);
+            gallelia.C3DSceneNode* m_native_call = NativeMethods.C3DScene_CollapseNode(m_native, p_node.getNative(), p_keepLocalTM, p_key);
             return (m_native_call == null) ? null : new C3DSceneNode(m_native_call);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool ShiftLocalTMToParent(C3DSceneNode p_node)
         {
-            return Module1.gsm(m_native, p_node.getNative());
+            return NativeMethods.C3DScene_ShiftLocalTMToParent(m_native, p_node.getNative());
         }
 
         public unsafe void ShowHiddenNodes([MarshalAs(UnmanagedType.U1)] bool p_show)
         {
-            Module1.gsn(m_native, p_show);
+            NativeMethods.C3DScene_ShowHiddenNodes(m_native, p_show);
         }
 
         public unsafe void Delete()
         {
             if (m_native != null)
             {
-                Module1.gsb(m_native);
+                NativeMethods.C3DScene_Delete(m_native);
                 m_native = null;
             }
         }

@@ -16,83 +16,83 @@ namespace DalnoRo.Framework.Gallelia
 
         public unsafe C3DGeomObject Create3DGeomObject()
         {
-            return new C3DGeomObject(Module1.gna(m_native), false);
+            return new C3DGeomObject(NativeMethods.C3DSceneNode_Create3DGeomObject(m_native), false);
         }
 
         public unsafe C3DGroupObject Create3DGroupObject()
         {
-            return new C3DGroupObject(Module1.gnb(m_native), false);
+            return new C3DGroupObject(NativeMethods.C3DSceneNode_Create3DGroupObject(m_native), false);
         }
 
         public unsafe C3DDummyObject Create3DDummyObject()
         {
-            return new C3DDummyObject(Module1.gnc(m_native), false);
+            return new C3DDummyObject(NativeMethods.C3DSceneNode_Create3DDummyObject(m_native), false);
         }
 
         public unsafe C3DLightObject Create3DLightObject()
         {
-            return new C3DLightObject(Module1.gnu(m_native), false);
+            return new C3DLightObject(NativeMethods.C3DSceneNode_Create3DLightObject(m_native), false);
         }
 
         public unsafe C3DCameraObject Create3DCameraObject([MarshalAs(UnmanagedType.U1)] bool p_active)
         {
-            return new C3DCameraObject(Module1.gnd(m_native, p_active), false);
+            return new C3DCameraObject(NativeMethods.C3DSceneNode_Create3DCameraObject(m_native, p_active), false);
         }
 
         // A box of the given size, centred on the node.
         public unsafe C3DGeomObject Create3DCubeObject(double p_x, double p_y, double p_z)
         {
-            return new C3DGeomObject(Module1.gne(m_native, p_x, p_y, p_z), false);
+            return new C3DGeomObject(NativeMethods.C3DSceneNode_Create3DCubeObject(m_native, p_x, p_y, p_z), false);
         }
 
         public unsafe void MarkAsHidden([MarshalAs(UnmanagedType.U1)] bool p_hidden)
         {
-            Module1.gnf(m_native, p_hidden);
+            NativeMethods.C3DSceneNode_MarkAsHidden(m_native, p_hidden);
         }
 
         public unsafe void MarkAsSelected([MarshalAs(UnmanagedType.U1)] bool p_selected)
         {
-            Module1.gng(m_native, p_selected);
+            NativeMethods.C3DSceneNode_MarkAsSelected(m_native, p_selected);
         }
 
         public unsafe void SetName(string p_name)
         {
-            Module1.gnh(m_native, p_name);
+            NativeMethods.C3DSceneNode_SetName(m_native, p_name);
         }
 
         public unsafe void SetCollapseKey(string p_name, long p_guid)
         {
-            Module1.gni(m_native, p_name, p_guid);
+            NativeMethods.C3DSceneNode_SetCollapseKey(m_native, p_name, p_guid);
         }
 
         public unsafe string GetCollapseKeyName()
         {
-            return Marshal.PtrToStringAnsi((IntPtr)Module1.gnj(m_native));
+            return Marshal.PtrToStringAnsi((IntPtr)NativeMethods.C3DSceneNode_GetCollapseKeyName(m_native));
         }
 
         public unsafe long GetCollapseKeyGuid()
         {
-            return Module1.gnk(m_native);
+            return NativeMethods.C3DSceneNode_GetCollapseKeyGuid(m_native);
         }
 
         public unsafe long GetObjectGUID()
         {
-            return Module1.gnl(m_native);
+            return NativeMethods.C3DSceneNode_GetObjectGUID(m_native);
         }
 
         public unsafe void SetObjectGUID(long p_parentGuid, long p_guid, [MarshalAs(UnmanagedType.U1)] bool p_known)
         {
-            Module1.gnm(m_native, p_parentGuid, p_guid, p_known);
+            NativeMethods.C3DSceneNode_SetObjectGUID(m_native, p_parentGuid, p_guid, p_known);
         }
 
         public unsafe void SetInstanceGUID(long p_guid)
         {
-            Module1.gnn(m_native, p_guid);
+            NativeMethods.C3DSceneNode_SetInstanceGUID(m_native, p_guid);
         }
 
         public unsafe void SetJsonData(string p_json)
         {
-            Module1.gno(m_native, p_json);
+            NativeMethods.C3DSceneNode_SetJsonData(m_native, p_json);
         }
 
         public unsafe void SetParametersInfos(Dictionary<string, string[]> p_parameters)
@@ -106,12 +106,12 @@ namespace DalnoRo.Framework.Gallelia
                 counts.Add(parameter.Value.Length);
                 values.AddRange(parameter.Value);
             }
-            Module1.gnp(m_native, keys.ToArray(), counts.ToArray(), keys.Count, values.ToArray());
+            NativeMethods.C3DSceneNode_SetParametersInfos(m_native, keys.ToArray(), counts.ToArray(), keys.Count, values.ToArray());
         }
 
         public unsafe void SetSubstitutionKey(string p_key)
         {
-            Module1.gnr(m_native, p_key);
+            NativeMethods.C3DSceneNode_SetSubstitutionKey(m_native, p_key);
         }
 
         public unsafe void SetNodeLocalTM(int p_index, Matrix p_matrix)
@@ -119,12 +119,12 @@ namespace DalnoRo.Framework.Gallelia
             float[] m = new float[16];
             for (int i = 0; i < 16; i++)
                 m[i] = p_matrix.Get(i / 4, i % 4);
-            Module1.gns(m_native, p_index, m);
+            NativeMethods.C3DSceneNode_SetNodeLocalTM(m_native, p_index, m);
         }
 
         public unsafe C3DGeomObject GetGeomObject(int p_index)
         {
-            gallelia.C3DGeomObject* m_native_call = Module1.gnt(m_native, p_index);
+            gallelia.C3DGeomObject* m_native_call = NativeMethods.C3DSceneNode_GetGeomObject(m_native, p_index);
             return (m_native_call == null) ? null : new C3DGeomObject(m_native_call, false);
         }
 

@@ -8,20 +8,20 @@ namespace DalnoRo.Framework.Gallelia
         {
             if (m_ownsNativeObject)
             {
-                void* memory = Module1.gpf(m_native);
-                Module1.gpg(m_native);
-                Module1.gdu(memory);
+                void* memory = NativeMethods.CChannel_CastToVoid(m_native);
+                NativeMethods.CChannel_Destruct(m_native);
+                NativeMethods.OperatorDelete(memory);
             }
         }
 
         public unsafe C3DVectorList GetNormalVectorList()
         {
-            return new C3DVectorList(Module1.gpz((gallelia.CPointNormalChannel*)m_native), false);
+            return new C3DVectorList(NativeMethods.CPointNormalChannel_GetNormalVectorList((gallelia.CPointNormalChannel*)m_native), false);
         }
 
         public unsafe CNormalFaceList GetNormalFaceList()
         {
-            return new CNormalFaceList(Module1.gqa((gallelia.CPointNormalChannel*)m_native), false);
+            return new CNormalFaceList(NativeMethods.CPointNormalChannel_GetNormalFaceList((gallelia.CPointNormalChannel*)m_native), false);
         }
 
         internal unsafe CPointNormalChannel(gallelia.CPointNormalChannel* p_channel, bool p_ownsNativeObject)

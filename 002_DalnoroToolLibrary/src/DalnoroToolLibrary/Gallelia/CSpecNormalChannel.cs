@@ -13,18 +13,18 @@ bool releaseObject=true;
 
 if(m_ownsNativeObject==releaseObject){
 
-void* m_native_call = Module1.gpf(m_native);
+void* m_native_call = NativeMethods.CChannel_CastToVoid(m_native);
 
-Module1.gpg(m_native);
+NativeMethods.CChannel_Destruct(m_native);
 
-Module1.gdu(m_native_call);}
+NativeMethods.OperatorDelete(m_native_call);}
 
 }
 public unsafe C3DVectorList GetNormalVectorList(){
-return new C3DVectorList(Module1.gqk((gallelia.CSpecNormalChannel*)m_native),false);
+return new C3DVectorList(NativeMethods.CSpecNormalChannel_GetNormalVectorList((gallelia.CSpecNormalChannel*)m_native),false);
 }
 public unsafe CNormalFaceList GetNormalFaceList(){
-return new CNormalFaceList(Module1.gqj((gallelia.CSpecNormalChannel*)m_native),false);
+return new CNormalFaceList(NativeMethods.CSpecNormalChannel_GetNormalFaceList((gallelia.CSpecNormalChannel*)m_native),false);
 }
 
 // ctor

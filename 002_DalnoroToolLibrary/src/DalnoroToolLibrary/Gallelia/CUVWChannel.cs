@@ -13,18 +13,18 @@ bool releaseObject=true;
 
 if(m_ownsNativeObject==releaseObject){
 
-void* m_native_call = Module1.gpf(m_native);
+void* m_native_call = NativeMethods.CChannel_CastToVoid(m_native);
 
-Module1.gpg(m_native);
+NativeMethods.CChannel_Destruct(m_native);
 
-Module1.gdu(m_native_call);}
+NativeMethods.OperatorDelete(m_native_call);}
 
 }
 public unsafe CUVWPointList GetUVWPointList(){
-return new CUVWPointList(Module1.gqm((gallelia.CUVWChannel*)m_native),false);
+return new CUVWPointList(NativeMethods.CUVWChannel_GetUVWPointList((gallelia.CUVWChannel*)m_native),false);
 }
 public unsafe CUVWFaceList GetUVWFaceList(){
-return new CUVWFaceList(Module1.gql((gallelia.CUVWChannel*)m_native),false);
+return new CUVWFaceList(NativeMethods.CUVWChannel_GetUVWFaceList((gallelia.CUVWChannel*)m_native),false);
 }
 
 // ctor

@@ -35,13 +35,13 @@ namespace DalnoRo.Framework.Gallelia
     {
         public static void Initialize()
         {
-            Module1.gaa();
+            NativeMethods.Library_Initialize();
         }
 
         // Frees the scenes still alive.
         public static void Shutdown()
         {
-            Module1.gab();
+            NativeMethods.Library_Shutdown();
         }
     }
 
@@ -71,7 +71,7 @@ namespace DalnoRo.Framework.Gallelia
         // 1 when written, -1 when the file cannot be written.
         public unsafe int Save(C3DScene p_scene, CSceneExportOptions p_options)
         {
-            return Module1.gso(p_scene.getNative(), m_scenePath, p_options.m_embeddedCustomData);
+            return NativeMethods.C3DScene_SaveFbx(p_scene.getNative(), m_scenePath, p_options.m_embeddedCustomData);
         }
 
         // FNV-1a hash of the full scene path.
@@ -145,10 +145,10 @@ namespace DalnoRo.Framework.Gallelia
             if (weld)
                 scene.DoOptimisation();
             int length = 0;
-            sbyte* text = Module1.gsp(scene.getNative(), m_scenePath, false, &length);
+            sbyte* text = NativeMethods.C3DScene_WriteFbx(scene.getNative(), m_scenePath, false, &length);
             byte[] fbx = new byte[length];
             Marshal.Copy((IntPtr)text, fbx, 0, length);
-            Module1.gsq(text);
+            NativeMethods.FreeFbxText(text);
             int received;
             return Request(string.Join(" ", "SYNCH", weld ? 1 : 0, optimize ? 1 : 0, List(toDeleteGUIDs), length), fbx, out received) == SenderError.None ? 1 : -1;
         }
