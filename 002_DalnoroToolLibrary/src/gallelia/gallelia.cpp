@@ -19,7 +19,7 @@ static CMesh& MeshOf(C3DGeomObject* object)
     return *object->mesh;
 }
 
-// Face p_face of the list gets p_size point indices (the list grows to hold it).
+// Face `face` of the list gets `size` point indices (the list grows to hold it).
 static void SetFace(C3DFaceList* list, int face, int size, const int* indices, int material)
 {
     if (face < 0)
@@ -123,7 +123,7 @@ bool C3DScene_ShiftLocalTMToParent(C3DScene* scene, C3DSceneNode* node) { return
 void C3DScene_ShowHiddenNodes(C3DScene* scene, bool show) { scene->showHidden = show; }
 
 // The scene as FBX 7.4 ASCII text in a malloc'ed, zero-ended buffer (free it with FreeFbxText); relative texture paths
-// are taken from the folder of p_scenePath (may be null). The file save and the synch both use it.
+// are taken from the folder of scenePath (may be null). The file save and the synch both use it.
 char* C3DScene_WriteFbx(C3DScene* scene, const char* scenePath, bool embedTextures, int* length)
 {
     std::string path = Text(scenePath);
@@ -137,7 +137,7 @@ char* C3DScene_WriteFbx(C3DScene* scene, const char* scenePath, bool embedTextur
 }
 void FreeFbxText(char* text) { std::free(text); }
 
-// Saves the scene at p_path: 1 when written, -1 when the file cannot be written.
+// Saves the scene at path: 1 when written, -1 when the file cannot be written.
 int C3DScene_SaveFbx(C3DScene* scene, const char* path, bool embedTextures)
 {
     int length = 0;
@@ -181,7 +181,7 @@ void C3DSceneNode_SetObjectGUID(C3DSceneNode* node, int64_t parentGuid, int64_t 
 }
 void C3DSceneNode_SetInstanceGUID(C3DSceneNode* node, int64_t guid) { node->instanceGuid = guid; }
 void C3DSceneNode_SetJsonData(C3DSceneNode* node, const char* json) { node->json = Text(json); }
-// Parameter i is p_keys[i] with the next p_valueCounts[i] strings of p_values.
+// Parameter i is keys[i] with the next valueCounts[i] strings of values.
 void C3DSceneNode_SetParametersInfos(C3DSceneNode* node, const char* const* keys, const int* valueCounts, int count, const char* const* values)
 {
     node->parameters.clear();

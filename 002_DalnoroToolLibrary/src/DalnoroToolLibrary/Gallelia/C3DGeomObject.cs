@@ -18,7 +18,7 @@ public class C3DGeomObject : C3DBaseObject
 
 {
 
-    internal Int32 _channeldID;
+    internal Int32 _channelID;
 
 
 
@@ -50,9 +50,9 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        gallelia.CPointNormalChannel* m_native_call = NativeMethods.C3DGeomObject_GetPointNormalChannel((gallelia.C3DGeomObject*)m_native);
+        gallelia.CPointNormalChannel* channel = NativeMethods.C3DGeomObject_GetPointNormalChannel((gallelia.C3DGeomObject*)m_native);
 
-        return (m_native_call == null) ? null : new CPointNormalChannel(m_native_call, false);
+        return (channel == null) ? null : new CPointNormalChannel(channel, false);
 
     }
 
@@ -60,9 +60,9 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        gallelia.CDependentChannels* m_native_call = NativeMethods.C3DGeomObject_GetChannels((gallelia.C3DGeomObject*)m_native);
+        gallelia.CDependentChannels* channels = NativeMethods.C3DGeomObject_GetChannels((gallelia.C3DGeomObject*)m_native);
 
-        return (m_native_call == null) ? null : new CDependentChannels(m_native_call, false);
+        return (channels == null) ? null : new CDependentChannels(channels, false);
 
     }
 
@@ -138,11 +138,11 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        gallelia.CUVWChannel* m_native_call = (gallelia.CUVWChannel*)NativeMethods.CChannel_Create(gallelia._Channel3DType.CHANNEL3D_UVW, (uint)channelID);
+        gallelia.CUVWChannel* channel = (gallelia.CUVWChannel*)NativeMethods.CChannel_Create(gallelia._Channel3DType.CHANNEL3D_UVW, (uint)channelID);
 
-        NativeMethods.C3DGeomObject_AddChannel((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)m_native_call);
+        NativeMethods.C3DGeomObject_AddChannel((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)channel);
 
-        return new CUVWChannel(m_native_call, false);
+        return new CUVWChannel(channel, false);
 
     }
 
@@ -150,11 +150,11 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        gallelia.CSpecNormalChannel* m_native_call = (gallelia.CSpecNormalChannel*)NativeMethods.CChannel_Create(gallelia._Channel3DType.CHANNEL3D_SPECIFIC_NORMALS, uint.MaxValue);
+        gallelia.CSpecNormalChannel* channel = (gallelia.CSpecNormalChannel*)NativeMethods.CChannel_Create(gallelia._Channel3DType.CHANNEL3D_SPECIFIC_NORMALS, uint.MaxValue);
 
-        NativeMethods.C3DGeomObject_AddChannel((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)m_native_call);
+        NativeMethods.C3DGeomObject_AddChannel((gallelia.C3DGeomObject*)m_native, (gallelia.CChannel*)channel);
 
-        return new CSpecNormalChannel(m_native_call, false);
+        return new CSpecNormalChannel(channel, false);
 
     }
 

@@ -55,8 +55,8 @@ namespace DalnoRo.Framework.Gallelia
 
         public unsafe C3DSceneNode CollapseNode(C3DSceneNode p_node, [MarshalAs(UnmanagedType.U1)] bool p_keepLocalTM, uint p_key)
         {
-            gallelia.C3DSceneNode* m_native_call = NativeMethods.C3DScene_CollapseNode(m_native, p_node.getNative(), p_keepLocalTM, p_key);
-            return (m_native_call == null) ? null : new C3DSceneNode(m_native_call);
+            gallelia.C3DSceneNode* node = NativeMethods.C3DScene_CollapseNode(m_native, p_node.getNative(), p_keepLocalTM, p_key);
+            return (node == null) ? null : new C3DSceneNode(node);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

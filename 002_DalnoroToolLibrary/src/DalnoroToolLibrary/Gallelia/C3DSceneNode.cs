@@ -124,8 +124,8 @@ namespace DalnoRo.Framework.Gallelia
 
         public unsafe C3DGeomObject GetGeomObject(int p_index)
         {
-            gallelia.C3DGeomObject* m_native_call = NativeMethods.C3DSceneNode_GetGeomObject(m_native, p_index);
-            return (m_native_call == null) ? null : new C3DGeomObject(m_native_call, false);
+            gallelia.C3DGeomObject* geometry = NativeMethods.C3DSceneNode_GetGeomObject(m_native, p_index);
+            return (geometry == null) ? null : new C3DGeomObject(geometry, false);
         }
 
         internal unsafe gallelia.C3DSceneNode* getNative()

@@ -13,11 +13,11 @@ bool releaseObject=true;
 
 if(m_ownsNativeObject==releaseObject){
 
-void* m_native_call = NativeMethods.CChannel_CastToVoid(m_native);
+void* memory = NativeMethods.CChannel_CastToVoid(m_native);
 
 NativeMethods.CChannel_Destruct(m_native);
 
-NativeMethods.OperatorDelete(m_native_call);}
+NativeMethods.OperatorDelete(memory);}
 
 }
 public unsafe CUVWPointList GetUVWPointList(){

@@ -17,7 +17,7 @@ namespace DalnoRo.Framework.Gallelia
 
         internal SceneExportFlags m_flags;
 
-        internal bool m_embeddedCustomData;
+        internal bool m_embedTextures;
 
         public CSceneExportOptions(SceneExportFlags p_flags)
         {
@@ -27,7 +27,7 @@ namespace DalnoRo.Framework.Gallelia
         // Embeds the texture files in the saved scene instead of referencing them by path.
         public void SetEmbeddedCustomData([MarshalAs(UnmanagedType.U1)] bool p_embedded)
         {
-            m_embeddedCustomData = p_embedded;
+            m_embedTextures = p_embedded;
         }
     }
 
@@ -71,7 +71,7 @@ namespace DalnoRo.Framework.Gallelia
         // 1 when written, -1 when the file cannot be written.
         public unsafe int Save(C3DScene p_scene, CSceneExportOptions p_options)
         {
-            return NativeMethods.C3DScene_SaveFbx(p_scene.getNative(), m_scenePath, p_options.m_embeddedCustomData);
+            return NativeMethods.C3DScene_SaveFbx(p_scene.getNative(), m_scenePath, p_options.m_embedTextures);
         }
 
         // FNV-1a hash of the full scene path.
@@ -101,15 +101,15 @@ namespace DalnoRo.Framework.Gallelia
 
         // Synch protocol over TCP on 127.0.0.1: each request is one ASCII line of blank-separated fields (a GUID list is
         // its count followed by the GUIDs), answered by one line "<SenderError as a number> <value>".
-        //   BEGIN <sessionId> <fileGuid> <reset 0|1> <guids> <otherGuids> <collapseMode> <apiVersion> <flag 0|1>
+        //   BEGIN <sessionId> <fileGuid> <reset 0|1> <guids> <otherGuids> <collapseMode> <apiVersion> <useFullUV 0|1>
         //         value: the status (3 = full export required)
         //   SYNCH <weld 0|1> <optimize 0|1> <GUIDs to delete> <length>, followed by <length> bytes: the scene as FBX 7.4 ASCII text
         //         value: the objects received
         //   END   value: 0
-        // p_option is the viewer's port (-1: DefaultPort).
-        public SenderError BeginSynch(long sessionId, uint fileGuid, bool reset, ref long[] guids, ref long[] otherGuids, int collapseMode, uint apiVersion, ref int status, int option, bool flag)
+        // viewerPort is the viewer's port (-1: DefaultPort).
+        public SenderError BeginSynch(long sessionId, uint fileGuid, bool reset, ref long[] guids, ref long[] otherGuids, int collapseMode, uint apiVersion, ref int status, int viewerPort, bool useFullUV)
         {
-            int port = option > 0 ? option : DefaultPort;
+            int port = viewerPort > 0 ? viewerPort : DefaultPort;
             if (s_client != null && (s_port != port || s_client.Client.Poll(0, SelectMode.SelectRead) && s_client.Available == 0))
                 CleanUp();
             if (s_client == null)
@@ -128,7 +128,7 @@ namespace DalnoRo.Framework.Gallelia
                     return SenderError.NotConnected;
                 }
             }
-            return Request(string.Join(" ", "BEGIN", sessionId, fileGuid, reset ? 1 : 0, List(guids), List(otherGuids), collapseMode, apiVersion, flag ? 1 : 0), null, out status);
+            return Request(string.Join(" ", "BEGIN", sessionId, fileGuid, reset ? 1 : 0, List(guids), List(otherGuids), collapseMode, apiVersion, useFullUV ? 1 : 0), null, out status);
         }
 
         public SenderError EndSynch()
