@@ -70,7 +70,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return (int)NativeMethods.C3DGeomObject_GetGlobalUVWChannel((gallelia.C3DGeomObject*)m_native);
+        return NativeMethods.C3DGeomObject_GetGlobalUVWChannel((gallelia.C3DGeomObject*)m_native);
 
     }
 
@@ -78,7 +78,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return (int)NativeMethods.C3DGeomObject_GlobalizeChannels((gallelia.C3DGeomObject*)m_native, p_scene.getNative(), p_removeOthers);
+        return NativeMethods.C3DGeomObject_GlobalizeChannels((gallelia.C3DGeomObject*)m_native, p_scene.getNative(), p_removeOthers);
 
     }
 
@@ -118,7 +118,7 @@ public class C3DGeomObject : C3DBaseObject
 
     {
 
-        return (NativeMethods.C3DGeomObject_Weld3DPoints((gallelia.C3DGeomObject*)m_native, p_distance, 1, ushort.MaxValue, 0) == 0) ? false : true;
+        return NativeMethods.C3DGeomObject_Weld3DPoints((gallelia.C3DGeomObject*)m_native, p_distance, 1, ushort.MaxValue, 0) != 0;
 
     }
 

@@ -9,9 +9,7 @@ public class CSpecNormalChannel : CChannel{
 
 private unsafe void ReleaseNativeObject(){
 
-bool releaseObject=true;
-
-if(m_ownsNativeObject==releaseObject){
+if(m_ownsNativeObject){
 
 void* memory = NativeMethods.CChannel_CastToVoid(m_native);
 
