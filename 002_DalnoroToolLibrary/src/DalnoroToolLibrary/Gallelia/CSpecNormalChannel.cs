@@ -9,22 +9,20 @@ public class CSpecNormalChannel : CChannel{
 
 private unsafe void ReleaseNativeObject(){
 
-bool releaseObject=true;
+if(m_ownsNativeObject){
 
-if(m_ownsNativeObject==releaseObject){
+void* memory = NativeMethods.CChannel_CastToVoid(m_native);
 
-void* m_native_call = Module1.gpf(m_native);
+NativeMethods.CChannel_Destruct(m_native);
 
-Module1.gpg(m_native);
-
-Module1.gdu(m_native_call);}
+NativeMethods.OperatorDelete(memory);}
 
 }
 public unsafe C3DVectorList GetNormalVectorList(){
-return new C3DVectorList(Module1.gqk((gallelia.CSpecNormalChannel*)m_native),false);
+return new C3DVectorList(NativeMethods.CSpecNormalChannel_GetNormalVectorList((gallelia.CSpecNormalChannel*)m_native),false);
 }
 public unsafe CNormalFaceList GetNormalFaceList(){
-return new CNormalFaceList(Module1.gqj((gallelia.CSpecNormalChannel*)m_native),false);
+return new CNormalFaceList(NativeMethods.CSpecNormalChannel_GetNormalFaceList((gallelia.CSpecNormalChannel*)m_native),false);
 }
 
 // ctor

@@ -9,22 +9,20 @@ public class CUVWChannel : CChannel{
 
 private unsafe void ReleaseNativeObject(){
 
-bool releaseObject=true;
+if(m_ownsNativeObject){
 
-if(m_ownsNativeObject==releaseObject){
+void* memory = NativeMethods.CChannel_CastToVoid(m_native);
 
-void* m_native_call = Module1.gpf(m_native);
+NativeMethods.CChannel_Destruct(m_native);
 
-Module1.gpg(m_native);
-
-Module1.gdu(m_native_call);}
+NativeMethods.OperatorDelete(memory);}
 
 }
 public unsafe CUVWPointList GetUVWPointList(){
-return new CUVWPointList(Module1.gqm((gallelia.CUVWChannel*)m_native),false);
+return new CUVWPointList(NativeMethods.CUVWChannel_GetUVWPointList((gallelia.CUVWChannel*)m_native),false);
 }
 public unsafe CUVWFaceList GetUVWFaceList(){
-return new CUVWFaceList(Module1.gql((gallelia.CUVWChannel*)m_native),false);
+return new CUVWFaceList(NativeMethods.CUVWChannel_GetUVWFaceList((gallelia.CUVWChannel*)m_native),false);
 }
 
 // ctor
