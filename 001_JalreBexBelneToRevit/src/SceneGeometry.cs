@@ -218,43 +218,43 @@ internal class MeshBuilder {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static double ReadX(object a) {
-        return ((XYZ)a).X;
+    internal static double ReadX(object position) {
+        return ((XYZ)position).X;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static double ReadZ(object a) {
-        return ((XYZ)a).Z;
+    internal static double ReadZ(object position) {
+        return ((XYZ)position).Z;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static double ReadY(object a) {
-        return ((XYZ)a).Y;
+    internal static double ReadY(object position) {
+        return ((XYZ)position).Y;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static void ResizePointList(object a, int e) {
-        ((C3DPointList)a).SetSize(e);
+    internal static void ResizePointList(object pointList, int size) {
+        ((C3DPointList)pointList).SetSize(size);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object CreateUvwChannel(object a, int e) {
-        return ((C3DGeomObject)a).CreateUVWChannel(e);
+    internal static object CreateUvwChannel(object geomObject, int channelId) {
+        return ((C3DGeomObject)geomObject).CreateUVWChannel(channelId);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static void SetUvwPoint(object a, int e, float j, float k, float l) {
-        ((CUVWPointList)a).SetElementAt(e, j, k, l);
+    internal static void SetUvwPoint(object pointList, int index, float u, float v, float w) {
+        ((CUVWPointList)pointList).SetElementAt(index, u, v, w);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static void ResizeFaceList(object a, int e, int j) {
-        ((C3DFaceList)a).SetSize(e, j);
+    internal static void ResizeFaceList(object faceList, int faceCount, int polySize) {
+        ((C3DFaceList)faceList).SetSize(faceCount, polySize);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object GetUvwFaceList(object a) {
-        return ((CUVWChannel)a).GetUVWFaceList();
+    internal static object GetUvwFaceList(object channel) {
+        return ((CUVWChannel)channel).GetUVWFaceList();
     }
 }
 }

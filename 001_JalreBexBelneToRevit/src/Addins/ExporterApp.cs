@@ -58,14 +58,14 @@ namespace JalreBex.BelneTo.Revit
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static string GetVersionString()
         {
-            string str = "v" + FileVersionInfo.GetVersionInfo ( Assembly.GetExecutingAssembly().Location ).FileVersion;
-            str = str.ToLower();
-            str = str.Trim();
-            return str;
+            string version = "v" + FileVersionInfo.GetVersionInfo ( Assembly.GetExecutingAssembly().Location ).FileVersion;
+            version = version.ToLower();
+            version = version.Trim();
+            return version;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private Screen ActiveScreen(UIControlledApplication a)
+		private Screen ActiveScreen(UIControlledApplication application)
         {
             Process currentProcess = Process.GetCurrentProcess();
             if (currentProcess != null)

@@ -8,12 +8,12 @@ namespace JalreBex.BelneTo.Revit
 {
     public partial class DetailedHistoryForm : Form
     {
-        public DetailedHistoryForm(Document Document)
+        public DetailedHistoryForm(Document document)
         {
             InitializeComponent();
-            FillElementList(Document, AddedtextBox, EventManager.GetAddedElements(Document));
-            FillElementList(Document, ModifiedtextBox, EventManager.GetModifiedElements(Document));
-            FillElementList(Document, DeletedtextBox, EventManager.GetDeletedElements(Document));
+            FillElementList(document, AddedtextBox, EventManager.GetAddedElements(document));
+            FillElementList(document, ModifiedtextBox, EventManager.GetModifiedElements(document));
+            FillElementList(document, DeletedtextBox, EventManager.GetDeletedElements(document));
         }
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
@@ -32,7 +32,7 @@ namespace JalreBex.BelneTo.Revit
             foreach (int id in elementIds)
             {
                 var elementId = new ElementId(id);
-                long num = PackedKeys.PackedKeyIndex.GetInstance().PackId(id);
+                long guid = PackedKeys.PackedKeyIndex.GetInstance().PackId(id);
                 Element element = document.GetElement(elementId);
                 if (element != null)
                 {
@@ -45,18 +45,18 @@ namespace JalreBex.BelneTo.Revit
                     if (element.Category != null)
                     {
                         stringBuilder.AppendLine(value + " [ElmtID=" + elementId + "  /  GUID=" +
-                                                 num + "] : " + element.Category.Name);
+                                                 guid + "] : " + element.Category.Name);
                     }
                     else
                     {
                         stringBuilder.AppendLine(value + " [ElmtID=" + elementId + "  /  GUID=" +
-                                                 num + "]");
+                                                 guid + "]");
                     }
                 }
                 else
                 {
                     stringBuilder.AppendLine("#missing?? [ElmtID=" + elementId +
-                                             "  /  GUID=" + num + "]");
+                                             "  /  GUID=" + guid + "]");
                 }
             }
             textBox.Text = stringBuilder.ToString();

@@ -80,10 +80,10 @@ namespace Logging
 			{
 				try
 				{
-					string empty = string.Empty;
+					string details = string.Empty;
 					if (exception != null)
 					{
-						empty = string.Concat(new object[]
+						details = string.Concat(new object[]
 						{
 							DateTime.Now,
 							" - ",
@@ -96,9 +96,9 @@ namespace Logging
 					}
 					else
 					{
-						empty = DateTime.Now + " - " + message;
+						details = DateTime.Now + " - " + message;
 					}
-					Logger.WriteLogEntry(message, empty);
+					Logger.WriteLogEntry(message, details);
 					Logger.lastMessage = message;
 				}
 				catch

@@ -16,9 +16,9 @@ namespace SceneImport {
         internal static SceneImporter Instance;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal SceneImporter(SceneExport.SceneExporter a, DalnoRo.Framework.Gallelia.C3DScene e) {
-            SetExporter(a);
-            SetScene(e);
+        internal SceneImporter(SceneExport.SceneExporter exporter, DalnoRo.Framework.Gallelia.C3DScene scene) {
+            SetExporter(exporter);
+            SetScene(scene);
             SetItems(new System.Collections.Generic.List<SceneExport.SceneElement>());
             SetPendingItems(new System.Collections.Generic.List<SceneExport.SceneElement>());
             nodeStack = new System.Collections.Generic.Stack<DalnoRo.Framework.Gallelia.C3DSceneNode>();
@@ -35,8 +35,8 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetSourceName(string a) {
-            sourceName = a;
+        internal void SetSourceName(string value) {
+            sourceName = value;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -45,8 +45,8 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetRootName(string a) {
-            rootName = a;
+        internal void SetRootName(string value) {
+            rootName = value;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -55,8 +55,8 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void SetExporter(SceneExport.SceneExporter a) {
-            exporter = a;
+        private void SetExporter(SceneExport.SceneExporter value) {
+            exporter = value;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -65,8 +65,8 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetItems(System.Collections.Generic.List<SceneExport.SceneElement> a) {
-            items = a;
+        internal void SetItems(System.Collections.Generic.List<SceneExport.SceneElement> value) {
+            items = value;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -75,8 +75,8 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetPendingItems(System.Collections.Generic.List<SceneExport.SceneElement> a) {
-            pendingItems = a;
+        internal void SetPendingItems(System.Collections.Generic.List<SceneExport.SceneElement> value) {
+            pendingItems = value;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -85,8 +85,8 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetScene(DalnoRo.Framework.Gallelia.C3DScene a) {
-            scene = a;
+        internal void SetScene(DalnoRo.Framework.Gallelia.C3DScene value) {
+            scene = value;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -126,82 +126,82 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal DalnoRo.Framework.Gallelia.C3DSceneNode CreateCubeNode(float a, float e, float j, int k, long l, string m) {
-            SceneImporter.NodeEntry n = null;
+        internal DalnoRo.Framework.Gallelia.C3DSceneNode CreateCubeNode(float sizeX, float sizeY, float sizeZ, int groupId, long guid, string jsonData) {
+            SceneImporter.NodeEntry cubeGroup = null;
             if (nodeStack.Peek() == null) {
                 return null;
             }
-            if (!cubeGroups.TryGetValue(k, out n)) {
-                n = new SceneImporter.NodeEntry();
-                n.Node = (DalnoRo.Framework.Gallelia.C3DSceneNode)CreateChildNode(GetScene(), nodeStack.Peek());
-                n.Node.SetObjectGUID(nodeStack.Peek().GetObjectGUID(), PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.CubeGroup, k, 0), false);
-                n.Node.MarkAsHidden(true);
-                n.Node.Create3DGroupObject();
-                n.Node.SetName(GetExporter().GetGuidName(k));
-                cubeGroups.Add(k, n);
+            if (!cubeGroups.TryGetValue(groupId, out cubeGroup)) {
+                cubeGroup = new SceneImporter.NodeEntry();
+                cubeGroup.Node = (DalnoRo.Framework.Gallelia.C3DSceneNode)CreateChildNode(GetScene(), nodeStack.Peek());
+                cubeGroup.Node.SetObjectGUID(nodeStack.Peek().GetObjectGUID(), PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.CubeGroup, groupId, 0), false);
+                cubeGroup.Node.MarkAsHidden(true);
+                cubeGroup.Node.Create3DGroupObject();
+                cubeGroup.Node.SetName(GetExporter().GetGuidName(groupId));
+                cubeGroups.Add(groupId, cubeGroup);
             }
-            DalnoRo.Framework.Gallelia.C3DSceneNode p = GetScene().CreateChildNode(n.Node);
-            p.MarkAsHidden(true);
-            SetNodeGuid(p, GetNodeGuid(n.Node), l, false);
-            p.SetJsonData(m);
-            p.SetName(string.Concat("cube_", n.Counter));
-            n.Counter++;
-            CreateCube(p, a, e, j);
-            return p;
+            DalnoRo.Framework.Gallelia.C3DSceneNode cubeNode = GetScene().CreateChildNode(cubeGroup.Node);
+            cubeNode.MarkAsHidden(true);
+            SetNodeGuid(cubeNode, GetNodeGuid(cubeGroup.Node), guid, false);
+            cubeNode.SetJsonData(jsonData);
+            cubeNode.SetName(string.Concat("cube_", cubeGroup.Counter));
+            cubeGroup.Counter++;
+            CreateCube(cubeNode, sizeX, sizeY, sizeZ);
+            return cubeNode;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void BeginGroup(SceneExport.SceneElement a) {
-            if (!a.GetIsVisible()) {
+        internal void BeginGroup(SceneExport.SceneElement item) {
+            if (!item.GetIsVisible()) {
                 return;
             }
-            DalnoRo.Framework.Gallelia.C3DSceneNode k = (DalnoRo.Framework.Gallelia.C3DSceneNode)GetRootNode(GetScene());
-            DalnoRo.Framework.Gallelia.C3DSceneNode j = GetScene().CreateChildNode(k);
-            SetNodeName(j, GetItemName(a));
-            j.MarkAsHidden(true);
-            j.Create3DGroupObject();
-            nodeStack.Push(j);
+            DalnoRo.Framework.Gallelia.C3DSceneNode root = (DalnoRo.Framework.Gallelia.C3DSceneNode)GetRootNode(GetScene());
+            DalnoRo.Framework.Gallelia.C3DSceneNode groupNode = GetScene().CreateChildNode(root);
+            SetNodeName(groupNode, GetItemName(item));
+            groupNode.MarkAsHidden(true);
+            groupNode.Create3DGroupObject();
+            nodeStack.Push(groupNode);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void EndGroup(SceneExport.SceneElement a) {
-            if (a.GetIsVisible()) {
+        internal void EndGroup(SceneExport.SceneElement item) {
+            if (item.GetIsVisible()) {
                 nodeStack.Pop();
             }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal int ApplyItems(SceneExport.SceneExporter a, bool e, bool j) {
+        internal int ApplyItems(SceneExport.SceneExporter exporter, bool exportVegetation, bool resolveParent) {
             ((DalnoRo.Framework.Gallelia.C3DSceneNode)GetRootNode(GetScene())).SetName(GetRootName());
-            int k = 0;
-            foreach (SceneExport.SceneElement m in GetItems()) {
-                k += m.AppendToScene(a, GetScene(), null, j);
+            int count = 0;
+            foreach (SceneExport.SceneElement item in GetItems()) {
+                count += item.AppendToScene(exporter, GetScene(), null, resolveParent);
             }
-            return k;
+            return count;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal SceneExport.SceneElement CreateItem(long a, string e, SceneExport.SceneElement j, string k, SceneExport.SceneElement.ItemKind l) {
-            SceneExport.SceneElement m = null;
-            if (itemsById.TryGetValue(a, out m)) {
-                return m;
+        internal SceneExport.SceneElement CreateItem(long guid, string name, SceneExport.SceneElement parent, string jsonData, SceneExport.SceneElement.ItemKind kind) {
+            SceneExport.SceneElement item = null;
+            if (itemsById.TryGetValue(guid, out item)) {
+                return item;
             }
-            if (l == SceneExport.SceneElement.ItemKind.Light) {
-                m = new SceneLights.LightItem(GetExporter(), a, e, k);
-            } else if (l == SceneExport.SceneElement.ItemKind.Camera) {
-                m = new TelriRo.CameraNodes.CameraNode(GetExporter(), a, e, k);
-            } else if (l == SceneExport.SceneElement.ItemKind.Dummy) {
-                m = new SceneObjects.DummySceneObject(GetExporter(), a, e, k);
+            if (kind == SceneExport.SceneElement.ItemKind.Light) {
+                item = new SceneLights.LightItem(GetExporter(), guid, name, jsonData);
+            } else if (kind == SceneExport.SceneElement.ItemKind.Camera) {
+                item = new TelriRo.CameraNodes.CameraNode(GetExporter(), guid, name, jsonData);
+            } else if (kind == SceneExport.SceneElement.ItemKind.Dummy) {
+                item = new SceneObjects.DummySceneObject(GetExporter(), guid, name, jsonData);
             } else {
-                m = new GroupObjectFactories.GroupObjectEntry(GetExporter(), a, e, k);
+                item = new GroupObjectFactories.GroupObjectEntry(GetExporter(), guid, name, jsonData);
             }
-            m.SetParent(j);
-            if (j == null) {
-                GetItems().Add(m);
+            item.SetParent(parent);
+            if (parent == null) {
+                GetItems().Add(item);
             }
-            itemsById.Add(a, m);
-            GetPendingItems().Add(m);
-            return m;
+            itemsById.Add(guid, item);
+            GetPendingItems().Add(item);
+            return item;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -218,8 +218,8 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal void SetCollapseMode(JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind a) {
-            collapseMode = a;
+        internal void SetCollapseMode(JalreBex.BelneTo.Revit.ExportSettings.CollapseModeKind value) {
+            collapseMode = value;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -233,13 +233,13 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void SetScaleFactor(object a, float e) {
-            ((DalnoRo.Framework.Gallelia.C3DScene)a).SetScaleFactor(e);
+        internal static void SetScaleFactor(object scene, float scale) {
+            ((DalnoRo.Framework.Gallelia.C3DScene)scene).SetScaleFactor(scale);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static long ComposeGuid(object a, PackedKeys.PackedKeyIndex.EntityKind e, int j, int k) {
-            return ((PackedKeys.PackedKeyIndex)a).Pack(e, j, k);
+        internal static long ComposeGuid(object keyIndex, PackedKeys.PackedKeyIndex.EntityKind kind, int elementId, int index) {
+            return ((PackedKeys.PackedKeyIndex)keyIndex).Pack(kind, elementId, index);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -248,38 +248,38 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object CreateChildNode(object a, object e) {
-            return ((DalnoRo.Framework.Gallelia.C3DScene)a).CreateChildNode((DalnoRo.Framework.Gallelia.C3DSceneNode)e);
+        internal static object CreateChildNode(object scene, object parent) {
+            return ((DalnoRo.Framework.Gallelia.C3DScene)scene).CreateChildNode((DalnoRo.Framework.Gallelia.C3DSceneNode)parent);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static long GetNodeGuid(object a) {
-            return ((DalnoRo.Framework.Gallelia.C3DSceneNode)a).GetObjectGUID();
+        internal static long GetNodeGuid(object node) {
+            return ((DalnoRo.Framework.Gallelia.C3DSceneNode)node).GetObjectGUID();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void SetNodeGuid(object a, long e, long j, bool k) {
-            ((DalnoRo.Framework.Gallelia.C3DSceneNode)a).SetObjectGUID(e, j, k);
+        internal static void SetNodeGuid(object node, long parentGuid, long guid, bool known) {
+            ((DalnoRo.Framework.Gallelia.C3DSceneNode)node).SetObjectGUID(parentGuid, guid, known);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object CreateCube(object a, double e, double j, double k) {
-            return ((DalnoRo.Framework.Gallelia.C3DSceneNode)a).Create3DCubeObject(e, j, k);
+        internal static object CreateCube(object node, double x, double y, double z) {
+            return ((DalnoRo.Framework.Gallelia.C3DSceneNode)node).Create3DCubeObject(x, y, z);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetRootNode(object a) {
-            return ((DalnoRo.Framework.Gallelia.C3DScene)a).GetRoot();
+        internal static object GetRootNode(object scene) {
+            return ((DalnoRo.Framework.Gallelia.C3DScene)scene).GetRoot();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetItemName(object a) {
-            return ((SceneExport.SceneElement)a).GetName();
+        internal static object GetItemName(object item) {
+            return ((SceneExport.SceneElement)item).GetName();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void SetNodeName(object a, object e) {
-            ((DalnoRo.Framework.Gallelia.C3DSceneNode)a).SetName((string)e);
+        internal static void SetNodeName(object node, object name) {
+            ((DalnoRo.Framework.Gallelia.C3DSceneNode)node).SetName((string)name);
         }
 
         internal class NodeEntry {
