@@ -61,20 +61,20 @@ namespace RevitExport
       settings = exportSettings;
       uiDocument = uiDoc;
       documentStack.Push(document);
-      System.Int64 Id;
+      System.Int64 guid;
       if (document.SiteLocation != null)
       {
-        Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Project, document.SiteLocation.Id.IntegerValue, instanceIndex);
+        guid = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Project, document.SiteLocation.Id.IntegerValue, instanceIndex);
       }
       else
       {
-        Autodesk.Revit.DB.View3D View = Bridge.RevitMaterialExporter.FindDefault3DView(document);
-        Id = (View != null) ? PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Project, View.Id.IntegerValue, instanceIndex) : PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Project, document.PathName.GetHashCode(), instanceIndex);
+        Autodesk.Revit.DB.View3D view = Bridge.RevitMaterialExporter.FindDefault3DView(document);
+        guid = (view != null) ? PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Project, view.Id.IntegerValue, instanceIndex) : PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Project, document.PathName.GetHashCode(), instanceIndex);
       }
 
-      if (!names.ContainsKey(Id))
+      if (!names.ContainsKey(guid))
       {
-        names.Add(Id, document.PathName);
+        names.Add(guid, document.PathName);
       }
     }
 
@@ -163,45 +163,45 @@ namespace RevitExport
 
         foreach (Autodesk.Revit.DB.Element elem in collector)
         {
-          Autodesk.Revit.DB.View3D Elem = (Autodesk.Revit.DB.View3D)elem;
+          Autodesk.Revit.DB.View3D view = (Autodesk.Revit.DB.View3D)elem;
 
-          if (Elem.IsTemplate)
+          if (view.IsTemplate)
             continue;
-          System.Boolean Found = false;
+          System.Boolean found = false;
           if (exporter.GetState() == SceneExport.SceneExporter.ExportState.Update)
           {
-            Autodesk.Revit.DB.Element TempElem = null;
+            Autodesk.Revit.DB.Element camera = null;
 
-            foreach (Autodesk.Revit.DB.ElementId TmpElemId in cameraElementIds)
+            foreach (Autodesk.Revit.DB.ElementId cameraId in cameraElementIds)
             {
-              TempElem = documentStack.Peek().GetElement(TmpElemId);
-              if (TempElem == null)
+              camera = documentStack.Peek().GetElement(cameraId);
+              if (camera == null)
                 continue;
 
-              if (TempElem.Name == Elem.Name)
+              if (camera.Name == view.Name)
               {
-                Found = true;
+                found = true;
                 break;
               }
 
-              if (TempElem.Name == Elem.ViewName)
+              if (camera.Name == view.ViewName)
               {
-                Found = true;
+                found = true;
                 break;
               }
             }
           }
           else
           {
-            Found = true;
+            found = true;
           }
 
-          if (!Found)
+          if (!found)
             continue;
-          System.Int64 cameraHash = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Camera, Elem.Id.IntegerValue, instanceIndex);
-          if (!names.ContainsKey(cameraHash))
+          System.Int64 cameraGuid = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Camera, view.Id.IntegerValue, instanceIndex);
+          if (!names.ContainsKey(cameraGuid))
           {
-            names.Add(cameraHash, Elem.Name);
+            names.Add(cameraGuid, view.Name);
           }
         }
       }
@@ -220,7 +220,7 @@ namespace RevitExport
         instanceIndex = instanceBase;
         elementStack.Push(elementId);
         Autodesk.Revit.DB.Element elem = documentStack.Peek().GetElement(elementId);
-        System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Element, elementId.IntegerValue, instanceIndex);
+        System.Int64 guid = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Element, elementId.IntegerValue, instanceIndex);
         System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId> selectedElements = null;
 
         if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.SelectedOnly)
@@ -281,9 +281,9 @@ namespace RevitExport
           return Autodesk.Revit.DB.RenderNodeAction.Skip;
         }
 
-        if (!names.ContainsKey(Id))
+        if (!names.ContainsKey(guid))
         {
-          names.Add(Id, elem.Name);
+          names.Add(guid, elem.Name);
         }
 
         return Autodesk.Revit.DB.RenderNodeAction.Proceed;
@@ -333,7 +333,7 @@ namespace RevitExport
       }
 
       Autodesk.Revit.DB.Document doc = node.GetDocument();
-      Autodesk.Revit.DB.ElementId groupTypeId = node.GetSymbolId();
+      Autodesk.Revit.DB.ElementId linkTypeId = node.GetSymbolId();
       if (doc != null)
       {
         try
@@ -341,17 +341,17 @@ namespace RevitExport
           Autodesk.Revit.DB.FilteredElementCollector collector = new Autodesk.Revit.DB.FilteredElementCollector(documentStack.Peek());
 
           collector.OfClass(typeof(Autodesk.Revit.DB.RevitLinkInstance));
-          Autodesk.Revit.DB.ElementId groupElemId = groupTypeId;
+          Autodesk.Revit.DB.ElementId linkInstanceId = linkTypeId;
           using (System.Collections.Generic.IEnumerator<Autodesk.Revit.DB.Element> li0 = collector.GetEnumerator())
             while (li0.MoveNext())
             {
               Autodesk.Revit.DB.RevitLinkInstance linkInstance = (Autodesk.Revit.DB.RevitLinkInstance)li0.Current;
               Autodesk.Revit.DB.RevitLinkType linkType = documentStack.Peek().GetElement(linkInstance.GetTypeId()) as Autodesk.Revit.DB.RevitLinkType;
-              if (linkType.GetParentId() == Autodesk.Revit.DB.ElementId.InvalidElementId && linkType.Id == groupTypeId)
+              if (linkType.GetParentId() == Autodesk.Revit.DB.ElementId.InvalidElementId && linkType.Id == linkTypeId)
               {
                 if (linkInstance.GetTransform().AlmostEqual(node.GetTransform()))
                 {
-                  groupElemId = linkInstance.Id;
+                  linkInstanceId = linkInstance.Id;
                   break;
                 }
               }
@@ -363,50 +363,50 @@ namespace RevitExport
           if (!linkOffsets.TryGetValue(rootDocument, out offsetMap))
           {
             offsetMap = new System.Collections.Generic.Dictionary<System.Int32, System.Int32>();
-            offsetMap.Add(groupElemId.IntegerValue, instanceBase);
+            offsetMap.Add(linkInstanceId.IntegerValue, instanceBase);
             linkOffsets.Add(rootDocument, offsetMap);
           }
           else
           {
             Int32 offset = 0;
 
-            if (offsetMap.TryGetValue(groupElemId.IntegerValue, out offset))
+            if (offsetMap.TryGetValue(linkInstanceId.IntegerValue, out offset))
             {
               instanceBase = offset;
             }
             else
             {
-              offsetMap.Add(groupElemId.IntegerValue, instanceBase);
+              offsetMap.Add(linkInstanceId.IntegerValue, instanceBase);
             }
           }
 
-          System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Link, groupElemId.IntegerValue, instanceBase);
+          System.Int64 guid = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Link, linkInstanceId.IntegerValue, instanceBase);
 
-          if (!names.ContainsKey(Id))
+          if (!names.ContainsKey(guid))
           {
-            names.Add(Id, doc.PathName);
+            names.Add(guid, doc.PathName);
           }
 
-          Autodesk.Revit.DB.FilteredElementCollector InView;
+          Autodesk.Revit.DB.FilteredElementCollector linkCollector;
 
           if (doc.ActiveView == null)
           {
-            InView = new Autodesk.Revit.DB.FilteredElementCollector(doc);
+            linkCollector = new Autodesk.Revit.DB.FilteredElementCollector(doc);
           }
           else
           {
-            InView = new Autodesk.Revit.DB.FilteredElementCollector(doc, doc.ActiveView.Id);
+            linkCollector = new Autodesk.Revit.DB.FilteredElementCollector(doc, doc.ActiveView.Id);
           }
 
-          InView.WhereElementIsNotElementType();
+          linkCollector.WhereElementIsNotElementType();
 
           if (settings.ExportContent == JalreBex.BelneTo.Revit.ExportSettings.ExportContentKind.SelectedOnly)
           {
             System.Collections.Generic.ICollection<Autodesk.Revit.DB.ElementId> selectedElements = selectionStack.Peek();
 
-            if (selectedElements.Contains(groupElemId))
+            if (selectedElements.Contains(linkInstanceId))
             {
-              activeSelectionId = groupElemId;
+              activeSelectionId = linkInstanceId;
             }
 
             try
@@ -466,11 +466,11 @@ namespace RevitExport
     public void OnLight(Autodesk.Revit.DB.LightNode node)
     {
       instanceIndex++;
-      System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Light, CurrentElementId.IntegerValue, instanceIndex);
+      System.Int64 guid = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Light, CurrentElementId.IntegerValue, instanceIndex);
 
-      if (!names.ContainsKey(Id))
+      if (!names.ContainsKey(guid))
       {
-        names.Add(Id, "Light_" + node.NodeName);
+        names.Add(guid, "Light_" + node.NodeName);
       }
 
       return;
@@ -479,11 +479,11 @@ namespace RevitExport
     public void OnRPC(Autodesk.Revit.DB.RPCNode node)
     {
       instanceIndex++;
-      System.Int64 Id = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Rpc, CurrentElementId.IntegerValue, instanceIndex);
+      System.Int64 guid = PackedKeys.PackedKeyIndex.GetInstance().Pack(PackedKeys.PackedKeyIndex.EntityKind.Rpc, CurrentElementId.IntegerValue, instanceIndex);
 
-      while (!names.ContainsKey(Id))
+      while (!names.ContainsKey(guid))
       {
-        names.Add(Id, "RPC_" + node.NodeName);
+        names.Add(guid, "RPC_" + node.NodeName);
       }
 
       return;
