@@ -76,7 +76,7 @@ namespace ExportContexts
 		private int m_iCompCount = 0;
 
 		XYZ m_cDefaultNormal;
-		UV m_cCurrentUVCoords;
+		UV m_cDefaultUV;
 
 		View3D CurrentView = null;
 		CameraInfo CurrentCamera = null;
@@ -262,7 +262,7 @@ namespace ExportContexts
 					}
 					else
 					{
-						var vert = new MeshBuilder.MeshVertex(vertPos, m_cDefaultNormal, m_cCurrentUVCoords);
+						var vert = new MeshBuilder.MeshVertex(vertPos, m_cDefaultNormal, m_cDefaultUV);
 						hMesh.GetVertices().AddLast(vert);
 					}
 				}

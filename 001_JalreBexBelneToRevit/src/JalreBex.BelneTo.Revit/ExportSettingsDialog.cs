@@ -215,14 +215,14 @@ namespace JalreBex.BelneTo.Revit
 			{
 				transaction = new Autodesk.Revit.DB.Transaction(uiDocument.Document);
 				transaction.Start("Export-LOD");
-				Autodesk.Revit.DB.View viewPlan = uiDocument.Document.GetElement(uiDocument.ActiveView.ViewTemplateId) as Autodesk.Revit.DB.View;
-				if (viewPlan != null && viewPlan.HasDetailLevel() && viewPlan.DetailLevel != Autodesk.Revit.DB.ViewDetailLevel.Fine)
+				Autodesk.Revit.DB.View viewTemplate = uiDocument.Document.GetElement(uiDocument.ActiveView.ViewTemplateId) as Autodesk.Revit.DB.View;
+				if (viewTemplate != null && viewTemplate.HasDetailLevel() && viewTemplate.DetailLevel != Autodesk.Revit.DB.ViewDetailLevel.Fine)
 				{
-					if (viewPlan.Pinned)
+					if (viewTemplate.Pinned)
 					{
-						viewPlan.Pinned = false;
+						viewTemplate.Pinned = false;
 					}
-					viewPlan.DetailLevel = Autodesk.Revit.DB.ViewDetailLevel.Fine;
+					viewTemplate.DetailLevel = Autodesk.Revit.DB.ViewDetailLevel.Fine;
 				}
 				if (uiDocument.ActiveView.CanModifyDetailLevel() && uiDocument.ActiveView.DetailLevel != Autodesk.Revit.DB.ViewDetailLevel.Fine)
 				{

@@ -237,11 +237,11 @@ namespace JalreBex.BelneTo.Revit
                 exportSettings.SetSynchPort(iPort);
             }
 
-            float MinVar = 0.2f;
-            if (float.TryParse(MinimalSizeMeter.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out MinVar)
-                || float.TryParse(MinimalSizeMeter.Text, out MinVar))
+            float minimalSize = 0.2f;
+            if (float.TryParse(MinimalSizeMeter.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minimalSize)
+                || float.TryParse(MinimalSizeMeter.Text, out minimalSize))
             {
-                exportSettings.SetSmallObjectThreshold(MinVar);
+                exportSettings.SetSmallObjectThreshold(minimalSize);
             }
 
             if (change)

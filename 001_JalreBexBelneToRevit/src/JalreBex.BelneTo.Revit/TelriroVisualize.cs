@@ -45,8 +45,8 @@ namespace JalreBex.BelneTo.Revit
 			// Create definition
 			ExternalDefinitionCreationOptions defOption = new ExternalDefinitionCreationOptions(name, type);
 			defOption.Visible = visible;
-			DefinitionGroup group1 = app.OpenSharedParameterFile().Groups.Create("TemporaryDefintionGroup");
-			ExternalDefinition def = group1.Definitions.Create(defOption) as ExternalDefinition;
+			DefinitionGroup definitionGroup = app.OpenSharedParameterFile().Groups.Create("TemporaryDefintionGroup");
+			ExternalDefinition def = definitionGroup.Definitions.Create(defOption) as ExternalDefinition;
 
 			app.SharedParametersFilename = sharedFilename;
 
@@ -168,9 +168,9 @@ namespace JalreBex.BelneTo.Revit
         }
         
         /**
-        * Checks if the scene is valid.
+        * Returns the name of the scene: the document's file name without extension, or "scene".
         * 
-        * @return       The scene name if it is valid
+        * @return       The scene name
         */
         public string GetSceneName()
 		{
@@ -246,15 +246,15 @@ namespace JalreBex.BelneTo.Revit
 		internal bool ExportView3D(SceneExport.SceneExporter sceneExporter, SceneImport.SceneImporter sceneImporter, Autodesk.Revit.DB.Document document, Autodesk.Revit.DB.View3D view3D, ExportSettings exportData)
 		{
 			var customExporterContext = new ModelExportContext(m_revitApp, sceneExporter, m_UIDoc, sceneImporter, document, exportData);
-			var customExportService = new Autodesk.Revit.DB.CustomExporter(document, customExporterContext);
+			var customExporter = new Autodesk.Revit.DB.CustomExporter(document, customExporterContext);
 			customExporterContext.progressCallback += OnExportProgress;
 
 			try
 			{
-				customExportService.ShouldStopOnError = false;
-				customExportService.IncludeGeometricObjects = false;
+				customExporter.ShouldStopOnError = false;
+				customExporter.IncludeGeometricObjects = false;
 
-				customExportService.Export(view3D);
+				customExporter.Export(view3D);
 
 				customExporterContext.progressCallback -= OnExportProgress;
 

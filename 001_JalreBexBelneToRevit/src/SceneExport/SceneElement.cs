@@ -312,7 +312,7 @@ namespace SceneExport
 				targetParent = scene.GetRoot();
 			}
 			C3DSceneNode node = targetParent;
-			if (!((PackedKeyIndex)SceneElement.GetServices()).IsElementOrInstanceKey(targetParent.GetObjectGUID()))
+			if (!((PackedKeyIndex)SceneElement.GetKeyIndex()).IsElementOrInstanceKey(targetParent.GetObjectGUID()))
 			{
 				node = scene.CreateChildNode(targetParent);
 				node.MarkAsSelected(true);
@@ -462,7 +462,7 @@ namespace SceneExport
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object GetServices()
+		internal static object GetKeyIndex()
 		{
 			return PackedKeyIndex.GetInstance();
 		}

@@ -135,8 +135,8 @@ namespace SceneExport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal int Save(bool embedTextures, CollapseModeKind collapseMode, bool exportVeget, bool optimize)
 		{
-			bool flag = collapseMode == CollapseModeKind.ByElement || collapseMode == CollapseModeKind.None;
-			ApplyHandlers(flag, exportVeget);
+			bool resolveParent = collapseMode == CollapseModeKind.ByElement || collapseMode == CollapseModeKind.None;
+			ApplyToScene(resolveParent, exportVeget);
 			int result = 2;
 			CSceneExportOptions cSceneExportOptions = new CSceneExportOptions(default(CSceneExportOptions.SceneExportFlags));
 			cSceneExportOptions.SetEmbeddedCustomData(embedTextures);
@@ -229,7 +229,7 @@ namespace SceneExport
 		{
 			int result = 2;
 			SynchResult = 0;
-			SynchResult = ApplyHandlers(true, exportVeget);
+			SynchResult = ApplyToScene(true, exportVeget);
 			GetImporter().GetScene().ShowHiddenNodes(false);
 			try
 			{
@@ -286,13 +286,13 @@ namespace SceneExport
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private int ApplyHandlers(bool collapse, bool exportVeget)
+		private int ApplyToScene(bool resolveParent, bool exportVeget)
 		{
 			foreach (MaterialBinding value in GetMaterialBindings().Values)
 			{
 				value.ApplyToScene(this, GetImporter().GetScene());
 			}
-			return GetImporter().ApplyItems(this, exportVeget, collapse);
+			return GetImporter().ApplyItems(this, exportVeget, resolveParent);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -142,7 +142,7 @@ namespace SceneImport {
             }
             DalnoRo.Framework.Gallelia.C3DSceneNode cubeNode = GetScene().CreateChildNode(cubeGroup.Node);
             cubeNode.MarkAsHidden(true);
-            SetNodeGuid(cubeNode, GetNodeGuid(cubeGroup.Node), guid, false);
+            SetObjectGuid(cubeNode, GetObjectGuid(cubeGroup.Node), guid, false);
             cubeNode.SetJsonData(jsonData);
             cubeNode.SetName(string.Concat("cube_", cubeGroup.Counter));
             cubeGroup.Counter++;
@@ -243,7 +243,7 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetGuidFactory() {
+        internal static object GetKeyIndex() {
             return PackedKeys.PackedKeyIndex.GetInstance();
         }
 
@@ -253,12 +253,12 @@ namespace SceneImport {
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static long GetNodeGuid(object node) {
+        internal static long GetObjectGuid(object node) {
             return ((DalnoRo.Framework.Gallelia.C3DSceneNode)node).GetObjectGUID();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void SetNodeGuid(object node, long parentGuid, long guid, bool known) {
+        internal static void SetObjectGuid(object node, long parentGuid, long guid, bool known) {
             ((DalnoRo.Framework.Gallelia.C3DSceneNode)node).SetObjectGUID(parentGuid, guid, known);
         }
 
