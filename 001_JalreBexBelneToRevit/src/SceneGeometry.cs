@@ -197,18 +197,18 @@ internal class MeshBuilder {
         uvwFaceList.SetSize(GetFaceIndices().Count / 3, 3);
 
         position = 0;
-        int materialId = 0;
+        int sceneMaterialId = 0;
         MaterialBinding binding = null;
         sceneExporter.GetMaterialBindings().TryGetValue(GetMaterialId(), out binding);
         if (binding != null)
-            materialId = binding.Material().GetMaterialID();
+            sceneMaterialId = binding.Material().GetMaterialID();
 
         int[] face = new int[3];
         foreach (uint faceIndex in GetFaceIndices()) {
             face[position % 3] = (int)faceIndex;
             position++;
             if (position % 3 == 0) {
-                faceList.SetPolySize(position / 3 - 1, 3, face, materialId);
+                faceList.SetPolySize(position / 3 - 1, 3, face, sceneMaterialId);
                 uvwFaceList.SetPolySize(position / 3 - 1, 3, face);
             }
         }
